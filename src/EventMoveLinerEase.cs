@@ -1,0 +1,92 @@
+using UnityEngine;
+
+/// <summary>
+/// Works like EventMove, but the position legs and the rotation use sine ease-in-out instead of
+/// linear.
+/// </summary>
+public class EventMoveLinerEase : EventBase
+{
+    public Vector3[] positions;
+    public Vector3 rot;
+    public Vector3 scl;
+    public bool _rotate_;
+    public bool _scale_;
+    public GameObject targetObject;
+    int curPositionIndex = 0;
+    float deltaTime = 0;
+    public float moveTime = 1.0f;
+
+    #region implemented abstract members of EventBase
+
+    protected override void OnPlay ()
+    {
+        if (targetObject == null)
+        {
+            targetObject = target.gameObject;
+        }
+        curPositionIndex = 0;
+        // Sets the event's duration to moveTime, so a sequence that waits on this event waits for
+        // the whole move.
+        time = moveTime;
+        if (_rotate_)
+        {
+            if (moveTime > 0.01f)
+            {
+                Tween.RotateTo(targetObject, "rotation", rot, "time", moveTime, "ease", Tween.Ease.EaseInOutSine);
+            }
+            else
+            {
+                targetObject.transform.localEulerAngles = rot;
+            }
+        }
+        if(_scale_)
+        {
+            if (moveTime > 0.01f)
+            {
+                Tween.ScaleTo(targetObject, "scale", scl, "time", moveTime);
+            }
+            else
+            {
+                targetObject.transform.localScale = scl;
+            }
+        }
+        // With no positions, the rotate and scale tweens still run but Complete is never called
+        // here.
+        if (positions.Length < 1 || targetObject == null)
+            return;
+        // moveTime is split evenly across the legs, e.g. 2.0 s over 4 positions gives 0.5 s per
+        // leg.
+        deltaTime = moveTime / positions.Length;
+        if (moveTime < 0.01f)
+        {
+            targetObject.transform.localPosition = positions[positions.Length - 1];
+            Complete();
+        }
+        else
+            nextMove();
+    }
+
+    protected void nextMove()
+    {
+        // Because the ease applies to every leg, the object slows down and speeds up again at each
+        // waypoint.
+        if (curPositionIndex < positions.Length && isPlaying)
+        {
+            Tween.MoveTo (targetObject, "position", positions [curPositionIndex], "ease", Tween.Ease.EaseInOutSine, "time", deltaTime, "oncomplete", new TweenCallback(delegate() {
+                curPositionIndex ++;
+                nextMove ();
+            }));
+        }
+        else
+        {
+            Complete();
+        }
+    }
+
+    public override void Complete ()
+    {
+        base.Complete ();
+    }
+    #endregion
+
+}

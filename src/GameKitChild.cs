@@ -1,0 +1,196 @@
+using System;
+using UnityEngine;
+
+public class GameKitChild : GameKit
+{
+    public static Material defaultMaterial1;
+    public static Material customMaterial1;
+    /// <summary>
+    /// Overload without an alpha mask; the plain alpha-blended material is used.
+    /// </summary>
+    public static GKObject CreateMobileDicedObjectWithTiling(Transform parent, string name, Texture2D image, GameKit.Anchor anchor, int dicex, int dicey, float[] diceXScale, float[] diceYScale, Vector2 imageOffset, Vector2 imageScale)
+    {
+        return GameKitChild.CreateMobileDicedObjectWithTiling(parent, name, image, anchor, dicex, dicey, diceXScale, diceYScale, imageOffset, imageScale, null);
+    }
+    /// <summary>
+    /// Builds a grid mesh of dicex by dicey cells. diceXScale and diceYScale need at least dicex
+    /// and dicey entries, one scale per column or row. Cell size is the scale times an equal share
+    /// of the texture size, divided by 100. Example: width 200, dicex 2, scales {1, 0.5} give
+    /// columns of 1.0 and 0.5 units, 1.5 in total.
+    /// </summary>
+    public static GKObject CreateMobileDicedObjectWithTiling(Transform parent, string name, Texture2D image, GameKit.Anchor anchor, int dicex, int dicey, float[] diceXScale, float[] diceYScale, Vector2 imageOffset, Vector2 imageScale, Texture2D alphaMask)
+    {
+        // Base materials are shared and created once; each object then gets its own copy so its
+        // texture and tiling stay separate.
+        if (GameKitChild.defaultMaterial1 == null)
+            GameKitChild.defaultMaterial1 = new Material(Shader.Find("GameKit/Alpha Blended"));
+        if (GameKitChild.customMaterial1 == null)
+            GameKitChild.customMaterial1 = new Material(Shader.Find("Custom/AlphaMask"));
+        GameObject gameObject = new GameObject(name);
+        gameObject.transform.parent = parent;
+        gameObject.transform.localPosition = Vector3.zero;
+        gameObject.transform.localScale = Vector3.one;
+        GKObject gkObject = gameObject.AddComponent<GKObject>();
+        ((GKBase)gkObject).mesh = (Mesh) null;
+        int width = ((Texture)image).width;
+        int height = ((Texture)image).height;
+        Material material;
+        if ((UnityEngine.Object) alphaMask == (UnityEngine.Object) null)
+        {
+            material = new Material(GameKitChild.defaultMaterial1);
+            material.mainTexture = (Texture) image;
+        }
+        else
+        {
+            material = new Material(GameKitChild.customMaterial1);
+            material.mainTexture = (Texture) image;
+            material.SetTexture("_AlphaTex", (Texture) alphaMask);
+        }
+        material.mainTextureOffset = imageOffset;
+        material.mainTextureScale = imageScale;
+        ((GKBase)gkObject).materials = new Material[1]
+        {
+            material
+        };
+        // One vertex per grid corner: a 2 by 1 grid has 3 by 2 = 6 vertices.
+        gkObject.vertices = new Vector3[(dicex + 1) * (dicey + 1)];
+        gkObject.uvs = new Vector2[gkObject.vertices.Length];
+        ((GKBase)gkObject).colors = new Color[gkObject.vertices.Length];
+        // Six indices per cell form two triangles; the two extra slots at the front are filled
+        // below, outside the cell loop.
+        gkObject.triangles = new int[dicex * dicey * 3 * 2 + 2];
+        float num1 = 0.0f;
+        for (int index = 0; index < dicex; ++index)
+            num1 += diceXScale[index] * width / (float) dicex / 100f;
+        float num2 = 0.0f;
+        for (int index = 0; index < dicey; ++index)
+            num2 += diceYScale[index] * height / (float) dicey / 100f;
+        // Shifts the grid so the chosen anchor lands at the local origin; any anchor not listed
+        // stays centered.
+        Vector3 vector3 = new Vector3(-num1 / 2f, -num2 / 2f);
+        switch (anchor)
+        {
+            case GameKit.Anchor.BottomLeft:
+                vector3 = new Vector3(0.0f, -num2);
+                break;
+            case GameKit.Anchor.BottomCenter:
+                vector3 = new Vector3(-num1 / 2f, -num2);
+                break;
+            case GameKit.Anchor.BottomRight:
+                vector3 = new Vector3(-num1, -num2);
+                break;
+            case GameKit.Anchor.CenterLeft:
+                vector3 = new Vector3(0.0f, -num2 / 2f);
+                break;
+            case GameKit.Anchor.CenterCenter:
+                vector3 = new Vector3(-num1 / 2f, -num2 / 2f);
+                break;
+            case GameKit.Anchor.CenterRight:
+                vector3 = new Vector3(-num1, -num2 / 2f);
+                break;
+            case GameKit.Anchor.TopLeft:
+                vector3 = new Vector3(0.0f, 0.0f);
+                break;
+            case GameKit.Anchor.TopCenter:
+                vector3 = new Vector3(-num1 / 2f, 0.0f);
+                break;
+            case GameKit.Anchor.TopRight:
+                vector3 = new Vector3(-num1, 0.0f);
+                break;
+        }
+        // The offset is rounded to hundredths; -0.755 becomes -0.76.
+        vector3.x = Mathf.Round(vector3.x * 100f) / 100f;
+        vector3.y = Mathf.Round(vector3.y * 100f) / 100f;
+        int index1 = 0;
+        int index2 = 2;
+        gkObject.triangles[0] = 1;
+        gkObject.triangles[1] = gkObject.triangles.Length - 2;
+        float num3 = 0.0f;
+        float num4 = 0.0f;
+        // Rows grow upward in y and UV v from the offset; the positions advance by each cell's own
+        // scale while UVs advance in equal steps, so a stretched cell still shows an even share of
+        // the texture.
+        for (int index3 = 0; index3 <= dicey; ++index3)
+        {
+            float num5 = 0.0f;
+            float num6 = 0.0f;
+            for (int index4 = 0; index4 <= dicex; ++index4)
+            {
+                gkObject.vertices[index1] = new Vector3(num5, num3) + vector3;
+                ((GKBase)gkObject).colors[index1] = Color.white;
+                gkObject.uvs[index1] = new Vector2(num6, num4);
+                // The last column and row only add corner vertices, since no cell starts there.
+                if (index4 != dicex && index3 != dicey)
+                {
+                    gkObject.triangles[index2++] = index1 + 1;
+                    gkObject.triangles[index2++] = index1;
+                    gkObject.triangles[index2++] = index1 + dicex + 1;
+                    gkObject.triangles[index2++] = index1 + dicex + 2;
+                    gkObject.triangles[index2++] = index1 + 1;
+                    gkObject.triangles[index2++] = index1 + dicex + 1;
+                }
+                ++index1;
+                if (index4 != dicex)
+                {
+                    num5 += diceXScale[index4] * width / (float) dicex / 100f;
+                    num6 += 1f / (float) dicex;
+                }
+            }
+            if (index3 != dicey)
+            {
+                num3 += diceYScale[index3] * height / (float) dicey / 100f;
+                num4 += 1f / (float) dicey;
+            }
+        }
+        ((Component)gkObject).gameObject.AddComponent<MeshFilter>();
+        ((Component)gkObject).gameObject.AddComponent<MeshRenderer>();
+        ((GKBase)gkObject).ForceUpdateMesh();
+        return gkObject;
+    }
+
+    public static GKObject CreateMobileDicedObject(Transform parent, string name, Texture2D image, GameKit.Anchor anchor, int dicex, int dicey, float[] diceXScale, float[] diceYScale)
+    {
+        Vector2 imageOffset = new Vector2(0.0f, 0.0f);
+        Vector2 imageScale = new Vector2(1f, 1f);
+        return GameKitChild.CreateMobileDicedObjectWithTiling(parent, name, image, anchor, dicex, dicey, diceXScale, diceYScale, imageOffset, imageScale);
+    }
+    /// <summary>
+    /// Single-cell object sized in texture pixels: a 256-wide texture asked for 128 wide gets scale
+    /// 0.5, giving 1.28 units.
+    /// </summary>
+    public static GKObject CreateMobileDicedObject(Transform parent, string name, Texture2D image, GameKit.Anchor anchor, float width, float height)
+    {
+        Vector2 imageOffset = new Vector2(0.0f, 0.0f);
+        Vector2 imageScale = new Vector2(1f, 1f);
+        float[] diceXScale = new float[1] { width / (float) ((Texture)image).width };
+        float[] diceYScale = new float[1] { height / (float) ((Texture)image).height };
+        return GameKitChild.CreateMobileDicedObjectWithTiling(parent, name, image, anchor, 1, 1, diceXScale, diceYScale, imageOffset, imageScale);
+    }
+    public static GKObject CreateMobileDicedObject(Transform parent, string name, Texture2D image, GameKit.Anchor anchor, float width, float height, Texture2D alphaMask)
+    {
+        Vector2 imageOffset = new Vector2(0.0f, 0.0f);
+        Vector2 imageScale = new Vector2(1f, 1f);
+        float[] diceXScale = new float[1] { width / (float) ((Texture)image).width };
+        float[] diceYScale = new float[1] { height / (float) ((Texture)image).height };
+        return GameKitChild.CreateMobileDicedObjectWithTiling(parent, name, image, anchor, 1, 1, diceXScale, diceYScale, imageOffset, imageScale, alphaMask);
+    }
+
+    /// <summary>
+    /// Whole texture at natural size, 100 pixels per unit.
+    /// </summary>
+    public static GKObject CreateMobileObject(Transform parent, string name, Texture2D image, GameKit.Anchor anchor)
+    {
+        float[] diceXScale = new float[1] { 1f };
+        float[] diceYScale = new float[1] { 1f };
+        return GameKitChild.CreateMobileDicedObject(parent, name, image, anchor, 1, 1, diceXScale, diceYScale);
+    }
+    /// <summary>
+    /// Always centered; offset and scale change only the texture tiling, not the mesh size.
+    /// </summary>
+    public static GKObject CreateMobileObjectWithTiling(Transform parent, string name, Texture2D image, Vector2 imageOffset, Vector2 imageScale)
+    {
+        float[] diceXScale = new float[1] { 1f };
+        float[] diceYScale = new float[1] { 1f };
+        return GameKitChild.CreateMobileDicedObjectWithTiling(parent, name, image, GameKit.Anchor.CenterCenter, 1, 1, diceXScale, diceYScale, imageOffset, imageScale);
+    }
+}

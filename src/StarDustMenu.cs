@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class StarDustMenu : MonoBehaviour {
+	void Awake()
+	{
+	}
+	
+	public GKObject backButton;
+	public GKObject loaderPixel;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds no members of its own; it acts only as a separate type of Contents.
+/// </summary>
+public class TextHighlight : Contents {
+}
