@@ -38,8 +38,8 @@ public class AlertAdvBanner : AlertBase
 		if (books.Count == 0)
 			return;
 			
-		// The first run stores 0. Later runs store the old value mod count plus one. With 3 books
-		// the sequence is 0, 1, 2, 3, 1, 2, 3.
+		// The first run stores 0. Later runs store the next index, wrapping at the count. With 3
+		// books the sequence is 0, 1, 2, 0, 1, 2.
 		int index = 0;
 		if (!BookStorePrefs.instance.HasKey("advBanner"))
 		{
@@ -48,12 +48,10 @@ public class AlertAdvBanner : AlertBase
 		else
 		{
 			index = BookStorePrefs.instance.GetInt("advBanner");
-			index = (index % books.Count) + 1;
+			index = (index + 1) % books.Count;
 			BookStorePrefs.instance.SetInt("advBanner", index);
 		}
         	
-		// A stored index equal to the count shows no book. The background is left unchanged and a
-		// fixed colour is used.
 		if (index < books.Count)
 		{
 			background = LanguagesManager.sharedObject().currentLanguage + "/" + books[index].starDustBannerPath;

@@ -27,11 +27,11 @@ public class AlertBase : MonoBehaviour
   [HideInInspector]
   public static bool showGUIButtonsOnClose = true;
   [HideInInspector]
-  public event AlertCallback onClose;
+  public AlertCallback onClose;
   [HideInInspector]
-  public event AlertCallback onOpen;
+  public AlertCallback onOpen;
   [HideInInspector]
-  public event AlertCallback onHide;
+  public AlertCallback onHide;
   protected GKObject gkbg;
   protected GKObject gkbg_frame;
   protected Texture2D texture;
@@ -232,7 +232,7 @@ public class AlertBase : MonoBehaviour
         UnityEngine.Object.DestroyImmediate(gkbg.gameObject);
         gkbg = null;
       }
-      gkbg = GameKitChild.CreateMobileDicedObject(base.transform, "background", texture, GameKit.Anchor.MiddleCenter, 1, 1, new float[]
+      gkbg = GameKitChild.CreateMobileDicedObject(base.transform, "background", texture, GameKit.Anchor.CenterCenter, 1, 1, new float[]
       {
         f
       }, new float[]
@@ -252,7 +252,7 @@ public class AlertBase : MonoBehaviour
         gkbg_frame = null;
       }
       Vector2 s_frame = scale + scale * 0.01f;
-      gkbg_frame = GameKitChild.CreateMobileDicedObject(base.transform, "backgroundFrame", texture_frame, GameKit.Anchor.MiddleCenter, 1, 1, new float[]
+      gkbg_frame = GameKitChild.CreateMobileDicedObject(base.transform, "backgroundFrame", texture_frame, GameKit.Anchor.CenterCenter, 1, 1, new float[]
       {
         s_frame.x
       }, new float[]

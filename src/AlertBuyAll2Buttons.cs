@@ -108,7 +108,7 @@ public class AlertBuyAll2Buttons : AlertBase
 			float width = scale.x;
 			float height = scale.y;
 			Vector3 position = new Vector3(0.0f, 0.0f, 0.0f);
-			gkbg = GameKitChild.CreateMobileDicedObject(transform, "background", texture, GameKit.Anchor.MIDDLE_CENTER, 1, 1, new float[] { width }, new float[] { height });
+			gkbg = GameKitChild.CreateMobileDicedObject(transform, "background", texture, GameKit.Anchor.CenterCenter, 1, 1, new float[] { width }, new float[] { height });
 			gkbg.transform.localPosition = position;
 			gkbg.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
 			gkbg.gameObject.layer = LayerMask.NameToLayer("GUI");

@@ -99,7 +99,7 @@ public class AlertBuyBook : AlertBase
 			Texture2D mask = Resources.Load("BannerMask") as Texture2D;
 			// The banner is created only if a texture exists for the current language; OnDisable
 			// destroys it and unloads the texture, so each open loads a fresh copy.
-			gkIcon = GameKitChild.CreateMobileDicedObject(Icon.transform, "gkicon", iconTexture, Anchor.TopLeft, 801f, 493f, mask);
+			gkIcon = GameKitChild.CreateMobileDicedObject(Icon.transform, "gkicon", iconTexture, GameKit.Anchor.TopLeft, 801f, 493f, mask);
 			gkIcon.transform.localPosition = new Vector3(0f, 0f, 0f);
 			gkIcon.transform.localScale = new Vector3(1.44f, 1.44f, 1f);
 			gkIcon.gameObject.layer = LayerMask.NameToLayer("GUI");
@@ -159,7 +159,7 @@ public class AlertBuyBook : AlertBase
 
 	protected void OnOpen()
 	{
-		Singleton<Analytics>.instance.LogEvent("Buy book alert open", "book", bookItem.name);
+		Singleton<Analytics>.instance.LogEvent("Buy book alert open", "book", bookItem.name, AnalyticsType.LOCALYTICS | AnalyticsType.GA);
 		// Coin affordability decides whether the active or the greyed coin button is shown.
 		bool flag = Singleton<UserData>.instance.getCoins() >= price;
 		if(Singleton<BooksManager>.instance.inAppList.Count > 0)
@@ -321,7 +321,7 @@ public class AlertBuyBook : AlertBase
 				bookItem.isWeeklyOpen = false;
 				Singleton<BooksManager>.instance.UpdateBook(bookItem, false, true);
 				Singleton<UserData>.instance.AddCoins(-price);
-				Singleton<Analytics>.instance.LogEvent("Coins", "Unlock", (-price).ToString());
+				Singleton<Analytics>.instance.LogEvent("Coins", "Unlock", (-price).ToString(), AnalyticsType.HISTORY);
 				isBuyToCoins = true;
 				if(onSuccess != null)
 				{

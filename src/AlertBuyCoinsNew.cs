@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using GameKit;
+using static GameKit;
 
 /// <summary>
 /// Pop-up listing the coin packs from BooksManager.inAppList; runs the purchase and adds the bought

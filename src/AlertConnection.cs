@@ -1,5 +1,5 @@
 using System;
-using GameKit;
+using static GameKit;
 
 /// <summary>
 /// Connection notice. Its continue button closes it, and closing runs onSuccess if one is set.

@@ -1,5 +1,5 @@
 using System;
-using GameKit;
+using static GameKit;
 using UnityEngine;
 
 /// <summary>
@@ -66,7 +66,7 @@ public class AlertConnectionError : MonoBehaviour
    	    // Open and Close must alternate to avoid stacking backgrounds.
    	    this.texture = (Resources.Load(this.background) as Texture2D);
    	    if (this.texture != null) {
-   		    this.gkbg = GameKitChild.CreateMobileDicedObject(base.transform, "background", this.texture, GameKit.Anchor.Centre, 1, 1, new float[] {
+   		    this.gkbg = GameKitChild.CreateMobileDicedObject(base.transform, "background", this.texture, GameKit.Anchor.CenterCenter, 1, 1, new float[] {
    			    1f
    		    }, new float[] {
    			    1f

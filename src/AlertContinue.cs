@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using GameKit;
+using static GameKit;
 
 /// <summary>
 /// Offers to resume the last book. Yes sets isContinueRead. A close via the close button resets the
@@ -36,7 +36,7 @@ public class AlertContinue : AlertBase
         // code.
         iconTexture = Singleton<AssetBundleManager2>.instance.LoadResouce(LanguagesManager.sharedObject().currentLanguage + "/" + bookItem.iconPath) as Texture2D;
         if (iconTexture != null) {
-            gkIcon = GameKitChild.CreateMobileDicedObject(Icon.transform, "gkicon", iconTexture, GameKit.Anchor.Centre, 350, 516);
+            gkIcon = GameKitChild.CreateMobileDicedObject(Icon.transform, "gkicon", iconTexture, GameKit.Anchor.CenterCenter, 350, 516);
             gkIcon.transform.localPosition = new Vector3(0.0f, 0.35f, 0);
             gkIcon.transform.localScale = new Vector3(0.9f, 0.9f, 1);
             gkIcon.gameObject.layer = LayerMask.NameToLayer("GUI");

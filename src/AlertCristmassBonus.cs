@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using GameKit;
+using static GameKit;
 
 /// <summary>
 /// Holiday gift chest. The first tap grants 7000 coins, animates the chest, then closes by itself.

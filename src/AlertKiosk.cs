@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using VK;
 
 /// <summary>
 /// Kiosk pop-up with buy-coins, free-coins and open-books tabs; the environment decides which tabs

@@ -1,5 +1,5 @@
 using UnityEngine;
-using GameKit;
+using static GameKit;
 
 /// <summary>
 /// Promotional pop-up built from downloaded art: either an in-app purchase button, or a free-coin
@@ -197,12 +197,12 @@ public class AlertOffer : AlertBase
 	public static void CreateButtton ( Transform parent, out GKObject normalObj, out GKObject hoverObj, string buttonName,
 	                                  Texture2D normalTexture, Texture2D pressedTexture, float width, float height, float hoverZ = -0.02f)
 	{
-		normalObj = GameKitChild.CreateMobileDicedObject( parent, buttonName + "Normal", normalTexture, Anchor.Mid, width, height);
+		normalObj = GameKitChild.CreateMobileDicedObject( parent, buttonName + "Normal", normalTexture, GameKit.Anchor.CenterCenter, width, height);
 		normalObj.gameObject.AddComponent<BoxCollider>();
 		normalObj.transform.localPosition = Vector3.zero;			
 		normalObj.gameObject.layer = LayerMask.NameToLayer("GUI");
 		
-		hoverObj = GameKitChild.CreateMobileDicedObject( parent, buttonName + "Pressed" , pressedTexture, Anchor.Mid, width, height);
+		hoverObj = GameKitChild.CreateMobileDicedObject( parent, buttonName + "Pressed" , pressedTexture, GameKit.Anchor.CenterCenter, width, height);
 		hoverObj.transform.parent = normalObj.transform; 	//hover from normal
 		
 		hoverObj.transform.localScale = new Vector3(1f, 1f, 1f);

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using GameKit;
+using static GameKit;
 				
 /// <summary>
 /// One book of the unlocked-books alert: masked cover with a pulsing glow, a side shadow, a pop-in
@@ -127,12 +127,12 @@ public class AlertOpenBookItem : MonoBehaviour {
 		if ( mask != null)
 		{
 			normalObj = GameKitChild.CreateMobileDicedObject( parent, buttonName + "Normal", normalTexture, 
-					Anchor.Mid, width, height, mask);
+					GameKit.Anchor.CenterCenter, width, height, mask);
 		}
 		else
 		{
 			normalObj = GameKitChild.CreateMobileDicedObject( parent, buttonName + "Normal", normalTexture, 
-					Anchor.Mid, width, height);
+					GameKit.Anchor.CenterCenter, width, height);
 		}
 
 		normalObj.gameObject.AddComponent<BoxCollider>();
@@ -227,13 +227,13 @@ public class AlertOpenBookItem : MonoBehaviour {
 		// cover.
 		if (isLeftShadow)
 		{
-			shadow = GameKitChild.CreateMobileObject( transform, "shadow", shadowLeft, Anchor.Mid);
+			shadow = GameKitChild.CreateMobileObject( transform, "shadow", shadowLeft, GameKit.Anchor.CenterCenter);
 			shadow.transform.localScale *= 0.8f;
 			shadowParent.transform.localPosition = Vector3.zero + new Vector3(-0.2f, -0.2f, 0.07f);
 		}
 		else 
 		{
-			shadow = GameKitChild.CreateMobileObject( transform, "shadow", shadowRight, Anchor.Mid);
+			shadow = GameKitChild.CreateMobileObject( transform, "shadow", shadowRight, GameKit.Anchor.CenterCenter);
 			shadow.transform.localScale *= 0.8f;
 			shadowParent.transform.localPosition = Vector3.zero + new Vector3(0.2f, -0.2f, 0.07f);
 		}
@@ -248,7 +248,7 @@ public class AlertOpenBookItem : MonoBehaviour {
 	
 	GKObject CreateGlow(string name, Texture2D texture)
 	{
-		GKObject glow = GameKitChild.CreateMobileObject( transform, name, texture, Anchor.Mid);
+		GKObject glow = GameKitChild.CreateMobileObject( transform, name, texture, GameKit.Anchor.CenterCenter);
 		GameObject glowParent = new GameObject(name);
 		glowParent.transform.parent = transform;
 		glow.transform.localScale *= 0.69f;

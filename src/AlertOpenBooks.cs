@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using GameKit;
+using static GameKit;
 																				
 [System.Serializable]
 public class BookPosition

@@ -1,5 +1,5 @@
 using UnityEngine;
-using GameKit;
+using static GameKit;
 
 /// <summary>
 /// Yes/no prompt about opening a standalone book; only Yes runs the callback passed to Show.

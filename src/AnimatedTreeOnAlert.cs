@@ -68,7 +68,7 @@ public class AnimatedTreeOnAlert : MonoBehaviour
 	/// </summary>
 	protected GKObject getGKObjectFromTexture(string name, Texture2D texture, int opacity = 0)
 	{
-		var obj = GameKitChild.CreateMobileDicedObject(parent, name, texture, GameKit.Anchor.MIDDLE_CENTER, 244, 244);
+		var obj = GameKitChild.CreateMobileDicedObject(parent, name, texture, GameKit.Anchor.CenterCenter, 244, 244);
 		obj.transform.localPosition = position;
 		obj.transform.localScale = new Vector3(1.0f,1.0f,1.0f);
 		obj.gameObject.layer = LayerMask.NameToLayer("GUI");

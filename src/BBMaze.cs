@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using TagManagerNameSpace;
 
 /// <summary>
 /// Pop-up maze game: the Otec object is moved through a grid built from cellsDatas by drag or by

@@ -36,7 +36,7 @@ public class BookAdapter : MonoBehaviour {
 		titleTexture = Singleton<AssetBundleManager2>.instance.LoadResouce(CustomFunctions.CombinePath(current_language, Singleton<BooksManager>.instance.titleImagePath)) as Texture2D;
 
 		// Sizes the title object from the texture, so it fails here if the texture did not load.
-		title = GameKitChild.CreateMobileDicedObject(titleContainer.transform, sceneName + "title", titleTexture, GameKit.Anchor.Centered, titleTexture.width, titleTexture.height);
+		title = GameKitChild.CreateMobileDicedObject(titleContainer.transform, sceneName + "title", titleTexture, GameKit.Anchor.CenterCenter, titleTexture.width, titleTexture.height);
 		title.transform.rotation = titleContainer.transform.rotation;
 	}
 

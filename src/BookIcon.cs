@@ -34,7 +34,7 @@ public class BookIcon
 		if (texture != null)
 		{
 			// The object is named after the scene, so the scene name identifies the tapped book.
-			bookIcon = GameKitChild.CreateMobileDicedObject(item.booksContainer.transform, item.sceneName, texture, GameKit.Anchor.MIDDLE_CENTER, 350, 516);            
+			bookIcon = GameKitChild.CreateMobileDicedObject(item.booksContainer.transform, item.sceneName, texture, GameKit.Anchor.CenterCenter, 350, 516);            
 			// isSecondPos is kept even while no icon exists, so an icon built later still starts
 			// at the second position.
 			if (isSecondPos)
@@ -76,7 +76,7 @@ public class BookIcon
 		
 		if (texture_hover != null)
 		{
-			hover = GameKitChild.CreateMobileDicedObject(bookIcon.transform, "hover", texture_hover, GameKit.Anchor.MIDDLE_CENTER, 350, 516);
+			hover = GameKitChild.CreateMobileDicedObject(bookIcon.transform, "hover", texture_hover, GameKit.Anchor.CenterCenter, 350, 516);
 			hover.transform.localPosition = new Vector3(0, 0, -0.05f);
 			hover.transform.localScale = new Vector3(1.0f,1.0f,1.0f);
 			hover.gameObject.layer = LayerMask.NameToLayer("Default");
@@ -91,7 +91,7 @@ public class BookIcon
 		
 		if (texture_hover != null)
 		{
-			lockIcon = GameKitChild.CreateMobileDicedObject(bookIcon.transform, "lock", texture_lock, GameKit.Anchor.MIDDLE_CENTER, 1, 1, new float[]{1.0f}, new float[]{1.0f});
+			lockIcon = GameKitChild.CreateMobileDicedObject(bookIcon.transform, "lock", texture_lock, GameKit.Anchor.CenterCenter, 1, 1, new float[]{1.0f}, new float[]{1.0f});
 			lockIcon.transform.localPosition = new Vector3(0.79f, 1.53f, -0.1f);
 			lockIcon.transform.localScale = new Vector3(2.0f,2.0f,1.0f);
 			lockIcon.gameObject.layer = LayerMask.NameToLayer("Default");

@@ -1,6 +1,5 @@
 using UnityEngine;
 using ParentControl;
-using RussianEnvironment;
 
 [System.Serializable]
 public class MenuLocationRu {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using GameKit;
+using static GameKit;
 using System.Collections.Generic;
 public class BookObject : MonoBehaviour {
     /// <summary>

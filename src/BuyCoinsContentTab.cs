@@ -106,7 +106,7 @@ public class BuyCoinsContentTab : MonoBehaviour
     {
         // While a book is being read the screen is blocked for the purchase and unblocked in every
         // outcome callback.
-        if (alertKiosk.envType == AlertKioskEnv.READING_BOOK)
+        if (alertKiosk.envType == EnvironmentType.INSIDE_BOOK)
         {
             MainMenu.mainMenu.buyBookAlert.blockScreen(true);
         }
@@ -157,7 +157,7 @@ public class BuyCoinsContentTab : MonoBehaviour
 
         Singleton<ParseNotificationPlugin>.instance.SubscribeToChannel("buyer");
 
-        if (alertKiosk.envType == AlertKioskEnv.READING_BOOK)
+        if (alertKiosk.envType == EnvironmentType.INSIDE_BOOK)
         {
             MainMenu.mainMenu.buyBookAlert.blockScreen(false);
         }
@@ -170,7 +170,7 @@ public class BuyCoinsContentTab : MonoBehaviour
 
     void OnBuyFailed()
     {
-        if (alertKiosk.envType == AlertKioskEnv.READING_BOOK)
+        if (alertKiosk.envType == EnvironmentType.INSIDE_BOOK)
         {
             MainMenu.mainMenu.buyBookAlert.blockScreen(false);
         }

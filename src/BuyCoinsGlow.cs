@@ -97,7 +97,7 @@ public class BuyCoinsGlow : MonoBehaviour
 	}
 	GKObject CreateGlow(string name, Texture2D texture)
 	{
-		GKObject obj = GameKitChild.CreateMobileObject(transform, name, texture, GameKit.Anchor.MiddCenter);
+		GKObject obj = GameKitChild.CreateMobileObject(transform, name, texture, GameKit.Anchor.CenterCenter);
 		obj.transform.parent = transform;
 		// The small z offset places the glow just behind the icon.
 		obj.transform.localPosition = Vector3.zero + new Vector3(0, 0, 0.05f);

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using MazeTypes;
 using System;
+using Index = MazeTypes.Index;
 
 
 public class CinderellaPlayer : MonoBehaviour {

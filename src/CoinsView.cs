@@ -202,7 +202,7 @@ public class CoinsView : MonoBehaviour
 				
 				if (texture != null)
 				{
-					numbers[i] = GameKitChild.CreateMobileDicedObject(coin.transform, num.ToString(), texture, GameKit.Anchor.MIDDLE_CENTER, 1, 1, new float[]{1.0f}, new float[]{1.0f});
+					numbers[i] = GameKitChild.CreateMobileDicedObject(coin.transform, num.ToString(), texture, GameKit.Anchor.CenterCenter, 1, 1, new float[]{1.0f}, new float[]{1.0f});
 					numbers[i].opacity = coin.opacity;
 					// Each new digit starts at the offset for this rank, and newPositions then
 					// shifts every digit by one interval, pushing the older digits right.

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using MiniJSON;
 using System.Runtime.InteropServices;
 
 public class DownloadBinding : Singleton<DownloadBinding> {
@@ -466,6 +465,60 @@ public class DownloadBinding : Singleton<DownloadBinding> {
 
                 File.Delete(destFileName + type[i] + ".zip");
             }
+        }
+    }
+
+    /// <summary>
+    /// Like SaveEuroBundles, for any book shipped in StreamingAssets: each of its four package
+    /// archives whose folder is not yet in the caches is copied out and unzipped. A book that is
+    /// not shipped (or a scene with no packages, such as "scroll") has no archives and is skipped.
+    /// </summary>
+    public IEnumerator ExtractBundlesFromStreamingAssets(string sceneName)
+    {
+        AssetType[] types = new AssetType[] { AssetType.ASSET, AssetType.AUDIO, AssetType.MUSIC, AssetType.ATLAS };
+        string languageFolder = CustomFunctions.CombinePath(Singleton<iOSBinding>.instance.GetCachesDirectory(), LanguagesManager.sharedObject().currentLanguage);
+        string sourceFileName = CustomFunctions.CombinePath(Application.streamingAssetsPath, "AssetBundlesZips", LanguagesManager.sharedObject().currentLanguage, "Amazon", sceneName);
+        string passsword = Singleton<ConstantsManager>.instance.GetConstant("zippassword");
+
+        if (!IsDirectoryExists(languageFolder))
+        {
+            Directory.CreateDirectory(languageFolder);
+        }
+
+        foreach (AssetType type in types)
+        {
+            string suffix = CustomFunctions.EnumStringValue(type);
+            string destFileName = CustomFunctions.CombinePath(languageFolder, sceneName + suffix);
+            if (Directory.Exists(destFileName))
+            {
+                continue;
+            }
+            // On Android StreamingAssets sit inside the package and are read through WWW.
+            if (Application.platform == RuntimePlatform.Android)
+            {
+                var reader = new WWW(sourceFileName + suffix + ".zip");
+                while (!reader.isDone)
+                {
+                    yield return null;
+                }
+                if (!string.IsNullOrEmpty(reader.error))
+                {
+                    continue;
+                }
+                File.WriteAllBytes(destFileName + ".zip", reader.bytes);
+            }
+            else if (File.Exists(sourceFileName + suffix + ".zip"))
+            {
+                File.Copy(sourceFileName + suffix + ".zip", destFileName + ".zip", true);
+            }
+            else
+            {
+                continue;
+            }
+
+            yield return StartCoroutine(unzip_File(destFileName + ".zip", destFileName, passsword));
+
+            File.Delete(destFileName + ".zip");
         }
     }
 

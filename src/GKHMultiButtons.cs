@@ -9,7 +9,7 @@ public class GKHMultiButtons : MonoBehaviour {
     public GKBase[] buttonsOver;
     public bool scale = true;
 
-    public event TapEvent onTap;
+    public TapEvent onTap;
 
 	public virtual void OnTap(GKBase gk, int tapCount) {
 			if (onTap != null) {

@@ -38,7 +38,7 @@ public class InfoTooltip : MonoBehaviour {
 		gktext.align = TextAlignment.Center;
 		
 		bg = GameKitChild.CreateMobileDicedObject( transform, "info-tooltip-bg", tooltipImage,
-			GameKit.Anchor.TC, 3, 3, new float[] { 1f, 29f, 1f }, new float[] { 1f, height / scale + addHeight, 1f} );
+			GameKit.Anchor.TopCenter, 3, 3, new float[] { 1f, 29f, 1f }, new float[] { 1f, height / scale + addHeight, 1f} );
 		bg.transform.localPosition = position;
 		// Heights of exactly 2 take neither the 0.065 nor the 0.17 shift.
 		if (height < 2)

@@ -1017,8 +1017,8 @@ public class LevelScroller : MonoBehaviour
 				if (gesture.pickObject.tag == "item")
 				{
 					ScrollItem item = gesture.pickObject.GetComponent<ScrollItem>();
-					// Taps on items of type ClosedLevel are ignored.
-					if (item.Type != ItemTypes.ClosedLevel)
+					// Taps on items of type CLOSED_TO_PLAY are ignored.
+					if (item.Type != ItemTypes.CLOSED_TO_PLAY)
 					{
 
 						// The tale is derived from the page position, and the level from the

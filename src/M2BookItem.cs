@@ -46,7 +46,7 @@ public class M2BookItem : MonoBehaviour {
         shadow = GameKitChild.CreateMobileDicedObject(gameObject.transform, 
                                                       "Shadow",
                                                       bookShadow,
-                                                      GameKit.Anchor.MiddleCenter,
+                                                      GameKit.Anchor.CenterCenter,
                                                       shadowsize.x, 
                                                       shadowsize.y
                                                       );
@@ -108,7 +108,7 @@ public class M2BookItem : MonoBehaviour {
                                 parent, 
                                 buttonName + "Normal", 
                                 normalTexture, 
-                                GameKit.Anchor.MiddleCenter, 
+                                GameKit.Anchor.CenterCenter, 
                                 width, 
                                 height
                                 );
@@ -121,7 +121,7 @@ public class M2BookItem : MonoBehaviour {
                                    parent, 
                                    buttonName + "Pressed", 
                                    pressedTexture, 
-                                   GameKit.Anchor.MiddleCenter, 
+                                   GameKit.Anchor.CenterCenter, 
                                    width, 
                                    height
                                    );      

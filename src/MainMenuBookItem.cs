@@ -223,7 +223,7 @@ public class MainMenuBookItem : MonoBehaviour
     /// </summary>
     private GKObject CreateGlow(string name, Texture2D texture)
     {
-        GKObject glowObj = GameKitChild.CreateMobileObject(transform, name, texture, GameKit.Anchor.Centre);
+        GKObject glowObj = GameKitChild.CreateMobileObject(transform, name, texture, GameKit.Anchor.CenterCenter);
 
         GameObject newObj = new GameObject(name);
         newObj.transform.parent = this.transform;
@@ -254,7 +254,7 @@ public class MainMenuBookItem : MonoBehaviour
     /// </summary>
     private GKObject CreateIcon(string name, Texture2D texture)
     {
-        GKObject iconObj = GameKitChild.CreateMobileObject(transform, name, texture, GameKit.Anchor.Centre);
+        GKObject iconObj = GameKitChild.CreateMobileObject(transform, name, texture, GameKit.Anchor.CenterCenter);
 
         GameObject newObj = new GameObject(name);
         newObj.transform.parent = this.transform;
@@ -439,11 +439,11 @@ public class MainMenuBookItem : MonoBehaviour
 
         if (maskTexture != null)
         {
-            normalObj = GameKitChild.CreateMobileDicedObject(parent, buttonName + "Normal", normalTexture, GameKit.Anchor.Centre, width, height, maskTexture);
+            normalObj = GameKitChild.CreateMobileDicedObject(parent, buttonName + "Normal", normalTexture, GameKit.Anchor.CenterCenter, width, height, maskTexture);
         }
         else
         {
-            normalObj = GameKitChild.CreateMobileDicedObject(parent, buttonName + "Normal", normalTexture, GameKit.Anchor.Centre, width, height);
+            normalObj = GameKitChild.CreateMobileDicedObject(parent, buttonName + "Normal", normalTexture, GameKit.Anchor.CenterCenter, width, height);
         }
 
         normalObj.gameObject.AddComponent<BoxCollider>();
@@ -452,11 +452,11 @@ public class MainMenuBookItem : MonoBehaviour
 
         if (maskTexture != null)
         {
-            hoverObj = GameKitChild.CreateMobileDicedObject(parent, buttonName + "Pressed", pressedTexture, GameKit.Anchor.Centre, width, height, maskTexture);
+            hoverObj = GameKitChild.CreateMobileDicedObject(parent, buttonName + "Pressed", pressedTexture, GameKit.Anchor.CenterCenter, width, height, maskTexture);
         }
         else
         {
-            hoverObj = GameKitChild.CreateMobileDicedObject(parent, buttonName + "Pressed", pressedTexture, GameKit.Anchor.Centre, width, height);
+            hoverObj = GameKitChild.CreateMobileDicedObject(parent, buttonName + "Pressed", pressedTexture, GameKit.Anchor.CenterCenter, width, height);
         }
 
         hoverObj.transform.parent = normalObj.transform;

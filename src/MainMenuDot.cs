@@ -47,9 +47,9 @@ public class MainMenuDot : MonoBehaviour
     {
         if (!this.isInitialized)
         {
-            activeState = GameKitChild.CreateMobileDicedObject(transform, "active", activeDot, GameKit.Anchor.Centre, 66f, 66f);
+            activeState = GameKitChild.CreateMobileDicedObject(transform, "active", activeDot, GameKit.Anchor.CenterCenter, 66f, 66f);
             activeState.gameObject.AddComponent<BoxCollider>();
-            unactiveState = GameKitChild.CreateMobileDicedObject(transform, "unactiv", unactiveDot, GameKit.Anchor.Centre, 66f, 66f);
+            unactiveState = GameKitChild.CreateMobileDicedObject(transform, "unactiv", unactiveDot, GameKit.Anchor.CenterCenter, 66f, 66f);
             unactiveState.gameObject.AddComponent<BoxCollider>();
 
             // Only the inactive sprite takes taps, and OnDotTap also ignores taps on the active

@@ -1,5 +1,4 @@
 using UnityEngine;
-using SA;
 
 public class Menu : MonoBehaviour {
 

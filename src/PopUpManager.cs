@@ -266,14 +266,14 @@ public class PopUpManager : MonoBehaviour
             GKButton button = null;
             GKObject normal = null, pressed = null;
 
-            normal=GameKit.CreateDicedObject(parent,buttonName+"Normal",normalTexture,GameKit.Anchor.MIDDLE_CENTER,3,3
+            normal=GameKit.CreateDicedObject(parent,buttonName+"Normal",normalTexture,GameKit.Anchor.CenterCenter,3,3
                                           ,new float[] { btnScale, btnScale, btnScale },
                                           new float[] { btnScale, btnScale, btnScale });
             normal.gameObject.layer=8;
             normal.opacity = 0.0f;
             normal.gameObject.AddComponent<BoxCollider>();
 
-            pressed = GameKit.CreateDicedObject(parent, buttonName +"Pressed", pressedTexture, GameKit.Anchor.MIDDLE_CENTER, 3, 3
+            pressed = GameKit.CreateDicedObject(parent, buttonName +"Pressed", pressedTexture, GameKit.Anchor.CenterCenter, 3, 3
                                               , new float[] { btnScale, btnScale, btnScale },
                                               new float[] { btnScale, btnScale, btnScale });
             pressed.gameObject.layer=8;

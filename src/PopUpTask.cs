@@ -68,7 +68,7 @@ public class PopUpTask : PopUpBase
         CustomFunctions.SetActiveRecursively(this.gameObject,true);
         bgTexture = Singleton<AssetBundleManager2>.instance.GetResource(Singleton<BooksManager>.instance.currentBook + "/" + bgTextureName) as Texture2D;
         bg = GameKit.CreateDicedObject(transform, "PopUp", bgTexture,
-                                       GameKit.Anchor.MIDDLE_CENTER, 1, 1,
+                                       GameKit.Anchor.CenterCenter, 1, 1,
                                        new float[] { scaleFactor },
                                        new float[] { scaleFactor });
         bg.transform.localPosition = position;
@@ -85,7 +85,7 @@ public class PopUpTask : PopUpBase
                 // Each object is named by its index so OnTap can look up its TapObject with
                 // int.Parse.
                 objectsToTap[i] = GameKit.CreateDicedObject(transform, i.ToString(), objectsToFind[i].texture,
-                                                           GameKit.Anchor.MIDDLE_CENTER, 1, 1,
+                                                           GameKit.Anchor.CenterCenter, 1, 1,
                                                            new float[] { scaleFactor },
                                                            new float[] { scaleFactor });
                 objectsToTap[i].transform.localPosition = objectsToFind[i].positionOnPopUp;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using GameKit;
+using static GameKit;
 
 /// <summary>
 /// Drag-to-rotate constellation level: turns the "Box" transform from pointer input, checks for

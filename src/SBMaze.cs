@@ -903,9 +903,8 @@ public class SBMaze : PopUpBase
 
     private void PlayUbilZveryaSound()
     {
-        // The last entry of ubilZveryaSounds is never played. Once only one line is left, or the
-        // flagged beast has been killed, nothing plays.
-        if (zverUbitCounter >= ubilZveryaSounds.Length-1 || lastBeast == true)
+        // Once every line has been played, or the flagged beast has been killed, nothing plays.
+        if (zverUbitCounter >= ubilZveryaSounds.Length || lastBeast == true)
         {
             return;
         }

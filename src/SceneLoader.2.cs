@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.IO;
+using VK;
 
 public partial class SceneLoader : MonoBehaviour {
 	

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using Ratio = ResolutionAdapter.Resolution;
 
 public class ScreenAdaptor : MonoBehaviour {
 	
@@ -11,6 +12,7 @@ public class ScreenAdaptor : MonoBehaviour {
 	
 	//Serialized to inspector
 	public enum ScalingFormat{SCALAR,VECTOR3}
+	public enum Anchor{UPPER_LEFT,UPPER_CENTER,UPPER_RIGHT,MIDDLE_LEFT,MIDDLE_CENTER,MIDDLE_RIGHT,BOTTOM_LEFT,BOTTOM_CENTER,BOTTOM_RIGHT}
 	public ScalingFormat scaleFormat;
 	public Anchor anchor = Anchor.MIDDLE_CENTER;
 	public Vector2 offset = Vector2.zero;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Ratio = ResolutionAdapter.Resolution;
 
 /// <summary>
 /// Holds the screen extents in camera units and the nine anchor points that the adaptors use. The

@@ -67,7 +67,7 @@ public partial class SingleBookDownloader : MonoBehaviour
   {
     progressMaterial.SetFloat("_Progress", 0.09f);
 
-    if (BooksManager.instance.menuType == MenuType.Russian)
+    if (BooksManager.instance.menuType == BookDescr.MenuType.RussianMenu)
     {
       bgPath = "SingleBookDownloader/ru_bg";
       charsPath = "SingleBookDownloader/chars_ru";
@@ -82,7 +82,7 @@ public partial class SingleBookDownloader : MonoBehaviour
     bgTexture = AssetBundleManager2.instance.LoadResouce(bgPath) as Texture2D;
     // Builds the loading screen: background, localized download caption, a full-screen white cover
     // and characters.
-    bg = GameKitChild.CreateMobileDicedObject(gameObject.transform, "BG", bgTexture, GameKit.Anchor.CenterJustified, bgTexture.width * 1.5f, bgTexture.height * 1.5f);
+    bg = GameKitChild.CreateMobileDicedObject(gameObject.transform, "BG", bgTexture, GameKit.Anchor.CenterCenter, bgTexture.width * 1.5f, bgTexture.height * 1.5f);
     bg.gameObject.layer = LayerMask.NameToLayer("GUI");
 
     var language = LanguagesManager.sharedObject().currentLanguage;
@@ -98,16 +98,16 @@ public partial class SingleBookDownloader : MonoBehaviour
     }
 
     downloadTextTexture = AssetBundleManager2.instance.LoadResouce(downLoadPath) as Texture2D;
-    downloadTextGK = GameKitChild.CreateMobileDicedObject(downloadTextContainer.transform, "DOWNLOAD", downloadTextTexture, GameKit.Anchor.CenterJustified, downloadTextTexture.width * 0.65f, downloadTextTexture.height * 0.65f);
+    downloadTextGK = GameKitChild.CreateMobileDicedObject(downloadTextContainer.transform, "DOWNLOAD", downloadTextTexture, GameKit.Anchor.CenterCenter, downloadTextTexture.width * 0.65f, downloadTextTexture.height * 0.65f);
     downloadTextGK.gameObject.layer = LayerMask.NameToLayer("GUI");
 
     whitePixelTexture = AssetBundleManager2.instance.LoadResouce(whitePixeTexturelPath) as Texture2D;
     // A single pixel stretched to 1024 x 512 covers the screen, then fades out.
-    whitePixelGK = GameKitChild.CreateMobileDicedObject(pixelContainer.transform, "PIXEL", whitePixelTexture, GameKit.Anchor.CenterJustified, whitePixelTexture.width * 1024, whitePixelTexture.height * 512);
+    whitePixelGK = GameKitChild.CreateMobileDicedObject(pixelContainer.transform, "PIXEL", whitePixelTexture, GameKit.Anchor.CenterCenter, whitePixelTexture.width * 1024, whitePixelTexture.height * 512);
     whitePixelGK.gameObject.layer = LayerMask.NameToLayer("GUI");
 
     charsTexture = AssetBundleManager2.instance.LoadResouce(charsPath) as Texture2D;
-    charsGK = GameKitChild.CreateMobileDicedObject(charsContainer.transform, "CHARS", charsTexture, GameKit.Anchor.CenterStatic, charsTexture.width * 0.72f, charsTexture.height * 0.72f);
+    charsGK = GameKitChild.CreateMobileDicedObject(charsContainer.transform, "CHARS", charsTexture, GameKit.Anchor.CenterCenter, charsTexture.width * 0.72f, charsTexture.height * 0.72f);
     charsGK.gameObject.layer = LayerMask.NameToLayer("GUI");
 
     var zipsBucketUrl = string.Empty;

@@ -257,7 +257,7 @@ public class SlidingBookShelf : MonoBehaviour
 
 			BookStorePrefs.instance.SetInt("blinkCoroutine", 1);
 			BookStorePrefs.instance.Save();
-		}), 
+		}, 
 		                          1, delegate
 		{
 			currentState = ShelfState.OPEN;
@@ -265,7 +265,7 @@ public class SlidingBookShelf : MonoBehaviour
 			{
 				OnOpen();
 			}
-		});
+		}));
 	}
 
 	public void CloseShelf()
@@ -278,7 +278,7 @@ public class SlidingBookShelf : MonoBehaviour
 			float t = Mathf.InverseLerp(closedWorldPosition.x, openWorldPosition.x, trans.GetPositionX());
 			iTween.MoveTo(gameObject, iTween.Hash("position", closedLocalPosition, "islocal", true, "time", t, "easetype", iTween.EaseType.easeOutBounce));
 			SetPixelOff();
-		}), 
+		}, 
 		                          1, delegate
 		{
 			currentState = ShelfState.CLOSED;
@@ -286,7 +286,7 @@ public class SlidingBookShelf : MonoBehaviour
 			{
 				OnClose();
 			}
-		});
+		}));
 	}
 
 	public void HideShelf()
@@ -297,7 +297,7 @@ public class SlidingBookShelf : MonoBehaviour
 		                              {
 			iTween.MoveTo(gameObject, iTween.Hash("position", hidenLocalPosition, "islocal", true, "time", 1f, "easetype", iTween.EaseType.linear));
 			SetPixelOff();
-		}), 
+		}, 
 		                          1, delegate
 		                          {
 			currentState = ShelfState.HIDED;
@@ -305,7 +305,7 @@ public class SlidingBookShelf : MonoBehaviour
 			{
 				OnClose();
 			}
-		});
+		}));
 	}
 
 	void OnPixelTap(GKBase self, int tapCount)

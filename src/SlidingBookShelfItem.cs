@@ -141,7 +141,7 @@ public class SlidingBookShelfItem : MonoBehaviour
 			parent, 
 			buttonName + "Normal", 
 			normalTexture, 
-			GameKit.Anchor.MiddleCenter, 
+			GameKit.Anchor.CenterCenter, 
 			581f * scaleFactor.x,
 			340f * scaleFactor.y);
 
@@ -154,7 +154,7 @@ public class SlidingBookShelfItem : MonoBehaviour
 			parent, 
 			buttonName + "Pressed", 
 			pressedTexture, 
-			GameKit.Anchor.MiddleCenter, 
+			GameKit.Anchor.CenterCenter, 
 			581f * scaleFactor.x,
 			340f * scaleFactor.y);
 		// Parenting to the normal image makes the overlay move with it; hoverZ of -0.02 puts it

@@ -1,5 +1,5 @@
 using UnityEngine;
-using GameKit;
+using static GameKit;
 using System.Collections;
 using System.Collections.Generic;
 using System;
@@ -116,7 +116,7 @@ public class SuperBonusWindow : MonoBehaviour
 	}
 	public GKObject createGK(Transform parent,string name,Texture2D resource)
 	{
-		GKObject obj = GameKitChild.CreateMobileObject(parent, name, resource, Anchor.Center);
+		GKObject obj = GameKitChild.CreateMobileObject(parent, name, resource, GameKit.Anchor.CenterCenter);
 		// Puts every part on the "GUI" layer so that the camera and touch handling for that layer
 		// pick them up.
 		obj.gameObject.layer = LayerMask.NameToLayer("GUI");

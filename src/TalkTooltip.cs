@@ -52,7 +52,7 @@ public class TalkTooltip : MonoBehaviour
 		var vscale = Mathf.Round(100*((float)(gktext.mesh.bounds.size.y * gktext.transform.localScale.y * 1.15f) - 0.3f))/100;
 
         bg = GameKitChild.CreateMobileDicedObject(transform, "info-tooltip-bg", tooltipImage,
-		                          				  GameKit.Anchor.MIDDLE_TOP, 3, 3,
+		                          				  GameKit.Anchor.TopCenter, 3, 3,
 		                          				  new float[] { 1, 1.2f + addWidth, 1 },
 		                          				  new float[] { 1, vscale/scale + addHeight, 1 });
 		
@@ -104,7 +104,7 @@ public class TalkTooltip : MonoBehaviour
         var vscale = Mathf.Round(100 * ((float)(gktext.mesh.bounds.size.y * gktext.transform.localScale.y * 1.15f) - 0.3f)) / 100;
 
         bg = GameKitChild.CreateMobileDicedObject(transform, "info-tooltip-bg", tooltipImage,
-                                                  GameKit.Anchor.MIDDLE_TOP, 3, 3,
+                                                  GameKit.Anchor.TopCenter, 3, 3,
                                                   new float[] { 1,1.2f + addWidth+addToTextWidth, 1 },
                                                   new float[] { 1, vscale / scale + addHeight, 1 });
 

@@ -22,9 +22,7 @@ public class move_water : MonoBehaviour {
 	{
 		for(int i = 0; i < water_cover.Length; i++)
 		{
-			// 1/waterRandom is integer division and always 0 here, so only 0.0008 is added each
-			// frame.
-			water_cover[i].renderer.material.mainTextureOffset += new Vector2(1/waterRandom[i] + 0.0008f,Mathf.Sin(Time.time + waterRandom[i])/7000);
+			water_cover[i].renderer.material.mainTextureOffset += new Vector2(1f/waterRandom[i] + 0.0008f,Mathf.Sin(Time.time + waterRandom[i])/7000);
 		}
 	}
 }

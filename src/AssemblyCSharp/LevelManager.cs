@@ -1,7 +1,8 @@
-using SA;
 
 namespace AssemblyCSharp
 {	
+	public enum Level { Easy, Normal }
+
 	public class LevelManager
 	{
 

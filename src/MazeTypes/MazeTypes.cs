@@ -3,6 +3,13 @@ using System.Collections;
 
 namespace MazeTypes {
 
+	public enum Direction { UP, DOWN, LEFT, RIGHT, UNKNOWN }
+
+	// TYPEn = n: a wall mask, 8 top, 4 bottom, 2 left, 1 right (a set bit is a closed wall).
+	public enum CellType { TYPE1 = 1, TYPE2, TYPE3, TYPE4, TYPE5, TYPE6, TYPE7, TYPE8, TYPE9, TYPE10, TYPE11, TYPE12, TYPE13, TYPE14, TYPE15 }
+
+	public enum MazeObjectType { SIMPLE, GATE, PREGATE, KEY, FINISH, START, EMPTY, PREGUARD }
+
 	/// <summary>
 	/// i is the row and j the column, as used when indexing the cell arrays.
 	/// </summary>

@@ -1,0 +1,167 @@
+// The example that plays the Unity player's part: starts the app at its first scene and reads commands
+// (wait, tap, drag, key, show, quit) from standard input or from --script FILE. The engine prints the
+// log, each scene it loads and each URL the app opens.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using UnityEngine;
+
+public static class Program
+{
+	public const string FirstScene = "Start";
+
+	public static int Main(string[] args)
+	{
+		string scene = FirstScene;
+		TextReader input = Console.In;
+		for (int i = 0; i + 1 < args.Length; i += 2)
+		{
+			if (args[i] == "--scene")
+				scene = args[i + 1];
+			else if (args[i] == "--script")
+				input = new StreamReader(args[i + 1]);
+		}
+		Player.Reset(null, null);
+		Start(scene);
+		string line;
+		while ((line = input.ReadLine()) != null && !Player.quit)
+		{
+			if (!Execute(line))
+				break;
+		}
+		return 0;
+	}
+
+	public static void Start(string scene)
+	{
+		Scenes.Register();
+		Player.LoadFirstScene(scene);
+	}
+
+	// Runs one command line; false for quit.
+	public static bool Execute(string line)
+	{
+		string[] w = line.Trim().Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+		if (w.Length == 0 || w[0].StartsWith("#"))
+			return true;
+		Console.WriteLine("> " + line.Trim());
+		switch (w[0])
+		{
+			case "wait":
+				Player.Run(float.Parse(w[1], CultureInfo.InvariantCulture));
+				break;
+			case "tap":
+				if (Tap(w[1]))
+					Steps(2);
+				break;
+			case "drag":
+				if (Drag(w[1], float.Parse(w[2], CultureInfo.InvariantCulture), float.Parse(w[3], CultureInfo.InvariantCulture)))
+					Steps(12);
+				break;
+			case "key":
+				Player.Key((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true));
+				Steps(1);
+				break;
+			case "show":
+				Console.Write(Show());
+				break;
+			case "quit":
+				return false;
+			default:
+				Console.WriteLine("unknown command: " + w[0]);
+				break;
+		}
+		return true;
+	}
+
+	static void Steps(int frames)
+	{
+		for (int i = 0; i < frames; i++)
+			Player.Step();
+	}
+
+	// A tap at the object's screen position, as a finger would give it.
+	public static bool Tap(string name)
+	{
+		Vector2 p;
+		if (!ScreenPosition(name, out p))
+			return false;
+		Player.Tap(p);
+		return true;
+	}
+
+	// A finger put on the object, moved by dx, dy pixels over ten frames and lifted.
+	public static bool Drag(string name, float dx, float dy)
+	{
+		Vector2 p;
+		if (!ScreenPosition(name, out p))
+			return false;
+		Player.Touch(0, p, TouchPhase.Began);
+		for (int i = 1; i <= 10; i++)
+			Player.Touch(0, p + new Vector2(dx, dy) * (i / 10f), TouchPhase.Moved);
+		Player.Touch(0, p + new Vector2(dx, dy), TouchPhase.Ended);
+		return true;
+	}
+
+	public static GameObject Find(string name)
+	{
+		foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
+		{
+			if (go.name == name && go.activeInHierarchy)
+				return go;
+		}
+		return Player.Find(name);
+	}
+
+	// Where the object (its collider's centre, else its position) is on the screen.
+	public static bool ScreenPosition(string name, out Vector2 p)
+	{
+		p = Vector2.zero;
+		GameObject go = Find(name);
+		Camera cam = Camera.main;
+		if (go == null || !go.activeInHierarchy || cam == null)
+		{
+			Console.WriteLine("no active object " + name);
+			return false;
+		}
+		Collider c = go.GetComponent<Collider>();
+		Vector3 s = cam.WorldToScreenPoint(c != null ? c.bounds.center : go.transform.position);
+		p = new Vector2(s.x, s.y);
+		return true;
+	}
+
+	// What the screen shows: the active objects that draw something, with text or picture, opacity and position.
+	public static string Show()
+	{
+		StringBuilder sb = new StringBuilder();
+		foreach (GameObject root in Player.Objects())
+			Show(root.transform, 0, sb);
+		return sb.ToString();
+	}
+
+	static void Show(Transform t, int depth, StringBuilder sb)
+	{
+		if (!t.gameObject.activeInHierarchy || t.gameObject.GetComponentsInChildren<GKBase>(false).Length == 0)
+			return;
+		sb.Append(new string(' ', depth * 2)).Append(t.name);
+		GKBase gk = t.GetComponent<GKBase>();
+		if (gk != null)
+		{
+			GKText text = gk as GKText;
+			if (text != null)
+				sb.Append(" \"").Append(text.text).Append('"');
+			else if (gk.materials != null && gk.materials.Length > 0 && gk.materials[0] != null && gk.materials[0].mainTexture != null)
+				sb.Append(" [").Append(gk.materials[0].mainTexture.name).Append(']');
+			sb.Append(" opacity ").Append(gk.opacity.ToString("0.##", CultureInfo.InvariantCulture));
+			if (Camera.main != null)
+			{
+				Vector3 s = Camera.main.WorldToScreenPoint(t.position);
+				sb.Append(" at ").Append((int)s.x).Append(',').Append((int)s.y);
+			}
+		}
+		sb.Append('\n');
+		for (int i = 0; i < t.childCount; i++)
+			Show(t.GetChild(i), depth + 1, sb);
+	}
+}

@@ -1,0 +1,286 @@
+// The scene table: for each scene name the code loads, what that scene file would hold (root objects,
+// components and the few inspector values the code needs). Null references left here get blank
+// placeholders from the engine. No behaviour: the app's own code does the rest.
+using UnityEngine;
+
+public static class Scenes
+{
+	public static void Register()
+	{
+		Player.RegisterScene("Start", StartScene);
+		Player.RegisterScene("Book-Loader", BookLoaderScene);
+		Player.RegisterScene("SceneLoader", SceneLoaderScene);
+		Player.RegisterScene("MainMenu", MainMenuScene);
+		string[] later = { "EuroLoader", "RussianLoader", "Environment", "scroll", "M2BookShelf", "ParentControl",
+			"AlertBuyCoins", "EuroMenu", "RussianMenu", "SingleBookDownloader",
+			"Princess", "Cinderella", "Meadow", "Kettle", "Snowfox", "Moonboat", "Clockwork", "Raincloud", "Stargazer", "Lantern" };
+		foreach (string name in later)
+			Player.RegisterScene(name, delegate { });
+	}
+
+	// ---- building blocks ----
+
+	public static GameObject Obj(string name, Transform parent, float x, float y, float z)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.parent = parent;
+		go.transform.localPosition = new Vector3(x, y, z);
+		return go;
+	}
+
+	public static T Add<T>(string name, Transform parent, float x, float y, float z) where T : Component
+	{
+		return Obj(name, parent, x, y, z).AddComponent<T>();
+	}
+
+	public static Texture2D Blank(string name)
+	{
+		Texture2D t = new Texture2D(1, 1);
+		t.name = name;
+		return t;
+	}
+
+	public static Camera Cam(string name, float depth)
+	{
+		GameObject go = Obj(name, null, 0f, 0f, -10f);
+		go.tag = "MainCamera";
+		Camera cam = go.AddComponent<Camera>();
+		cam.orthographic = true;
+		cam.depth = depth;
+		return cam;
+	}
+
+	// A GameKit picture of w x h pixels (100 to a unit) with a blank texture; tappable ones get a collider.
+	public static GKObject Gk(string name, Transform parent, float x, float y, float z, float w, float h, bool tappable)
+	{
+		GKObject gk = GameKitChild.CreateMobileDicedObject(parent, name, Blank(name), GameKit.Anchor.CenterCenter, w, h);
+		gk.transform.localPosition = new Vector3(x, y, z);
+		if (tappable)
+			gk.gameObject.AddComponent<BoxCollider>();
+		return gk;
+	}
+
+	public static GKText Text(string name, Transform parent, float x, float y, float z)
+	{
+		GameObject go = Obj(name, parent, x, y, z);
+		go.AddComponent<MeshFilter>();
+		go.AddComponent<MeshRenderer>();
+		GKText text = go.AddComponent<GKText>();
+		text.size = 0.4f;
+		text.align = TextAlignment.Center;
+		return text;
+	}
+
+	static T Alert<T>(string name, Transform parent, GKObject pixel) where T : AlertBase
+	{
+		T alert = Add<T>(name, parent, 0f, 12f, -2f);
+		alert.pixel = pixel;
+		alert.background = "alerts/background";
+		alert.hidePosition = new Vector3(0f, 12f, -2f);
+		alert.showPosition = new Vector3(0f, 0f, -2f);
+		alert.moveTime = 0.5f;
+		alert.close = Gk("close", alert.transform, 3.6f, 2.4f, -0.1f, 80f, 80f, true);
+		alert.gameObject.SetActive(false);
+		return alert;
+	}
+
+	// ---- scenes ----
+
+	// Build index 0: waits for the expansion file on Android, then loads Book-Loader.
+	static void StartScene()
+	{
+		Cam("Main Camera", 0f);
+		Obj("OBBDownloader", null, 0f, 0f, 0f).AddComponent<AndroidOBBFileDownloader>();
+	}
+
+	static void BookLoaderScene()
+	{
+		Camera cam = Cam("Main Camera", 0f);
+		BookLoader loader = Obj("BookLoader", null, 0f, 0f, 0f).AddComponent<BookLoader>();
+		loader.camera = cam;
+		loader.isLoader = true;
+		Transform t = loader.transform;
+		loader.logo = Gk("StudioLogo", t, 0f, 0.5f, 0f, 600f, 300f, false);
+		loader.logoTitle = Gk("StudioTitle", loader.logo.transform, 0f, -2.2f, 0f, 500f, 80f, false);
+		loader.tale = Gk("TaleBackground", t, 0f, 0f, 1f, 1280f, 800f, false);
+		Transform tale = loader.tale.transform;
+		loader.taleTitleEng = Gk("TaleTitleEng", tale, 0f, 1f, -0.1f, 800f, 200f, false);
+		loader.taleTitleRus = Gk("TaleTitleRus", tale, 0f, 1f, -0.1f, 800f, 200f, false);
+		loader.taleTitleM4 = Gk("TaleTitleM4", tale, 0f, 1f, -0.1f, 800f, 200f, false);
+		loader.taleLogoM4 = Gk("TaleLogoM4", tale, 0f, -1.5f, -0.1f, 300f, 300f, false);
+		loader.logo.gameObject.SetActive(false);
+		loader.tale.gameObject.SetActive(false);
+	}
+
+	static void SceneLoaderScene()
+	{
+		SceneLoader loader = Obj("SceneLoader", null, 0f, 0f, 0f).AddComponent<SceneLoader>();
+		loader.mainCamera = Cam("LoaderCamera", 1f);
+		GameObject screen = Obj("LoaderScreen", null, 0f, 0f, 0f);
+		Gk("LoaderBackground", screen.transform, 0f, 0f, 1f, 1280f, 800f, false);
+		LoaderLocale en = new LoaderLocale();
+		en.localeName = "en";
+		en.loaderText = Gk("LoadingText_en", screen.transform, 0f, -2.5f, 0f, 400f, 80f, false);
+		for (int i = 0; i < en.dots.Length; i++)
+			en.dots[i] = Gk("dot" + (i + 1), en.loaderText.transform, 2.2f + 0.3f * i, 0f, 0f, 20f, 20f, false);
+		loader.loaderText = new LoaderLocale[] { en };
+		loader.objects = new GameObject[] { screen };
+		loader.progressGo = Gk("ProgressBar", screen.transform, 0f, -3.5f, 0f, 800f, 40f, false).gameObject;
+		loader.progressMaterial = new Material(Shader.Find("Custom/Progress"));
+		loader.loaderPixel = Gk("LoaderPixel", loader.transform, 0f, 0f, -1f, 1280f, 800f, true);
+	}
+
+	static void MainMenuScene()
+	{
+		Cam("Main Camera", 0f);
+		MainMenu menu = Obj("MainMenu", null, 0f, 0f, 0f).AddComponent<MainMenu>();
+		Transform m = menu.transform;
+		Gk("Background", m, 0f, 0f, 5f, 1280f, 800f, false);
+		menu.introSound = "sounds/intro";
+		menu.introMusic = "music/intro";
+		menu.bgMusic = "music/main";
+		menu.bgSfxMusic = "music/forest";
+		menu.leavesSound = "sounds/leaves";
+		menu.btnClickSound = "Bundles/MainMenu/click";
+		menu.rndAutoPlaySound = new string[] { "sounds/hello1", "sounds/hello2" };
+
+		menu.leftButton = Gk("LeftArrow", m, -7.2f, 0.5f, 0f, 120f, 160f, true);
+		menu.rightButton = Gk("RightArrow", m, 7.2f, 0.5f, 0f, 120f, 160f, true);
+		menu.leftArrowGlow = Gk("LeftArrowGlow", m, -7.2f, 0.5f, 0.1f, 160f, 200f, false).gameObject;
+		menu.rightArrowGlow = Gk("RightArrowGlow", m, 7.2f, 0.5f, 0.1f, 160f, 200f, false).gameObject;
+		MainMenuBookItem[] books = new MainMenuBookItem[4];
+		for (int i = 0; i < 4; i++)
+		{
+			MainMenuBookItem book = Add<MainMenuBookItem>("book" + (i + 1), m, -5.1f + 3.4f * i, 0.5f, 0f);
+			book.lockIcon = Blank("lock");
+			book.downloadIcon = Blank("download");
+			book.weeklyIcon = Blank("weekly");
+			book.glow = Blank("glow");
+			book.frames = new GameObject[3];
+			for (int f = 0; f < 3; f++)
+				book.frames[f] = Gk("frame" + (f + 1), book.transform, 0f, 0f, -0.05f, 300f, 400f, false).gameObject;
+			books[i] = book;
+		}
+		menu.book1 = books[0];
+		menu.book2 = books[1];
+		menu.book3 = books[2];
+		menu.book4 = books[3];
+		GameObject dots = Obj("Dots", m, -0.4f, -3.6f, 0f);
+		menu.dots = new MainMenuDot[3];
+		for (int i = 0; i < 3; i++)
+		{
+			MainMenuDot dot = Add<MainMenuDot>("dot" + (i + 1), dots.transform, -0.5f + 0.9f * i, 0f, 0f);
+			dot.activeDot = Blank("dot_active");
+			dot.unactiveDot = Blank("dot");
+			menu.dots[i] = dot;
+		}
+		MainMenuBuyAllButton buyAll = Add<MainMenuBuyAllButton>("BuyAll", m, 0f, -2.4f, 0f);
+		buyAll.buttonParent = Obj("Button", buyAll.transform, 0f, 0f, 0f);
+		buyAll.leavesOverParent = Gk("LeavesOver", buyAll.transform, 0f, 0.5f, -0.1f, 600f, 100f, false).gameObject;
+		buyAll.leavesUnderParent = Gk("LeavesUnder", buyAll.transform, 0f, -0.5f, 0.1f, 600f, 100f, false).gameObject;
+		menu.buyAllbutton = buyAll;
+
+		menu.buyCoins = Coins("BuyCoins", m);
+		menu.buyCoinsAndroid = Coins("BuyCoinsAndroid", m);
+		menu.buyCoinsGlow = Add<BuyCoinsGlow>("CoinsGlow", menu.buyCoinsAndroid.transform, 0f, 0f, 0.05f);
+		menu.buyCoinsGlow.glow = Blank("coins_glow");
+		menu.parentControl = Gk("ParentControl", m, -7.2f, 4.2f, 0f, 120f, 120f, true);
+		menu.parentControlAndroid = Gk("ParentControlAndroid", m, -7.2f, 4.2f, 0f, 120f, 120f, true);
+		menu.astronom_ru = Gk("Astronomer_ru", m, -5.6f, -3.3f, 0f, 200f, 250f, true);
+		menu.astronom_en = Gk("Astronomer_en", m, -5.6f, -3.3f, 0f, 200f, 250f, true);
+		menu.telescope = Gk("Telescope", m, -5.6f, -1.8f, 0f, 150f, 100f, false);
+		menu.buyBooks = Gk("BuyBooks", m, 5.6f, -3.3f, 0f, 200f, 250f, true);
+		GKObject tree = Gk("Tree", m, 0f, 3.4f, 1f, 500f, 250f, true);
+		menu.treeAmination = tree.gameObject.AddComponent<TreeAnim>();
+		menu.treeAmination.go = tree.gameObject;
+		menu.whitePixel = Gk("WhitePixel", m, 0f, 0f, -5f, 1280f, 800f, true);
+		menu.loaderPixel = Gk("LoaderPixel", m, 0f, 0f, -5f, 1280f, 800f, true);
+
+		GameObject alerts = Obj("Alerts", null, 0f, 0f, 0f);
+		Transform a = alerts.transform;
+		GKObject pixel = Gk("AlertPixel", a, 0f, 0f, -1.5f, 1280f, 800f, true);
+		pixel.gameObject.SetActive(false);
+		menu.alertDownload = Alert<AlertDownloadBook>("AlertDownloadBook", a, pixel);
+		Transform d = menu.alertDownload.transform;
+		menu.alertDownload.title = "main_download_title";
+		menu.alertDownload.butText = "main_download_cancel";
+		menu.alertDownload.gktitle = Text("title", d, 0f, 2f, -0.1f);
+		menu.alertDownload.buttonText = Text("buttonText", d, 0f, -2.2f, -0.2f);
+		menu.alertDownload.percentText = Text("percent", d, 0f, -1.2f, -0.1f);
+		menu.alertDownload.cancel = Gk("cancel", d, 0f, -2.2f, -0.1f, 300f, 90f, true);
+		menu.alertDownload.Icon = Gk("Icon", d, 0f, 0.3f, -0.1f, 300f, 300f, false).gameObject;
+		menu.alertDownload.progress = Gk("progress", d, 0f, -1.2f, -0.05f, 600f, 50f, false).gameObject;
+		menu.alertDownload.progressMaterial = new Material(Shader.Find("Custom/Progress"));
+
+		AlertConnectionError error = Add<AlertConnectionError>("AlertConnectionError", a, 0f, 12f, -3f);
+		error.pixel = pixel;
+		error.background = "alerts/background";
+		error.titleShortName = "main_connection_title";
+		error.textShortName = "main_connection_text";
+		error.buttonShortName = "main_buycoins_ok";
+		error.showPosition = 0f;
+		error.hidePosition = 12f;
+		error.title = Text("title", error.transform, 0f, 1.5f, -0.1f);
+		error.text = Text("text", error.transform, 0f, 0.3f, -0.1f);
+		error.okButton = Gk("ok", error.transform, 0f, -1.8f, -0.1f, 300f, 90f, true);
+		error.button = Text("okText", error.okButton.transform, 0f, 0.2f, -0.1f);
+		error.gameObject.SetActive(false);
+		menu.alertConnectionError = error;
+
+		menu.options = Alert<AlertOptions>("AlertOptions", a, pixel);
+		menu.options.main = menu;
+		SoundSettingsHandler sound = Add<SoundSettingsHandler>("SoundSettings", menu.options.transform, 0f, -1f, -0.1f);
+		sound.musicButton = Gk("musicButton", sound.transform, 0f, 0f, -0.1f, 60f, 60f, true);
+		sound.soundButton = Gk("soundButton", sound.transform, 0f, -0.8f, -0.1f, 60f, 60f, true);
+		sound.musicSlider = Slider("MusicSlider", sound.transform, 0f);
+		sound.soundSlider = Slider("SoundSlider", sound.transform, -0.8f);
+		menu.options.soundSettings = sound;
+		menu.soundSettins = sound;
+		menu.continueAlert = Alert<AlertContinue>("AlertContinue", a, pixel);
+		menu.continueAlert.yes = Gk("yes", menu.continueAlert.transform, 0f, -1.8f, -0.1f, 300f, 90f, true);
+		menu.dailyBonusAlert = Alert<AlertDailyBonus>("AlertDailyBonus", a, pixel);
+		menu.buyBookAlert = Alert<AlertBuyBook2>("AlertBuyBook2", a, pixel);
+		menu.standAloneBookAlert = Alert<AlertOpenStandAloneBook>("AlertOpenStandAloneBook", a, pixel);
+		menu.alertKiosk = Alert<AlertKiosk>("AlertKiosk", a, pixel);
+		menu.alertKiosk.alertConnectionError = error;
+		menu.alertInviteBonus = Alert<AlertInviteBonus>("AlertInviteBonus", a, pixel);
+		menu.alertRegInform = Alert<AlertRegistrationInform>("AlertRegistrationInform", a, pixel);
+		menu.appInstallInform = Alert<AlertAppInstallInform>("AlertAppInstallInform", a, pixel);
+		menu.alertKiosk.recommendToFriends = Alert<AlertVkInvitefriends>("AlertVkInvitefriends", a, pixel);
+		menu.alertKiosk.inviteBonus = menu.alertInviteBonus;
+		menu.alertOpenBooks = Alert<AlertOpenBooks>("AlertOpenBooks", a, pixel);
+		// Alerts this build never opens; the scene still holds them.
+		menu.alertFreeCoins = Alert<AlertFreeCoins>("AlertFreeCoins", a, pixel);
+		menu.alertAdvBanner = Alert<AlertAdvBanner>("AlertAdvBanner", a, pixel);
+		menu.tapJoyAlert = Alert<AlertTapJoy>("AlertTapJoy", a, pixel);
+		menu.tapJoyNoAdv = Alert<AlertNoAdvForTapJoy>("AlertNoAdvForTapJoy", a, pixel);
+		menu.tapJoyAlertSuccess = Alert<AlertTapJoySuccess>("AlertTapJoySuccess", a, pixel);
+		menu.bonusAlert = Alert<AlertBonus>("AlertBonus", a, pixel);
+		menu.thankYou = Alert<AlertThankYou>("AlertThankYou", a, pixel);
+		menu.buyCoinsAlert = Alert<AlertBuyCoins2>("AlertBuyCoins2", a, pixel);
+		menu.buyCoinsAlert2 = Alert<AlertBuyCoinsNew>("AlertBuyCoinsNew", a, pixel);
+		menu.internetRequired = Alert<AlertInternetRequired>("AlertInternetRequired", a, pixel);
+		menu.connection = Alert<AlertConnection>("AlertConnection", a, pixel);
+		menu.offerAllert = Alert<AlertOffer>("AlertOffer", a, pixel);
+		menu.cristmasAlert = Alert<AlertCristmassBonus>("AlertCristmassBonus", a, pixel);
+		menu.alert2Buttons = Alert<AlertBuyAll2Buttons>("AlertBuyAll2Buttons", a, pixel);
+	}
+
+	// The coin counter button: a picture with the coin and its digits (Resources coins/0..9).
+	static GKObject Coins(string name, Transform parent)
+	{
+		GKObject button = Gk(name, parent, 6.4f, 4.2f, 0f, 260f, 100f, true);
+		CoinsView view = button.gameObject.AddComponent<CoinsView>();
+		view.coin = Gk("coin", button.transform, -0.8f, 0f, -0.1f, 80f, 80f, false);
+		view.coinsPath = "coins";
+		return button;
+	}
+
+	static SoundMusicSlider Slider(string name, Transform parent, float y)
+	{
+		GKObject track = Gk(name, parent, 1f, y, 0f, 400f, 40f, true);
+		SoundMusicSlider slider = track.gameObject.AddComponent<SoundMusicSlider>();
+		slider.button = Gk("handle", track.transform, 0f, 0f, -0.1f, 60f, 60f, true).gameObject;
+		return slider;
+	}
+}

@@ -1,0 +1,135 @@
+// Stand-in for NGUI's clickable widgets (UIWidgetContainer, UIButtonColor, UIButton, UIToggle, UIEventTrigger) and for the part of UICamera that
+// turns a tap into a click: a hidden runner casts each camera's ray at the touch (or mouse) position and clicks the object pressed and released.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UIWidgetContainer : MonoBehaviour
+{
+	protected virtual void OnEnable()
+	{
+		UIClickRunner.Ensure();
+	}
+
+	internal virtual void Click()
+	{
+	}
+}
+
+public class UIButtonColor : UIWidgetContainer
+{
+	public GameObject tweenTarget;
+}
+
+public class UIButton : UIButtonColor
+{
+	public List<EventDelegate> onClick = new List<EventDelegate>();
+	string mNormalSprite;
+
+	// Shows the new sprite on the button's sprite (the tween target, else the button itself).
+	public string normalSprite
+	{
+		get { return mNormalSprite; }
+		set
+		{
+			mNormalSprite = value;
+			UISprite sprite = (tweenTarget != null ? tweenTarget : gameObject).GetComponent<UISprite>();
+			if (sprite != null) sprite.spriteName = value;
+		}
+	}
+
+	internal override void Click()
+	{
+		if (enabled) EventDelegate.Execute(onClick);
+	}
+}
+
+public class UIToggle : UIWidgetContainer
+{
+	public List<EventDelegate> onChange = new List<EventDelegate>();
+	bool mValue;
+
+	public bool value
+	{
+		get { return mValue; }
+		set
+		{
+			if (mValue == value) return;
+			mValue = value;
+			EventDelegate.Execute(onChange);
+		}
+	}
+
+	internal override void Click()
+	{
+		if (enabled) value = !value;
+	}
+}
+
+public class UIEventTrigger : UIWidgetContainer
+{
+	public List<EventDelegate> onClick = new List<EventDelegate>();
+
+	internal override void Click()
+	{
+		if (enabled) EventDelegate.Execute(onClick);
+	}
+}
+
+class UIClickRunner : MonoBehaviour
+{
+	static UIClickRunner instance;
+	GameObject pressed;
+
+	public static void Ensure()
+	{
+		if (instance != null) return;
+		GameObject go = new GameObject("_NGUIClickRunner");
+		Object.DontDestroyOnLoad(go);
+		instance = go.AddComponent<UIClickRunner>();
+	}
+
+	void Update()
+	{
+		Vector3 pos;
+		bool down, up;
+		if (Input.touchCount > 0)
+		{
+			Touch touch = Input.GetTouch(0);
+			pos = touch.position;
+			down = touch.phase == TouchPhase.Began;
+			up = touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled;
+		}
+		else
+		{
+			pos = Input.mousePosition;
+			down = Input.GetMouseButtonDown(0);
+			up = Input.GetMouseButtonUp(0);
+		}
+		if (down) pressed = Pick(pos);
+		if (up)
+		{
+			GameObject released = Pick(pos);
+			if (released != null && released == pressed)
+			{
+				UIWidgetContainer[] clickables = released.GetComponents<UIWidgetContainer>();
+				for (int i = 0; i < clickables.Length; i++) clickables[i].Click();
+			}
+			pressed = null;
+		}
+	}
+
+	// The nearest collider under the position, through the cameras from the highest depth down, that holds a clickable widget.
+	static GameObject Pick(Vector3 pos)
+	{
+		List<Camera> cams = new List<Camera>(Camera.allCameras);
+		cams.Sort(delegate(Camera a, Camera b) { return b.depth.CompareTo(a.depth); });
+		foreach (Camera cam in cams)
+		{
+			RaycastHit hit;
+			if (!Physics.Raycast(cam.ScreenPointToRay(pos), out hit)) continue;
+			GameObject go = hit.collider.gameObject;
+			if (go.GetComponent<UIWidgetContainer>() != null) return go;
+		}
+		return null;
+	}
+}

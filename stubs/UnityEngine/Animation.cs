@@ -1,0 +1,78 @@
+// Stand-in for Unity's Animation and AnimationClip (UnityEngine): named clips play once for their length on simulated time; no curves are sampled.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public sealed class AnimationClip : Object
+	{
+		// A clip without curve data lasts one second.
+		public float length { get { return 1f; } }
+
+		public AnimationClip()
+		{
+			name = "";
+		}
+	}
+
+	public sealed class Animation : Behaviour
+	{
+		List<string> names = new List<string>();
+		List<AnimationClip> clips = new List<AnimationClip>();
+		string playing;
+		float startTime;
+
+		public void AddClip(AnimationClip clip, string newName)
+		{
+			int i = names.IndexOf(newName);
+			if (i >= 0)
+			{
+				clips[i] = clip;
+				return;
+			}
+			names.Add(newName);
+			clips.Add(clip);
+		}
+
+		public AnimationClip GetClip(string name)
+		{
+			int i = names.IndexOf(name);
+			return i >= 0 ? clips[i] : null;
+		}
+
+		// Stops the clip that was playing and starts this one from its beginning.
+		public bool Play(string animation)
+		{
+			if (GetClip(animation) == null)
+			{
+				Debug.LogWarning("The animation state " + animation + " could not be played because it couldn't be found!");
+				return false;
+			}
+			playing = animation;
+			startTime = Time.time;
+			return true;
+		}
+
+		public bool IsPlaying(string name)
+		{
+			return name == playing && isPlaying;
+		}
+
+		public bool isPlaying
+		{
+			get
+			{
+				AnimationClip clip = playing != null ? GetClip(playing) : null;
+				if (clip == null || Time.time - startTime >= clip.length)
+				{
+					playing = null;
+				}
+				return playing != null;
+			}
+		}
+
+		public void Stop()
+		{
+			playing = null;
+		}
+	}
+}

@@ -1,0 +1,202 @@
+// Stand-in for Unity's Physics, Collider, BoxCollider, MeshCollider and RaycastHit (UnityEngine): rays
+// are tested against the world-space bounding boxes of the enabled colliders of active objects; no
+// simulation.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public struct RaycastHit
+	{
+		internal Collider m_Collider;
+		internal Vector3 m_Point;
+		internal float m_Distance;
+
+		public Collider collider { get { return m_Collider; } }
+		public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
+		public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.rigidbody : null; } }
+		public Vector3 point { get { return m_Point; } }
+		public float distance { get { return m_Distance; } }
+	}
+
+	public class Collider : Component
+	{
+		public bool enabled = true;
+		public bool isTrigger;
+
+		internal virtual Bounds LocalBounds { get { return new Bounds(Vector3.zero, Vector3.one); } }
+
+		public Bounds bounds
+		{
+			get
+			{
+				Bounds local = LocalBounds;
+				Vector3 min = local.min, max = local.max;
+				Bounds world = new Bounds(transform.TransformPoint(min), Vector3.zero);
+				for (int i = 1; i < 8; i++)
+					world.Encapsulate(transform.TransformPoint(new Vector3((i & 1) != 0 ? max.x : min.x, (i & 2) != 0 ? max.y : min.y, (i & 4) != 0 ? max.z : min.z)));
+				return world;
+			}
+		}
+
+		public bool Raycast(Ray ray, out RaycastHit hitInfo, float distance)
+		{
+			hitInfo = new RaycastHit();
+			float t;
+			if (!Physics.Intersect(bounds, ray, out t) || t > distance)
+				return false;
+			hitInfo.m_Collider = this;
+			hitInfo.m_Distance = t;
+			hitInfo.m_Point = ray.origin + ray.direction * t;
+			return true;
+		}
+	}
+
+	public class BoxCollider : Collider
+	{
+		Vector3 centerValue = Vector3.zero;
+		Vector3 sizeValue = Vector3.one;
+		bool fitted;
+
+		public Vector3 center
+		{
+			get { Fit(); return centerValue; }
+			set { Fit(); centerValue = value; }
+		}
+
+		public Vector3 size
+		{
+			get { Fit(); return sizeValue; }
+			set { Fit(); sizeValue = value; }
+		}
+
+		// As Unity does when the collider is added: the box fits the object's mesh, if it has one by then.
+		void Fit()
+		{
+			if (fitted || gameObject == null)
+				return;
+			fitted = true;
+			MeshFilter filter = GetComponent<MeshFilter>();
+			if (filter != null && filter.sharedMesh != null)
+			{
+				Bounds b = filter.sharedMesh.bounds;
+				centerValue = b.center;
+				sizeValue = b.size;
+			}
+		}
+
+		internal override Bounds LocalBounds { get { return new Bounds(center, size); } }
+	}
+
+	public class MeshCollider : Collider
+	{
+		Mesh mesh;
+
+		public Mesh sharedMesh
+		{
+			get
+			{
+				if (mesh == null && gameObject != null)
+				{
+					MeshFilter filter = GetComponent<MeshFilter>();
+					if (filter != null)
+						return filter.sharedMesh;
+				}
+				return mesh;
+			}
+			set { mesh = value; }
+		}
+
+		internal override Bounds LocalBounds
+		{
+			get { return sharedMesh != null ? sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.one); }
+		}
+	}
+
+	public static class Physics
+	{
+		public const int IgnoreRaycastLayer = 4;
+		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
+
+		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
+
+		public static bool Raycast(Ray ray)
+		{
+			RaycastHit hit;
+			return Raycast(ray, out hit, Mathf.Infinity, DefaultRaycastLayers);
+		}
+
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo)
+		{
+			return Raycast(ray, out hitInfo, Mathf.Infinity, DefaultRaycastLayers);
+		}
+
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance)
+		{
+			return Raycast(ray, out hitInfo, distance, DefaultRaycastLayers);
+		}
+
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance, int layerMask)
+		{
+			RaycastHit[] hits = RaycastAll(ray, distance, layerMask);
+			hitInfo = new RaycastHit();
+			foreach (RaycastHit h in hits)
+			{
+				if (hitInfo.collider == null || h.distance < hitInfo.distance)
+					hitInfo = h;
+			}
+			return hits.Length > 0;
+		}
+
+		public static RaycastHit[] RaycastAll(Ray ray, float distance)
+		{
+			return RaycastAll(ray, distance, DefaultRaycastLayers);
+		}
+
+		public static RaycastHit[] RaycastAll(Ray ray, float distance, int layerMask)
+		{
+			List<RaycastHit> hits = new List<RaycastHit>();
+			foreach (Collider c in Object.FindObjectsOfType<Collider>())
+			{
+				RaycastHit hit;
+				if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && c.Raycast(ray, out hit, distance))
+					hits.Add(hit);
+			}
+			return hits.ToArray();
+		}
+
+		// Slab test of a ray against a box; t is the distance to the entry point (0 inside the box).
+		internal static bool Intersect(Bounds b, Ray ray, out float t)
+		{
+			Vector3 min = b.min, max = b.max, o = ray.origin, d = ray.direction;
+			float near = 0f, far = float.PositiveInfinity;
+			t = 0f;
+			for (int axis = 0; axis < 3; axis++)
+			{
+				float oa = axis == 0 ? o.x : axis == 1 ? o.y : o.z;
+				float da = axis == 0 ? d.x : axis == 1 ? d.y : d.z;
+				float lo = axis == 0 ? min.x : axis == 1 ? min.y : min.z;
+				float hi = axis == 0 ? max.x : axis == 1 ? max.y : max.z;
+				if (Math.Abs(da) < 1e-9f)
+				{
+					if (oa < lo || oa > hi)
+						return false;
+					continue;
+				}
+				float t1 = (lo - oa) / da, t2 = (hi - oa) / da;
+				if (t1 > t2)
+				{
+					float s = t1;
+					t1 = t2;
+					t2 = s;
+				}
+				near = Math.Max(near, t1);
+				far = Math.Min(far, t2);
+				if (near > far)
+					return false;
+			}
+			t = near;
+			return true;
+		}
+	}
+}
