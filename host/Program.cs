@@ -46,6 +46,19 @@ public static class Program
 		if (w.Length == 0 || w[0].StartsWith("#"))
 			return true;
 		Console.WriteLine("> " + line.Trim());
+		try
+		{
+			return Command(w);
+		}
+		catch (Exception e)
+		{
+			Console.WriteLine("bad command (" + e.Message + "): use wait SECONDS, tap NAME, drag NAME DX DY, key NAME, show, quit");
+			return true;
+		}
+	}
+
+	static bool Command(string[] w)
+	{
 		switch (w[0])
 		{
 			case "wait":
@@ -140,18 +153,29 @@ public static class Program
 		return sb.ToString();
 	}
 
+	// A text, or a picture with its material (the engine's blank placeholders have none), here or below.
+	static bool Draws(Transform t)
+	{
+		foreach (GKBase gk in t.gameObject.GetComponentsInChildren<GKBase>(false))
+		{
+			if (gk is GKText || (gk.materials != null && gk.materials.Length > 0))
+				return true;
+		}
+		return false;
+	}
+
 	static void Show(Transform t, int depth, StringBuilder sb)
 	{
-		if (!t.gameObject.activeInHierarchy || t.gameObject.GetComponentsInChildren<GKBase>(false).Length == 0)
+		if (!t.gameObject.activeInHierarchy || !Draws(t))
 			return;
 		sb.Append(new string(' ', depth * 2)).Append(t.name);
 		GKBase gk = t.GetComponent<GKBase>();
-		if (gk != null)
+		if (gk != null && (gk is GKText || (gk.materials != null && gk.materials.Length > 0)))
 		{
 			GKText text = gk as GKText;
 			if (text != null)
 				sb.Append(" \"").Append(text.text).Append('"');
-			else if (gk.materials != null && gk.materials.Length > 0 && gk.materials[0] != null && gk.materials[0].mainTexture != null)
+			else if (gk.materials[0] != null && gk.materials[0].mainTexture != null)
 				sb.Append(" [").Append(gk.materials[0].mainTexture.name).Append(']');
 			sb.Append(" opacity ").Append(gk.opacity.ToString("0.##", CultureInfo.InvariantCulture));
 			if (Camera.main != null)

@@ -79,9 +79,13 @@ public static class Scenes
 		alert.hidePosition = new Vector3(0f, 12f, -2f);
 		alert.showPosition = new Vector3(0f, 0f, -2f);
 		alert.moveTime = 0.5f;
-		alert.close = Gk("close", alert.transform, 3.6f, 2.4f, -0.1f, 80f, 80f, true);
 		alert.gameObject.SetActive(false);
 		return alert;
+	}
+
+	static void CloseButton(AlertBase alert)
+	{
+		alert.close = Gk("close", alert.transform, 3.6f, 2.4f, -0.1f, 80f, 80f, true);
 	}
 
 	// ---- scenes ----
@@ -236,13 +240,17 @@ public static class Scenes
 		sound.soundSlider = Slider("SoundSlider", sound.transform, -0.8f);
 		menu.options.soundSettings = sound;
 		menu.soundSettins = sound;
+		CloseButton(menu.options);
 		menu.continueAlert = Alert<AlertContinue>("AlertContinue", a, pixel);
 		menu.continueAlert.yes = Gk("yes", menu.continueAlert.transform, 0f, -1.8f, -0.1f, 300f, 90f, true);
-		menu.dailyBonusAlert = Alert<AlertDailyBonus>("AlertDailyBonus", a, pixel);
+		CloseButton(menu.continueAlert);
+		menu.dailyBonusAlert = DailyBonus(a, pixel);
 		menu.buyBookAlert = Alert<AlertBuyBook2>("AlertBuyBook2", a, pixel);
+		CloseButton(menu.buyBookAlert);
 		menu.standAloneBookAlert = Alert<AlertOpenStandAloneBook>("AlertOpenStandAloneBook", a, pixel);
 		menu.alertKiosk = Alert<AlertKiosk>("AlertKiosk", a, pixel);
 		menu.alertKiosk.alertConnectionError = error;
+		CloseButton(menu.alertKiosk);
 		menu.alertInviteBonus = Alert<AlertInviteBonus>("AlertInviteBonus", a, pixel);
 		menu.alertRegInform = Alert<AlertRegistrationInform>("AlertRegistrationInform", a, pixel);
 		menu.appInstallInform = Alert<AlertAppInstallInform>("AlertAppInstallInform", a, pixel);
@@ -264,16 +272,68 @@ public static class Scenes
 		menu.offerAllert = Alert<AlertOffer>("AlertOffer", a, pixel);
 		menu.cristmasAlert = Alert<AlertCristmassBonus>("AlertCristmassBonus", a, pixel);
 		menu.alert2Buttons = Alert<AlertBuyAll2Buttons>("AlertBuyAll2Buttons", a, pixel);
+		// The alerts point at each other, as in the scene file.
+		menu.buyBookAlert.alertKiosk = menu.alertKiosk;
+		menu.buyBookAlert.freeCoinsAlert = menu.alertFreeCoins;
+		menu.alertFreeCoins.alertBuyCoins = menu.buyCoinsAlert;
+		menu.alertFreeCoins.recommendToFriends = menu.alertKiosk.recommendToFriends;
+		menu.alertFreeCoins.inviteBonus = menu.alertInviteBonus;
+		menu.buyCoinsAlert.alertConnectionError = error;
+		menu.buyCoinsAlert.alertFreeCoins = menu.alertFreeCoins;
+		menu.buyCoinsAlert2.alertConnectionError = error;
+		menu.buyCoinsAlert2.cristmasBonusAlert = menu.cristmasAlert;
 	}
 
 	// The coin counter button: a picture with the coin and its digits (Resources coins/0..9).
 	static GKObject Coins(string name, Transform parent)
 	{
 		GKObject button = Gk(name, parent, 6.4f, 4.2f, 0f, 260f, 100f, true);
-		CoinsView view = button.gameObject.AddComponent<CoinsView>();
-		view.coin = Gk("coin", button.transform, -0.8f, 0f, -0.1f, 80f, 80f, false);
-		view.coinsPath = "coins";
+		Counter(button.gameObject);
 		return button;
+	}
+
+	static CoinsView Counter(GameObject go)
+	{
+		CoinsView view = go.AddComponent<CoinsView>();
+		view.coin = Gk("coin", go.transform, -0.8f, 0f, -0.1f, 80f, 80f, false);
+		view.coinsPath = "coins";
+		// No separate pressed-state counter (nothing calls setHover); a self reference keeps the
+		// engine from filling hover with a chain of blank counters.
+		view.hover = view;
+		return view;
+	}
+
+	// Four chests; the won coin flies along the chest's path to the counter.
+	static AlertDailyBonus DailyBonus(Transform parent, GKObject pixel)
+	{
+		AlertDailyBonus bonus = Alert<AlertDailyBonus>("AlertDailyBonus", parent, pixel);
+		Transform b = bonus.transform;
+		bonus.gktitle = Text("title", b, 0f, 2.6f, -0.1f);
+		bonus.gksubtitle = Text("subtitle", b, 0f, 2f, -0.1f);
+		bonus.view = Counter(Obj("coins", b, 3.2f, 2.4f, -0.1f));
+		GameObject flying = Obj("flyingCoin", b, 0f, 0f, -0.3f);
+		bonus.popUpCoin = Gk("popUpCoin", flying.transform, 0f, 0f, 0f, 80f, 80f, false);
+		bonus.popUpCoinView = Counter(Obj("popUpCoins", flying.transform, 0.6f, 0f, 0f));
+		bonus.chests = new GKObject[4];
+		bonus.chestsOpen = new GKObject[4];
+		bonus.viewInfoBg = new GKObject[4];
+		bonus.viewInfo = new CoinsView[4];
+		bonus.paths = new string[4];
+		for (int i = 0; i < 4; i++)
+		{
+			float x = -3f + 2f * i;
+			bonus.chests[i] = Gk("chest" + (i + 1), b, x, -0.3f, -0.1f, 160f, 160f, true);
+			bonus.chestsOpen[i] = Gk("chestOpen" + (i + 1), b, x, -0.3f, -0.15f, 160f, 160f, false);
+			bonus.viewInfoBg[i] = Gk("amount" + (i + 1), b, x, -1.6f, -0.2f, 140f, 70f, false);
+			bonus.viewInfo[i] = Counter(Obj("amountCoins", bonus.viewInfoBg[i].transform, 0f, 0f, -0.1f));
+			bonus.paths[i] = "dailyBonus" + (i + 1);
+			iTweenPath path = Add<iTweenPath>("path" + (i + 1), b, 0f, 0f, 0f);
+			path.pathName = bonus.paths[i];
+			path.nodes.Add(new Vector3(x, -0.3f, -0.3f));
+			path.nodes.Add(new Vector3(x * 0.5f, 1.5f, -0.3f));
+			path.nodes.Add(new Vector3(3.2f, 2.4f, -0.3f));
+		}
+		return bonus;
 	}
 
 	static SoundMusicSlider Slider(string name, Transform parent, float y)

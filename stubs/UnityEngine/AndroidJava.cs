@@ -63,11 +63,6 @@ namespace UnityEngine
 			return JavaBridge.Convert<ReturnType>(JavaBridge.Invoke(type, null, methodName, args));
 		}
 
-		public FieldType Get<FieldType>(string fieldName)
-		{
-			return JavaBridge.Convert<FieldType>(JavaBridge.GetMember(type, instance, fieldName));
-		}
-
 		public FieldType GetStatic<FieldType>(string fieldName)
 		{
 			return JavaBridge.Convert<FieldType>(JavaBridge.GetMember(type, null, fieldName));

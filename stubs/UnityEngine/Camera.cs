@@ -13,11 +13,9 @@ namespace UnityEngine
 		public float nearClipPlane = 0.3f;
 		public float farClipPlane = 1000f;
 		public float depth;
-		public int cullingMask = -1;
 		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
 		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public Rect rect = new Rect(0f, 0f, 1f, 1f);
-		float aspectValue = -1f;
 		bool customProjection;
 		Matrix4x4 projection;
 
@@ -60,11 +58,7 @@ namespace UnityEngine
 		public float pixelWidth { get { return pixelRect.width; } }
 		public float pixelHeight { get { return pixelRect.height; } }
 
-		public float aspect
-		{
-			get { return aspectValue > 0f ? aspectValue : pixelWidth / pixelHeight; }
-			set { aspectValue = value; }
-		}
+		public float aspect { get { return pixelWidth / pixelHeight; } }
 
 		public Matrix4x4 projectionMatrix
 		{

@@ -31,7 +31,6 @@ namespace UnityEngine
 
 		public bool isDone { get { return done; } }
 		public float progress { get { return progressValue; } }
-		public int priority;
 
 		public bool allowSceneActivation
 		{

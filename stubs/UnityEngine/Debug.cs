@@ -15,19 +15,9 @@ namespace UnityEngine
 			Player.Log(Text(message));
 		}
 
-		public static void Log(object message, Object context)
-		{
-			Log(message);
-		}
-
 		public static void LogWarning(object message)
 		{
 			Player.Log("Warning: " + Text(message));
-		}
-
-		public static void LogWarning(object message, Object context)
-		{
-			LogWarning(message);
 		}
 
 		public static void LogError(object message)
@@ -35,19 +25,9 @@ namespace UnityEngine
 			Player.Log("Error: " + Text(message));
 		}
 
-		public static void LogError(object message, Object context)
-		{
-			LogError(message);
-		}
-
 		public static void LogException(Exception exception)
 		{
 			Player.Log("Exception: " + exception);
-		}
-
-		public static void LogException(Exception exception, Object context)
-		{
-			LogException(exception);
 		}
 	}
 }

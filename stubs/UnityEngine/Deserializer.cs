@@ -75,6 +75,8 @@ namespace UnityEngine
 					Fill(c, go, depth + 1, 0);
 				return c;
 			}
+			if (ft == typeof(Texture))
+				ft = typeof(Texture2D);
 			if (ft.IsAbstract || ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
 				return null;
 			Object asset = (Object)Activator.CreateInstance(ft, true);

@@ -173,22 +173,18 @@ namespace UnityEngine
 
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
-			if (!Deliver(methodName, value) && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		bool Deliver(string methodName, object value)
-		{
 			bool any = false;
-			if (!activeInHierarchy)
-				return false;
-			foreach (Component c in components.ToArray())
+			if (activeInHierarchy)
 			{
-				MonoBehaviour b = c as MonoBehaviour;
-				if (b != null && !b.destroyed)
-					any |= Player.Send(b, methodName, value, true);
+				foreach (Component c in components.ToArray())
+				{
+					MonoBehaviour b = c as MonoBehaviour;
+					if (b != null && !b.destroyed)
+						any |= Player.Send(b, methodName, value, true);
+				}
 			}
-			return any;
+			if (!any && options == SendMessageOptions.RequireReceiver)
+				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 
 		// ---- lookup ----

@@ -121,6 +121,8 @@ namespace UnityEngine
 			}
 			current = new Touch[frame.Count];
 			frame.Values.CopyTo(current, 0);
+			if (!multiTouchEnabled && current.Length > 1)
+				current = new Touch[] { current[0] };
 			down.Clear();
 			foreach (Touch t in current)
 			{

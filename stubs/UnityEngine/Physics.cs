@@ -13,8 +13,6 @@ namespace UnityEngine
 		internal float m_Distance;
 
 		public Collider collider { get { return m_Collider; } }
-		public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
-		public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.rigidbody : null; } }
 		public Vector3 point { get { return m_Point; } }
 		public float distance { get { return m_Distance; } }
 	}
@@ -77,7 +75,7 @@ namespace UnityEngine
 				return;
 			fitted = true;
 			MeshFilter filter = GetComponent<MeshFilter>();
-			if (filter != null && filter.sharedMesh != null)
+			if (filter != null && filter.sharedMesh != null && filter.sharedMesh.bounds.size != Vector3.zero)
 			{
 				Bounds b = filter.sharedMesh.bounds;
 				centerValue = b.center;
@@ -115,30 +113,19 @@ namespace UnityEngine
 
 	public static class Physics
 	{
-		public const int IgnoreRaycastLayer = 4;
-		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
+		const int IgnoreRaycastLayer = 2;
 
 		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
 		public static bool Raycast(Ray ray)
 		{
-			RaycastHit hit;
-			return Raycast(ray, out hit, Mathf.Infinity, DefaultRaycastLayers);
+			return RaycastAll(ray, Mathf.Infinity).Length > 0;
 		}
 
+		// The nearest hit.
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo)
 		{
-			return Raycast(ray, out hitInfo, Mathf.Infinity, DefaultRaycastLayers);
-		}
-
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance)
-		{
-			return Raycast(ray, out hitInfo, distance, DefaultRaycastLayers);
-		}
-
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance, int layerMask)
-		{
-			RaycastHit[] hits = RaycastAll(ray, distance, layerMask);
+			RaycastHit[] hits = RaycastAll(ray, Mathf.Infinity);
 			hitInfo = new RaycastHit();
 			foreach (RaycastHit h in hits)
 			{
@@ -148,18 +135,14 @@ namespace UnityEngine
 			return hits.Length > 0;
 		}
 
+		// Every enabled collider of an active object, except those on the Ignore Raycast layer.
 		public static RaycastHit[] RaycastAll(Ray ray, float distance)
-		{
-			return RaycastAll(ray, distance, DefaultRaycastLayers);
-		}
-
-		public static RaycastHit[] RaycastAll(Ray ray, float distance, int layerMask)
 		{
 			List<RaycastHit> hits = new List<RaycastHit>();
 			foreach (Collider c in Object.FindObjectsOfType<Collider>())
 			{
 				RaycastHit hit;
-				if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && c.Raycast(ray, out hit, distance))
+				if (c.enabled && c.gameObject.layer != IgnoreRaycastLayer && c.Raycast(ray, out hit, distance))
 					hits.Add(hit);
 			}
 			return hits.ToArray();

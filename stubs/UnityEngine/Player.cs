@@ -210,8 +210,8 @@ namespace UnityEngine
 		// A live object by name or by path from its root ("Root/Child"), inactive ones included.
 		public static GameObject Find(string pathOrName)
 		{
-			int slash = pathOrName.TrimStart('/').IndexOf('/');
 			string path = pathOrName.TrimStart('/');
+			int slash = path.IndexOf('/');
 			foreach (GameObject go in live)
 			{
 				if (slash < 0)
@@ -309,6 +309,8 @@ namespace UnityEngine
 					{
 						if (deferDepth == 0)
 							Wake(b);
+						else if (!deferred.Contains(b))
+							deferred.Add(b);
 					}
 					else
 					{
@@ -431,7 +433,7 @@ namespace UnityEngine
 				return null;
 			if (owner.gameObject == null || !owner.gameObject.activeInHierarchy || owner.destroyed)
 			{
-				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
+				Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
 			Coroutine c = new Coroutine(owner, routine, methodName);

@@ -28,13 +28,6 @@ namespace UnityEngine
 				return Encoding.UTF8.GetString(data, skip, data.Length - skip);
 			}
 		}
-
-		public byte[] bytes { get { return data; } }
-
-		public override string ToString()
-		{
-			return text;
-		}
 	}
 
 	public static class Resources
@@ -61,11 +54,6 @@ namespace UnityEngine
 			if (found != null)
 				Player.loadedResources[key] = found;
 			return found;
-		}
-
-		public static T Load<T>(string path) where T : Object
-		{
-			return Load(path, typeof(T)) as T;
 		}
 
 		static Object FromFile(string path, Type type)

@@ -212,6 +212,5 @@ namespace UnityEngine
 			else
 				rotation = q * rotation;
 		}
-
 	}
 }

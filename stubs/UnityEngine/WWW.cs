@@ -47,7 +47,7 @@ namespace UnityEngine
 		string errorText;
 		Task task;
 
-		public string url { get; private set; }
+		string url;
 
 		public WWW(string url) : this(url, (byte[])null)
 		{

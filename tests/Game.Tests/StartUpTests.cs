@@ -1,0 +1,42 @@
+// Start-up: the first scene, Book-Loader, SceneLoader and the main menu with its shelf.
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class StartUpTests : AppTest
+{
+	static string[] ShelfTextures()
+	{
+		string[] names = new string[4];
+		for (int i = 0; i < 4; i++)
+			names[i] = Find("book" + (i + 1) + "Normal").GetComponent<GKObject>().materials[0].mainTexture.name;
+		return names;
+	}
+
+	[Fact]
+	public void StartReachesMainMenuWithTheFirstFourBooks()
+	{
+		StartToMainMenu();
+		int start = log.FindIndex(l => l.Contains("Loading scene Start"));
+		int loader = log.FindIndex(l => l.Contains("Loading scene Book-Loader"));
+		int sceneLoader = log.FindIndex(l => l.Contains("Loading scene SceneLoader"));
+		int menu = log.FindIndex(l => l.Contains("Loading scene MainMenu"));
+		Assert.True(0 <= start && start < loader && loader < sceneLoader && sceneLoader < menu);
+		Assert.Equal(new string[] { "princess", "cinderella", "meadow", "kettle" }, ShelfTextures());
+		Assert.NotNull(Find("BuyCoinsAndroid"));
+	}
+
+	[Fact]
+	public void SecondStartReadsTheSavedBooksBack()
+	{
+		StartToMainMenu();
+		string saved = Path.Combine(caches, "books.xml");
+		Assert.True(File.Exists(saved));
+		string first = File.ReadAllText(saved);
+		Assert.DoesNotContain("<", first);
+		Restart();
+		StartToMainMenu();
+		Assert.Equal(new string[] { "princess", "cinderella", "meadow", "kettle" }, ShelfTextures());
+		Assert.Equal(8, Singleton<BooksManager>.instance.GetEnabledBooks().Count);
+	}
+}
