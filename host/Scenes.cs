@@ -3,7 +3,7 @@
 // placeholders from the engine. No behaviour: the app's own code does the rest.
 using UnityEngine;
 
-public static class Scenes
+public static partial class Scenes
 {
 	public static void Register()
 	{
