@@ -153,9 +153,15 @@ public static class Program
 		return sb.ToString();
 	}
 
-	// A text, or a picture with its material (the engine's blank placeholders have none), here or below.
+	// A text, or a picture with its material (the engine's blank placeholders have none), here or below;
+	// or an NGUI label with text.
 	static bool Draws(Transform t)
 	{
+		foreach (UILabel label in t.gameObject.GetComponentsInChildren<UILabel>(false))
+		{
+			if (label.text.Length > 0)
+				return true;
+		}
 		foreach (GKBase gk in t.gameObject.GetComponentsInChildren<GKBase>(false))
 		{
 			if (gk is GKText || (gk.materials != null && gk.materials.Length > 0))
@@ -169,6 +175,12 @@ public static class Program
 		if (!t.gameObject.activeInHierarchy || !Draws(t))
 			return;
 		sb.Append(new string(' ', depth * 2)).Append(t.name);
+		UILabel ui = t.GetComponent<UILabel>();
+		if (ui != null && ui.text.Length > 0)
+		{
+			Vector3 p = Camera.main != null ? Camera.main.WorldToScreenPoint(t.position) : Vector3.zero;
+			sb.Append(" \"").Append(ui.text).Append("\" at ").Append((int)p.x).Append(',').Append((int)p.y);
+		}
 		GKBase gk = t.GetComponent<GKBase>();
 		if (gk != null && (gk is GKText || (gk.materials != null && gk.materials.Length > 0)))
 		{

@@ -16,6 +16,9 @@ public static partial class Scenes
 			"Princess", "Cinderella", "Meadow", "Kettle", "Snowfox", "Moonboat", "Clockwork", "Raincloud", "Stargazer", "Lantern" };
 		foreach (string name in later)
 			Player.RegisterScene(name, delegate { });
+		RegisterOptions();
+		RegisterStandalone();
+		RegisterShop();
 	}
 
 	// ---- building blocks ----
@@ -282,6 +285,7 @@ public static partial class Scenes
 		menu.buyCoinsAlert.alertFreeCoins = menu.alertFreeCoins;
 		menu.buyCoinsAlert2.alertConnectionError = error;
 		menu.buyCoinsAlert2.cristmasBonusAlert = menu.cristmasAlert;
+		Shop(menu, a);
 	}
 
 	// The coin counter button: a picture with the coin and its digits (Resources coins/0..9).

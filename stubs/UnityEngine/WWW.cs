@@ -126,7 +126,17 @@ namespace UnityEngine
 				task.Wait();
 		}
 
-		public bool isDone { get { return done; } }
+		// A request takes real time: each look at it waits at most one frame (1/30 s) for the answer, so the
+		// simulated clock does not run ahead of the transfer and a server that never answers meets the app's timeouts.
+		public bool isDone
+		{
+			get
+			{
+				if (!done && task != null)
+					task.Wait(33);
+				return done;
+			}
+		}
 		public float progress { get { return done ? 1f : 0f; } }
 		public string error { get { return done ? errorText : null; } }
 

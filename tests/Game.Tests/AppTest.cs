@@ -23,7 +23,7 @@ public abstract class AppTest : IDisposable
 
 	public void Dispose()
 	{
-		Player.Reset(DataPath(), caches);
+		Player.Reset(AssetsPath(), caches);
 		try { Directory.Delete(caches, true); } catch (IOException) { }
 	}
 
@@ -41,10 +41,16 @@ public abstract class AppTest : IDisposable
 		return null;
 	}
 
+	// The Assets folder the app reads; a test may give it a copy with its own settings.
+	protected virtual string AssetsPath()
+	{
+		return DataPath();
+	}
+
 	// A new process on the same caches folder: no objects, the game's statics as first loaded.
 	protected void Restart()
 	{
-		Player.Reset(DataPath(), caches);
+		Player.Reset(AssetsPath(), caches);
 		foreach (Type t in typeof(BookLoader).Assembly.GetTypes())
 		{
 			if (t.IsGenericTypeDefinition)

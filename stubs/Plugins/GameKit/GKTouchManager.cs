@@ -138,8 +138,8 @@ public class GKTouchManager : MonoBehaviour
 		return c != null && c.enabled && c.Raycast(f.camera.ScreenPointToRay(new Vector3(position.x, position.y, 0f)), out hit, Mathf.Infinity);
 	}
 
-	// The enabled GKBase whose collider is the nearest hit along a camera's ray: Camera.main's
-	// first, then the other enabled cameras', front-most (highest depth) first.
+	// The enabled GKBase whose collider is the nearest hit along a camera's ray: the front-most
+	// (highest depth) camera's first, Camera.main's first among cameras of equal depth.
 	static GKBase Pick(Vector2 position, out Camera cam)
 	{
 		List<Camera> cams = new List<Camera>();
@@ -149,7 +149,7 @@ public class GKTouchManager : MonoBehaviour
 		System.Array.Sort(all, delegate(Camera a, Camera b) { return b.depth.CompareTo(a.depth); });
 		foreach (Camera c in all)
 			if (c != Camera.main)
-				cams.Add(c);
+				cams.Insert(Camera.main != null && c.depth > Camera.main.depth ? cams.Count - 1 : cams.Count, c);
 		foreach (Camera c in cams)
 		{
 			RaycastHit hit;

@@ -1,10 +1,15 @@
-// Stand-in for NGUI's EventDelegate: a parameterless callback kept in the lists of buttons, toggles and tweeners.
+// Stand-in for NGUI's EventDelegate: a parameterless callback kept in the lists of buttons, toggles and tweeners;
+// the scene form (a target behaviour and a method name) is copied with its object, as in a prefab.
 using System.Collections.Generic;
+using UnityEngine;
 
+[System.Serializable]
 public class EventDelegate
 {
 	public delegate void Callback();
 
+	public MonoBehaviour target;
+	public string methodName;
 	Callback mCallback;
 
 	public EventDelegate()
@@ -16,8 +21,16 @@ public class EventDelegate
 		mCallback = call;
 	}
 
+	public EventDelegate(MonoBehaviour target, string methodName)
+	{
+		this.target = target;
+		this.methodName = methodName;
+	}
+
 	public bool Execute()
 	{
+		if (mCallback == null && target != null)
+			mCallback = (Callback)System.Delegate.CreateDelegate(typeof(Callback), target, methodName);
 		if (mCallback == null) return false;
 		mCallback();
 		return true;

@@ -1,4 +1,4 @@
-// Stand-in for NGUI's clickable widgets (UIWidgetContainer, UIButtonColor, UIButton, UIToggle, UIEventTrigger) and for the part of UICamera that
+// Stand-in for NGUI's clickable widgets (UIWidgetContainer, UIButtonColor, UIButton, UIToggle, UIToggledObjects, UIEventTrigger) and for the part of UICamera that
 // turns a tap into a click: a hidden runner casts each camera's ray at the touch (or mouse) position and clicks the object pressed and released.
 using System.Collections.Generic;
 using UnityEngine;
@@ -43,8 +43,11 @@ public class UIButton : UIButtonColor
 	}
 }
 
+// Toggles of one group (not 0) act as radio buttons: a tap checks this one and unchecks the others.
 public class UIToggle : UIWidgetContainer
 {
+	public static UIToggle current;
+	public int group;
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 	bool mValue;
 
@@ -55,13 +58,38 @@ public class UIToggle : UIWidgetContainer
 		{
 			if (mValue == value) return;
 			mValue = value;
+			if (value && group != 0)
+			{
+				foreach (UIToggle other in FindObjectsOfType<UIToggle>())
+					if (other != this && other.group == group) other.value = false;
+			}
+			UIToggle previous = current;
+			current = this;
 			EventDelegate.Execute(onChange);
+			current = previous;
 		}
 	}
 
 	internal override void Click()
 	{
-		if (enabled) value = !value;
+		if (enabled) value = group != 0 || !value;
+	}
+}
+
+// Shows the listed objects while the toggle on the same object is checked.
+public class UIToggledObjects : MonoBehaviour
+{
+	public List<GameObject> activate = new List<GameObject>();
+
+	void Awake()
+	{
+		GetComponent<UIToggle>().onChange.Add(new EventDelegate(Toggle));
+	}
+
+	public void Toggle()
+	{
+		foreach (GameObject go in activate)
+			if (go != null) go.SetActive(UIToggle.current.value);
 	}
 }
 
