@@ -98,6 +98,8 @@ public static class Program
 	public static bool Tap(string name)
 	{
 		Vector2 p;
+		if (Find(name) == null && EtceteraAndroidManager.pressAlertButton(name))
+			return true; // a button of the native alert on screen
 		if (!ScreenPosition(name, out p))
 			return false;
 		Player.Tap(p);
@@ -139,9 +141,29 @@ public static class Program
 			return false;
 		}
 		Collider c = go.GetComponent<Collider>();
-		Vector3 s = cam.WorldToScreenPoint(c != null ? c.bounds.center : go.transform.position);
+		Vector3 world = c != null ? c.bounds.center : go.transform.position;
+		Vector3 s = CameraFor(world).WorldToScreenPoint(world);
 		p = new Vector2(s.x, s.y);
 		return true;
+	}
+
+	// The camera that has the point on its screen: Camera.main, else the front-most other one (a scene
+	// may draw its 3D world and its buttons with different cameras).
+	static Camera CameraFor(Vector3 world)
+	{
+		Camera best = Camera.main;
+		foreach (Camera c in Camera.allCameras)
+		{
+			if (OnScreen(c, world) && (best == null || !OnScreen(best, world) || (best != Camera.main && c.depth > best.depth)))
+				best = c;
+		}
+		return best;
+	}
+
+	static bool OnScreen(Camera c, Vector3 world)
+	{
+		Vector3 v = c.WorldToViewportPoint(world);
+		return v.z > 0f && v.x >= 0f && v.x <= 1f && v.y >= 0f && v.y <= 1f;
 	}
 
 	// What the screen shows: the active objects that draw something, with text or picture, opacity and position.
@@ -192,7 +214,7 @@ public static class Program
 			sb.Append(" opacity ").Append(gk.opacity.ToString("0.##", CultureInfo.InvariantCulture));
 			if (Camera.main != null)
 			{
-				Vector3 s = Camera.main.WorldToScreenPoint(t.position);
+				Vector3 s = CameraFor(t.position).WorldToScreenPoint(t.position);
 				sb.Append(" at ").Append((int)s.x).Append(',').Append((int)s.y);
 			}
 		}

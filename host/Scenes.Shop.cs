@@ -33,26 +33,41 @@ public static partial class Scenes
 		cam.clearFlags = CameraClearFlags.Depth;
 		GKObject pixel = Gk("AlertPixel", root.transform, 0f, 0f, -1.5f, 1280f, 800f, true);
 		pixel.gameObject.SetActive(false);
+		// Active at load (off screen), so that BuyCoinsManager finds it.
 		AlertKiosk kiosk = Alert<AlertKiosk>("AlertKiosk", root.transform, pixel);
+		kiosk.gameObject.SetActive(true);
 		CloseButton(kiosk);
 		Kiosk(kiosk, root.transform);
 	}
 
-	static Transform Ui(Transform parent, float z)
+	static Transform ShopUi(Transform parent, float z)
 	{
 		GameObject go = Obj("UI", parent, 0f, 0f, z);
 		go.transform.localScale = new Vector3(0.01f, 0.01f, 0.01f);
 		return go.transform;
 	}
 
-	static UILabel Label(string name, Transform parent, float x, float y)
+	// An object under an NGUI holder: parented keeping its own scale, as NGUI's AddChild does.
+	static GameObject ShopPart(string name, Transform parent, float x, float y, float z)
 	{
-		return Add<UILabel>(name, parent, x, y, -1f);
+		GameObject go = Obj(name, parent, x, y, z);
+		go.transform.localScale = Vector3.one;
+		return go;
 	}
 
-	static UIButton Button(string name, Transform parent, float x, float y, float w, float h)
+	static T ShopPart<T>(string name, Transform parent, float x, float y, float z) where T : Component
 	{
-		GameObject go = Obj(name, parent, x, y, -1f);
+		return ShopPart(name, parent, x, y, z).AddComponent<T>();
+	}
+
+	static UILabel ShopLabel(string name, Transform parent, float x, float y)
+	{
+		return ShopPart<UILabel>(name, parent, x, y, -1f);
+	}
+
+	static UIButton ShopButton(string name, Transform parent, float x, float y, float w, float h)
+	{
+		GameObject go = ShopPart(name, parent, x, y, -1f);
 		go.AddComponent<BoxCollider>().size = new Vector3(w, h, 1f);
 		UISprite sprite = go.AddComponent<UISprite>();
 		sprite.width = (int)w;
@@ -60,14 +75,14 @@ public static partial class Scenes
 		return go.AddComponent<UIButton>();
 	}
 
-	static UIButton Button(string name, Transform parent, float x, float y, float w, float h, MonoBehaviour target, string method)
+	static UIButton ShopButton(string name, Transform parent, float x, float y, float w, float h, MonoBehaviour target, string method)
 	{
-		UIButton button = Button(name, parent, x, y, w, h);
+		UIButton button = ShopButton(name, parent, x, y, w, h);
 		button.onClick.Add(new EventDelegate(target, method));
 		return button;
 	}
 
-	static GameObject Prefab(string path)
+	static GameObject ShopPrefab(string path)
 	{
 		return Resources.Load(path) as GameObject;
 	}
@@ -75,30 +90,30 @@ public static partial class Scenes
 	// Buy for coins, read once / open chapters, free coins ("ru" only); the grid lays them out in a row.
 	static void BuyBookAlert(AlertBuyBook2 alert)
 	{
-		Transform ui = Ui(alert.transform, -0.2f);
-		alert.scrollerPrefab = Prefab("Shop/BuyBookScroller");
-		alert.bannerPrefab = Prefab("Shop/BuyBookBanner");
-		alert.title = Label("title", ui, 0f, 200f);
-		alert.buttonsGrid = Add<UIGrid>("buttons", ui, -160f, -150f, 0f);
+		Transform ui = ShopUi(alert.transform, -0.2f);
+		alert.scrollerPrefab = ShopPrefab("Shop/BuyBookScroller");
+		alert.bannerPrefab = ShopPrefab("Shop/BuyBookBanner");
+		alert.title = ShopLabel("title", ui, 0f, 200f);
+		alert.buttonsGrid = ShopPart<UIGrid>("buttons", ui, -160f, -150f, 0f);
 		alert.buttonsGrid.cellWidth = 320f;
 		Transform grid = alert.buttonsGrid.transform;
-		alert.buyToCoins = Button("buyToCoins", grid, 0f, 0f, 300f, 110f, alert, "OnBuyToCoinsClick");
-		alert.buyBookButtonTable = Add<UITable>("table", alert.buyToCoins.transform, -80f, 0f, -1f);
-		alert.buyToCoinsText = Label("text", alert.buyBookButtonTable.transform, 0f, 0f);
-		alert.buyToCoinsPriceText = Label("price", alert.buyBookButtonTable.transform, 0f, 0f);
-		alert.oneTimeRead = Button("oneTimeRead", grid, 0f, 0f, 300f, 110f, alert, "OnOneTimeReadClick");
-		alert.oneTimeReadTextContainer = Obj("container", alert.oneTimeRead.transform, 0f, 0f, -1f);
-		alert.oneTimeReadText = Label("text", alert.oneTimeReadTextContainer.transform, -40f, 0f);
-		alert.oneTimePriceText = Label("price", alert.oneTimeReadTextContainer.transform, 80f, 0f);
-		alert.oneTimeReadTryText = Label("tryText", alert.oneTimeRead.transform, 0f, 0f);
-		alert.getFreeCoins = Button("getFreeCoins", grid, 0f, 0f, 300f, 110f, alert, "GetfreeCoinsClick");
-		alert.getFreeCoinsGlow = Add<UISprite>("glow", alert.getFreeCoins.transform, 0f, 0f, 1f);
+		alert.buyToCoins = ShopButton("buyToCoins", grid, 0f, 0f, 300f, 110f, alert, "OnBuyToCoinsClick");
+		alert.buyBookButtonTable = ShopPart<UITable>("table", alert.buyToCoins.transform, -80f, 0f, -1f);
+		alert.buyToCoinsText = ShopLabel("text", alert.buyBookButtonTable.transform, 0f, 0f);
+		alert.buyToCoinsPriceText = ShopLabel("price", alert.buyBookButtonTable.transform, 0f, 0f);
+		alert.oneTimeRead = ShopButton("oneTimeRead", grid, 0f, 0f, 300f, 110f, alert, "OnOneTimeReadClick");
+		alert.oneTimeReadTextContainer = ShopPart("container", alert.oneTimeRead.transform, 0f, 0f, -1f);
+		alert.oneTimeReadText = ShopLabel("text", alert.oneTimeReadTextContainer.transform, -40f, 0f);
+		alert.oneTimePriceText = ShopLabel("price", alert.oneTimeReadTextContainer.transform, 80f, 0f);
+		alert.oneTimeReadTryText = ShopLabel("tryText", alert.oneTimeRead.transform, 0f, 0f);
+		alert.getFreeCoins = ShopButton("getFreeCoins", grid, 0f, 0f, 300f, 110f, alert, "GetfreeCoinsClick");
+		alert.getFreeCoinsGlow = ShopPart<UISprite>("glow", alert.getFreeCoins.transform, 0f, 0f, 1f);
 	}
 
 	static Object BuyBookScrollerPrefab()
 	{
 		AlertBuyBookScrollArea area = new GameObject("BuyBookScroller").AddComponent<AlertBuyBookScrollArea>();
-		area.grid = Add<UIGrid>("grid", area.transform, -300f, 0f, 0f);
+		area.grid = ShopPart<UIGrid>("grid", area.transform, -300f, 0f, 0f);
 		area.grid.cellWidth = 600f;
 		area.wrapper = area.grid.gameObject.AddComponent<UIWrapContent>();
 		return area.gameObject;
@@ -107,9 +122,9 @@ public static partial class Scenes
 	static Object BuyBookBannerPrefab()
 	{
 		AlertBuyBannerItem banner = new GameObject("BuyBookBanner").AddComponent<AlertBuyBannerItem>();
-		banner.texture = Add<UITexture>("texture", banner.transform, 0f, 0f, 0f);
-		banner.panel = Obj("panel", banner.transform, 0f, -100f, -1f);
-		banner.text = Label("text", banner.panel.transform, 0f, 0f);
+		banner.texture = ShopPart<UITexture>("texture", banner.transform, 0f, 0f, 0f);
+		banner.panel = ShopPart("panel", banner.transform, 0f, -100f, -1f);
+		banner.text = ShopLabel("text", banner.panel.transform, 0f, 0f);
 		return banner.gameObject;
 	}
 
@@ -117,29 +132,29 @@ public static partial class Scenes
 	// jobs, the books to open, and the two small alerts in front of it.
 	static void Kiosk(AlertKiosk kiosk, Transform alerts)
 	{
-		Transform ui = Ui(kiosk.transform, -0.2f);
-		kiosk.tabsHeader = Add<UITable>("tabs", ui, -450f, 300f, 0f);
+		Transform ui = ShopUi(kiosk.transform, -0.2f);
+		kiosk.tabsHeader = ShopPart<UITable>("tabs", ui, -450f, 300f, 0f);
 		string[] names = { "BuyCoinsTab", "FreeCoinsTab", "OpenBooksTab" };
 		kiosk.tabs = new AlertKioskTab[3];
 		for (int i = 0; i < 3; i++)
 		{
 			AlertKioskTab tab = new AlertKioskTab();
 			tab.type = (AlertKioskTabType)i;
-			tab.content = Obj(names[i] + "Content", ui, 0f, 0f, 0f);
-			UIButton header = Button(names[i], kiosk.tabsHeader.transform, 0f, 0f, 300f, 80f);
+			tab.content = ShopPart(names[i] + "Content", ui, 0f, 0f, 0f);
+			UIButton header = ShopButton(names[i], kiosk.tabsHeader.transform, 0f, 0f, 300f, 80f);
 			tab.toggleButton = header.gameObject.AddComponent<UIToggle>();
 			tab.toggleButton.group = 1;
 			header.gameObject.AddComponent<UIToggledObjects>().activate.Add(tab.content);
 			kiosk.tabs[i] = tab;
 		}
-		kiosk.buyCoinsTabText = Label("text", kiosk.tabs[0].toggleButton.transform, 0f, 0f);
-		kiosk.openBooksTabText = Label("text", kiosk.tabs[2].toggleButton.transform, 0f, 0f);
-		kiosk.userCoinsText = Label("coins", Obj("userCoins", ui, 500f, 300f, -1f).transform, 0f, 0f);
+		kiosk.buyCoinsTabText = ShopLabel("text", kiosk.tabs[0].toggleButton.transform, 0f, 0f);
+		kiosk.openBooksTabText = ShopLabel("text", kiosk.tabs[2].toggleButton.transform, 0f, 0f);
+		kiosk.userCoinsText = ShopLabel("coins", ShopPart("userCoins", ui, 500f, 300f, -1f).transform, 0f, 0f);
 
 		BuyCoinsContentTab buy = kiosk.tabs[0].content.AddComponent<BuyCoinsContentTab>();
 		buy.alertKiosk = kiosk;
-		buy.itemToBuy = Prefab("Shop/CoinPack");
-		buy.grid = Add<UIGrid>("grid", buy.transform, -375f, 0f, 0f);
+		buy.itemToBuy = ShopPrefab("Shop/CoinPack");
+		buy.grid = ShopPart<UIGrid>("grid", buy.transform, -375f, 0f, 0f);
 		buy.iconsNames = new string[] { "coins_1", "coins_2", "coins_3", "coins_4", "coins_5", "coins_6" };
 		buy.stickersNames = new string[] { "popular", "best" };
 		buy.alertwidth = 1000;
@@ -150,42 +165,42 @@ public static partial class Scenes
 
 		OpenBooksContentTab open = kiosk.tabs[2].content.AddComponent<OpenBooksContentTab>();
 		open.alertKiosk = kiosk;
-		open.itemPrefab = Prefab("Shop/OpenBook");
-		open.buyAllPrefab = Prefab("Shop/OpenAll");
-		open.upline = Add<UIGrid>("upline", open.transform, -375f, 100f, 0f);
-		open.bottomline = Add<UIGrid>("bottomline", open.transform, -375f, -200f, 0f);
+		open.itemPrefab = ShopPrefab("Shop/OpenBook");
+		open.buyAllPrefab = ShopPrefab("Shop/OpenAll");
+		open.upline = ShopPart<UIGrid>("upline", open.transform, -375f, 100f, 0f);
+		open.bottomline = ShopPart<UIGrid>("bottomline", open.transform, -375f, -200f, 0f);
 		open.upline.cellWidth = open.bottomline.cellWidth = 250f;
 		kiosk.openBooksTab = open;
 
 		// The small alerts slide in front of the kiosk (z 350 in their holder), each over a dimming layer.
-		Transform popups = Ui(alerts, -6f);
-		AlertOpenBookDecision decision = Add<AlertOpenBookDecision>("AlertOpenBookDecision", popups, 0f, -6000f, 350f);
+		Transform popups = ShopUi(alerts, -6f);
+		AlertOpenBookDecision decision = ShopPart<AlertOpenBookDecision>("AlertOpenBookDecision", popups, 0f, -6000f, 350f);
 		decision.baseAlert = kiosk;
 		decision.gkpixel = kiosk.pixel;
-		decision.pixel = Dim("decisionPixel", popups);
-		decision.text = Label("text", decision.transform, 0f, 80f);
-		decision.yesButton = Button("yes", decision.transform, -150f, -100f, 260f, 90f);
-		decision.noButton = Button("no", decision.transform, 150f, -100f, 260f, 90f);
-		decision.yesText = Label("text", decision.yesButton.transform, 0f, 0f);
-		decision.noText = Label("text", decision.noButton.transform, 0f, 0f);
+		decision.pixel = ShopDim("decisionPixel", popups);
+		decision.text = ShopLabel("text", decision.transform, 0f, 80f);
+		decision.yesButton = ShopButton("yes", decision.transform, -150f, -100f, 260f, 90f);
+		decision.noButton = ShopButton("no", decision.transform, 150f, -100f, 260f, 90f);
+		decision.yesText = ShopLabel("text", decision.yesButton.transform, 0f, 0f);
+		decision.noText = ShopLabel("text", decision.noButton.transform, 0f, 0f);
 		open.alertOpenBookDecision = decision;
 
-		AlertSmallInform inform = Add<AlertSmallInform>("AlertSmallInform", popups, 0f, -6000f, 350f);
+		AlertSmallInform inform = ShopPart<AlertSmallInform>("AlertSmallInform", popups, 0f, -6000f, 350f);
 		inform.baseAlert = kiosk;
 		inform.gkpixel = kiosk.pixel;
-		inform.pixel = Dim("informPixel", popups);
-		inform.text = Label("text", inform.transform, 0f, 80f);
-		inform.leftButton = Button("buyCoins", inform.transform, -150f, -100f, 260f, 90f);
-		inform.rightButton = Button("getFreeCoins", inform.transform, 150f, -100f, 260f, 90f);
-		inform.buyCoinsText = Label("text", inform.leftButton.transform, 0f, 0f);
-		inform.getFreeCoinsText = Label("text", inform.rightButton.transform, 0f, 0f);
+		inform.pixel = ShopDim("informPixel", popups);
+		inform.text = ShopLabel("text", inform.transform, 0f, 80f);
+		inform.leftButton = ShopButton("buyCoins", inform.transform, -150f, -100f, 260f, 90f);
+		inform.rightButton = ShopButton("getFreeCoins", inform.transform, 150f, -100f, 260f, 90f);
+		inform.buyCoinsText = ShopLabel("text", inform.leftButton.transform, 0f, 0f);
+		inform.getFreeCoinsText = ShopLabel("text", inform.rightButton.transform, 0f, 0f);
 		open.alertInform = inform;
 	}
 
 	// A full-screen dimming layer; a tap on it closes the alert in front.
-	static UITexture Dim(string name, Transform parent)
+	static UITexture ShopDim(string name, Transform parent)
 	{
-		UITexture dim = Add<UITexture>(name, parent, 0f, 0f, 370f);
+		UITexture dim = ShopPart<UITexture>(name, parent, 0f, 0f, 370f);
 		dim.width = 1280;
 		dim.height = 800;
 		dim.gameObject.AddComponent<BoxCollider>().size = new Vector3(1280f, 800f, 1f);
@@ -195,13 +210,13 @@ public static partial class Scenes
 
 	static Object CoinPackPrefab()
 	{
-		UIButton button = Button("CoinPack", null, 0f, 0f, 220f, 260f);
+		UIButton button = ShopButton("CoinPack", null, 0f, 0f, 220f, 260f);
 		AlertBuyCoinsItem item = button.gameObject.AddComponent<AlertBuyCoinsItem>();
 		button.onClick.Add(new EventDelegate(item, "OnClick"));
-		item.icon = Add<UISprite>("icon", item.transform, 0f, 40f, -1f);
-		item.sticker = Add<UISprite>("sticker", item.transform, 80f, 110f, -2f);
-		item.coins_price = Label("coins", item.transform, 0f, -60f);
-		item.usd_price = Label("price", item.transform, 0f, -100f);
+		item.icon = ShopPart<UISprite>("icon", item.transform, 0f, 40f, -1f);
+		item.sticker = ShopPart<UISprite>("sticker", item.transform, 80f, 110f, -2f);
+		item.coins_price = ShopLabel("coins", item.transform, 0f, -60f);
+		item.usd_price = ShopLabel("price", item.transform, 0f, -100f);
 		return button.gameObject;
 	}
 
@@ -209,25 +224,25 @@ public static partial class Scenes
 	{
 		OpenBooksItem item = new GameObject("OpenBook").AddComponent<OpenBooksItem>();
 		Transform t = item.transform;
-		item.normal = Add<UITexture>("normal", t, 0f, 30f, 0f);
-		item.hover = Add<UITexture>("hover", t, 0f, 30f, -1f);
-		item.bookButton = Button("bookButton", t, 0f, 30f, 200f, 260f);
-		item.buyButton = Button("buyButton", t, 0f, -130f, 200f, 60f);
-		item.buyTable = Add<UITable>("table", item.buyButton.transform, -60f, 0f, -1f);
-		item.buyText = Label("text", item.buyTable.transform, 0f, 0f);
-		item.coinsCost = Label("coins", item.buyTable.transform, 0f, 0f);
-		item.alreadyBuyed = Obj("purchased", t, 0f, -130f, -1f);
-		item.alreadyBuyedTable = Add<UITable>("table", item.alreadyBuyed.transform, 0f, 0f, 0f);
-		item.alreadyBuyedText = Label("text", item.alreadyBuyedTable.transform, 0f, 0f);
+		item.normal = ShopPart<UITexture>("normal", t, 0f, 30f, 0f);
+		item.hover = ShopPart<UITexture>("hover", t, 0f, 30f, -1f);
+		item.bookButton = ShopButton("bookButton", t, 0f, 30f, 200f, 260f);
+		item.buyButton = ShopButton("buyButton", t, 0f, -130f, 200f, 60f);
+		item.buyTable = ShopPart<UITable>("table", item.buyButton.transform, -60f, 0f, -1f);
+		item.buyText = ShopLabel("text", item.buyTable.transform, 0f, 0f);
+		item.coinsCost = ShopLabel("coins", item.buyTable.transform, 0f, 0f);
+		item.alreadyBuyed = ShopPart("purchased", t, 0f, -130f, -1f);
+		item.alreadyBuyedTable = ShopPart<UITable>("table", item.alreadyBuyed.transform, 0f, 0f, 0f);
+		item.alreadyBuyedText = ShopLabel("text", item.alreadyBuyedTable.transform, 0f, 0f);
 		return item.gameObject;
 	}
 
 	static Object OpenAllPrefab()
 	{
-		UIButton button = Button("OpenAll", null, 0f, 0f, 220f, 260f);
+		UIButton button = ShopButton("OpenAll", null, 0f, 0f, 220f, 260f);
 		OpenAllButton openAll = button.gameObject.AddComponent<OpenAllButton>();
-		openAll.priceTable = Add<UITable>("table", button.transform, 0f, -60f, -1f);
-		openAll.coinsText = Label("coins", openAll.priceTable.transform, 0f, 0f);
+		openAll.priceTable = ShopPart<UITable>("table", button.transform, 0f, -60f, -1f);
+		openAll.coinsText = ShopLabel("coins", openAll.priceTable.transform, 0f, 0f);
 		return button.gameObject;
 	}
 }

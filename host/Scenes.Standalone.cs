@@ -12,6 +12,13 @@ public static partial class Scenes
 		Player.RegisterScene("RussianMenu", RussianMenuScene);
 		Player.RegisterScene("EuroLoader", EuroLoaderScene);
 		Player.RegisterScene("RussianLoader", RussianLoaderScene);
+		// The single book: the book scene of the shelf's books, with its own page list (the trial's
+		// free pages and the buy page).
+		Player.RegisterScene("Lantern", delegate
+		{
+			BookSceneFor("Lantern");
+			Object.FindObjectOfType<Book>().xmlFileName = "lantern";
+		});
 	}
 
 	// First scene of the Amazon single-book build: unpacks the bundled book, logos, then EuroMenu.
@@ -26,7 +33,8 @@ public static partial class Scenes
 		loader.tale = Gk("TaleBackground", t, 0f, 0f, 1f, 1280f, 800f, false);
 		loader.taleTitleEng = Gk("TaleTitleEng", loader.tale.transform, 0f, 1f, -0.1f, 800f, 200f, false);
 		loader.taleTitleRus = Gk("TaleTitleRus", loader.tale.transform, 0f, 1f, -0.1f, 800f, 200f, false);
-		loader.white = Gk("White", t, 0f, 0f, -1f, 1280f, 800f, false);
+		loader.taleTitleRus.opacity = 0f;
+		loader.white = Gk("White", t, 0f, 0f, 2f, 1280f, 800f, false);
 		loader.logo.gameObject.SetActive(false);
 		loader.tale.gameObject.SetActive(false);
 	}
@@ -60,7 +68,7 @@ public static partial class Scenes
 		return b;
 	}
 
-	static GKObject Cover(string name, Transform parent)
+	static GKObject Curtain(string name, Transform parent)
 	{
 		GKObject pixel = Gk(name, parent, 0f, 0f, -6f, 1280f, 800f, true);
 		pixel.gameObject.SetActive(false);
@@ -120,9 +128,9 @@ public static partial class Scenes
 		ui.shadow = Gk("MenuShadow", m, 3.5f, 0f, 0.5f, 400f, 500f, false);
 		ui.restoreShadow = Gk("RestoreShadow", m, 3.5f, -0.8f, 0.5f, 300f, 120f, false);
 		ui.policyShadow = Gk("PolicyShadow", m, 3.5f, 0.8f, 0.5f, 300f, 120f, false);
-		ui.whitePixel = Cover("WhitePixel", m);
-		ui.treePixel = Cover("TreePixel", m);
-		ui.loaderPixel = Cover("LoaderPixel", m);
+		ui.whitePixel = Curtain("WhitePixel", m);
+		ui.treePixel = Curtain("TreePixel", m);
+		ui.loaderPixel = Curtain("LoaderPixel", m);
 		ui.music = Music(m);
 
 		// The hanging sign: title, or settings with the two volume sliders, lowered and raised by
@@ -142,7 +150,7 @@ public static partial class Scenes
 		s.musicSliderBG = Gk("MusicSliderBG", sign, -0.55f, -1.4f, 0.05f, 240f, 30f, false).gameObject;
 		s.soundSlider = Gk("polzunok1", s.soundSliderBG.transform, 0.55f, 0f, -0.05f, 50f, 50f, true).gameObject;
 		s.musicSlider = Gk("polzunok2", s.musicSliderBG.transform, 0.55f, 0f, -0.05f, 50f, 50f, true).gameObject;
-		s.backButton = Gk("Back", m, -7f, 2.6f, 0f, 120f, 120f, true);
+		s.backButton = Gk("Back", s.mount.transform, -2f, 0.5f, -0.1f, 100f, 100f, true);
 		ui.settings = s;
 		ui.soundSettings = s;
 		ui.bookShelf = Shelf(m);
@@ -174,9 +182,9 @@ public static partial class Scenes
 		menu.titleContainer = Obj("TitleContainer", m, 0f, 4.8f, 0f);
 		menu.settingsAndroid = Gk("SettingsAndroid", m, -7f, 4.2f, -0.1f, 120f, 120f, true);
 		menu.settingsIOS = Gk("SettingsIOS", m, -5.5f, 4.2f, -0.1f, 120f, 120f, true);
-		menu.whitePixel = Cover("WhitePixel", m);
-		menu.treePixel = Cover("TreePixel", m);
-		menu.loaderPixel = Cover("LoaderPixel", m);
+		menu.whitePixel = Curtain("WhitePixel", m);
+		menu.treePixel = Curtain("TreePixel", m);
+		menu.loaderPixel = Curtain("LoaderPixel", m);
 		menu.music = Music(m);
 
 		MenuLocationRu en = new MenuLocationRu();

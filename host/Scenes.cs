@@ -17,8 +17,10 @@ public static partial class Scenes
 		foreach (string name in later)
 			Player.RegisterScene(name, delegate { });
 		RegisterOptions();
-		RegisterStandalone();
 		RegisterShop();
+		RegisterStarDust();
+		RegisterBooks();
+		RegisterStandalone();
 	}
 
 	// ---- building blocks ----
@@ -286,6 +288,7 @@ public static partial class Scenes
 		menu.buyCoinsAlert2.alertConnectionError = error;
 		menu.buyCoinsAlert2.cristmasBonusAlert = menu.cristmasAlert;
 		Shop(menu, a);
+		Options(menu, a);
 	}
 
 	// The coin counter button: a picture with the coin and its digits (Resources coins/0..9).

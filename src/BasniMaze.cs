@@ -402,7 +402,7 @@ public class BasniMaze : PopUpBase
 				
 				cellsMap[i, j] = cell;
 				
-				if (cellsDatas[i * mazeWidth + j].MazeObjectType == MazeTypes.MazeObjectType.SIMPLE)
+				if (cellsDatas[i * mazeWidth + j].MazeObjectType == MazeTypes.MazeObjectType.EMPTY)
 				{
 					cellsMap[i, j].Close();
 				}
@@ -603,7 +603,7 @@ public class BasniMaze : PopUpBase
 		{
 			for (int j = 0; j < mazeWidth; ++j)
 			{
-				if (cellsDatas[i * mazeWidth + j].MazeObjectType == MazeTypes.MazeObjectType.SIMPLE)
+				if (cellsDatas[i * mazeWidth + j].MazeObjectType == MazeTypes.MazeObjectType.EMPTY)
 				{
 					cellsMap[i, j].Close();
 					cellsMap[i, j].IsVisited = false;

@@ -120,7 +120,6 @@ public class PIBMaze : PopUpBase
 		new MazeTypes.CellData(MazeTypes.CellType.TYPE15, 	MazeTypes.MazeObjectType.SIMPLE, new MazeTypes.Index(0,0), new MazeTypes.Index(0,0)),
 		new MazeTypes.CellData(MazeTypes.CellType.TYPE5, 	MazeTypes.MazeObjectType.SIMPLE, new MazeTypes.Index(0,0), new MazeTypes.Index(0,0)),
 		new MazeTypes.CellData(MazeTypes.CellType.TYPE6, 	MazeTypes.MazeObjectType.SIMPLE, new MazeTypes.Index(0,0), new MazeTypes.Index(0,0)),
-		new MazeTypes.CellData(MazeTypes.CellType.TYPE6, 	MazeTypes.MazeObjectType.SIMPLE, new MazeTypes.Index(0,0), new MazeTypes.Index(0,0)),
 		new MazeTypes.CellData(MazeTypes.CellType.TYPE8, 	MazeTypes.MazeObjectType.FINISH, new MazeTypes.Index(0,0), new MazeTypes.Index(0,0)),
 	};
 	#endregion
@@ -409,7 +408,7 @@ public class PIBMaze : PopUpBase
 										cellsDatas [i * mazeWidth + j].PreGateIndex);
 				cellsMap[i, j] = c;
 				// Only SIMPLE cells are closed, so the FINISH cell is left as built.
-				if(cellsDatas [i * mazeWidth + j].MazeObjectType == MazeTypes.MazeObjectType.SIMPLE)
+				if(cellsDatas [i * mazeWidth + j].MazeObjectType == MazeTypes.MazeObjectType.EMPTY)
 				{
 					cellsMap[i, j].Close();
 				}
@@ -576,7 +575,7 @@ public class PIBMaze : PopUpBase
 		{
 			for(int j = 0; j < mazeWidth; j++)
 			{
-				if(cellsDatas [i * mazeWidth + j].MazeObjectType == MazeTypes.MazeObjectType.SIMPLE)
+				if(cellsDatas [i * mazeWidth + j].MazeObjectType == MazeTypes.MazeObjectType.EMPTY)
 				{
 					cellsMap[i, j].Close();
 					cellsMap[i, j].IsVisited = false;

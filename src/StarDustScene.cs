@@ -366,8 +366,8 @@ public class StarDustScene: MonoBehaviour
 				sing2=System.Math.Sign(UnityEngine.Random.Range(-10f, 10f));}
 			while(sing1==0 || sing2==0);
 			
-			GameObject.Find("Box").transform.localEulerAngles =  
-				new Vector3(randRot2*sing2, 
+			GameObject.Find("Box").transform.localRotation =  
+				Quaternion.Euler(randRot2*sing2, 0, 0) * Quaternion.Euler(0, 
 				            randRot1*sing1, 0);
 			
 			Rotate.rotation=randRot2*sing2;

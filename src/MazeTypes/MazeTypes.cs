@@ -5,8 +5,8 @@ namespace MazeTypes {
 
 	public enum Direction { UP, DOWN, LEFT, RIGHT, UNKNOWN }
 
-	// TYPEn = n: a wall mask, 8 top, 4 bottom, 2 left, 1 right (a set bit is a closed wall).
-	public enum CellType { TYPE1 = 1, TYPE2, TYPE3, TYPE4, TYPE5, TYPE6, TYPE7, TYPE8, TYPE9, TYPE10, TYPE11, TYPE12, TYPE13, TYPE14, TYPE15 }
+	// TYPEn = n - 1 (TYPE1 has no walls): a wall mask, 8 top, 4 bottom, 2 left, 1 right (a set bit is a closed wall).
+	public enum CellType { TYPE1, TYPE2, TYPE3, TYPE4, TYPE5, TYPE6, TYPE7, TYPE8, TYPE9, TYPE10, TYPE11, TYPE12, TYPE13, TYPE14, TYPE15 }
 
 	public enum MazeObjectType { SIMPLE, GATE, PREGATE, KEY, FINISH, START, EMPTY, PREGUARD }
 

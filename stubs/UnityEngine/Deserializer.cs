@@ -71,6 +71,9 @@ namespace UnityEngine
 				if (ft == typeof(GameObject))
 					return go;
 				Component c = go.AddComponent(ft);
+				// a stand-in camera does not look at the scene (it would take taps meant for others)
+				if (c is Camera)
+					((Camera)c).enabled = false;
 				if (c is MonoBehaviour)
 					Fill(c, go, depth + 1, 0);
 				return c;

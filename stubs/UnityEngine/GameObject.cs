@@ -250,8 +250,11 @@ namespace UnityEngine
 			}
 			mesh.RecalculateBounds();
 			go.AddComponent<MeshFilter>().mesh = mesh;
-			go.AddComponent<MeshRenderer>();
-			if (type == PrimitiveType.Cube)
+			Material material = new Material(Shader.Find("Diffuse"));
+			material.name = "Default-Diffuse";
+			go.AddComponent<MeshRenderer>().sharedMaterial = material;
+			// Unity 4's quad came with a box collider (LevelScroller and AlertOffer size it).
+			if (type == PrimitiveType.Cube || type == PrimitiveType.Quad)
 				go.AddComponent<BoxCollider>();
 			else
 				go.AddComponent<MeshCollider>().sharedMesh = mesh;

@@ -1,6 +1,6 @@
 // Stand-in for Unity's Physics, Collider, BoxCollider, MeshCollider and RaycastHit (UnityEngine): rays
-// are tested against the world-space bounding boxes of the enabled colliders of active objects; no
-// simulation.
+// are tested against the world-space bounding boxes of the enabled colliders of active objects; of the
+// simulation only falling bodies and trigger entry.
 using System;
 using System.Collections.Generic;
 
@@ -116,6 +116,53 @@ namespace UnityEngine
 		const int IgnoreRaycastLayer = 2;
 
 		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
+		static List<KeyValuePair<Collider, Collider>> touching = new List<KeyValuePair<Collider, Collider>>();
+
+		// The part of the simulation the app needs, run each frame before Update: a Rigidbody falls by its
+		// velocity under gravity, and a trigger collider whose world box starts to overlap another collider
+		// (a Rigidbody on one of the two) sends OnTriggerEnter to both objects, once.
+		internal static void Simulate(float dt)
+		{
+			foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
+			{
+				body.velocity += gravity * dt;
+				body.position += body.velocity * dt;
+			}
+			List<KeyValuePair<Collider, Collider>> now = new List<KeyValuePair<Collider, Collider>>();
+			Collider[] all = Object.FindObjectsOfType<Collider>();
+			foreach (Collider a in all)
+			{
+				foreach (Collider b in all)
+				{
+					if (!a.isTrigger || a == b || !a.enabled || !b.enabled || a.rigidbody == null && b.rigidbody == null || !Overlap(a.bounds, b.bounds))
+						continue;
+					if (Has(now, a, b))
+						continue;
+					now.Add(new KeyValuePair<Collider, Collider>(a, b));
+					if (!Has(touching, a, b))
+					{
+						a.gameObject.SendMessage("OnTriggerEnter", b, SendMessageOptions.DontRequireReceiver);
+						b.gameObject.SendMessage("OnTriggerEnter", a, SendMessageOptions.DontRequireReceiver);
+					}
+				}
+			}
+			touching = now;
+		}
+
+		static bool Has(List<KeyValuePair<Collider, Collider>> pairs, Collider a, Collider b)
+		{
+			foreach (KeyValuePair<Collider, Collider> p in pairs)
+			{
+				if (p.Key == a && p.Value == b || p.Key == b && p.Value == a)
+					return true;
+			}
+			return false;
+		}
+
+		static bool Overlap(Bounds a, Bounds b)
+		{
+			return a.min.x <= b.max.x && b.min.x <= a.max.x && a.min.y <= b.max.y && b.min.y <= a.max.y && a.min.z <= b.max.z && b.min.z <= a.max.z;
+		}
 
 		public static bool Raycast(Ray ray)
 		{

@@ -6,6 +6,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading.Tasks;
 
 namespace UnityEngine
 {
@@ -124,7 +126,43 @@ namespace UnityEngine
 
 		public static bool quit { get { return quitRequested; } }
 
+		// Continuations the app hangs on tasks during a frame (ContinueWith on Parse's completed tasks)
+		// run at once on the player's thread, not later on the thread pool, so a run does not depend
+		// on how fast the thread pool is against the simulated clock.
+		class FrameScheduler : TaskScheduler
+		{
+			protected override void QueueTask(Task task)
+			{
+				TryExecuteTask(task);
+			}
+
+			protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued)
+			{
+				return TryExecuteTask(task);
+			}
+
+			protected override IEnumerable<Task> GetScheduledTasks()
+			{
+				return new Task[0];
+			}
+		}
+
+		static readonly FrameScheduler frameScheduler = new FrameScheduler();
+
+		static void OnPlayerThread(Action body)
+		{
+			Task frame = new Task(body);
+			frame.RunSynchronously(frameScheduler);
+			if (frame.IsFaulted)
+				ExceptionDispatchInfo.Capture(frame.Exception.InnerException).Throw();
+		}
+
 		public static void LoadFirstScene(string name)
+		{
+			OnPlayerThread(delegate { LoadFirst(name); });
+		}
+
+		static void LoadFirst(string name)
 		{
 			Ensure();
 			if (!scenes.ContainsKey(name))
@@ -137,6 +175,11 @@ namespace UnityEngine
 
 		public static void Step()
 		{
+			OnPlayerThread(StepFrame);
+		}
+
+		static void StepFrame()
+		{
 			if (quitRequested)
 				return;
 			Ensure();
@@ -145,6 +188,7 @@ namespace UnityEngine
 			realTime += FrameTime;
 			Input.NextFrame();
 			RunStarts();
+			Physics.Simulate(FrameTime);
 			foreach (MonoBehaviour b in behaviours.ToArray())
 			{
 				if (b.started && !b.destroyed && b.isActiveAndEnabled)

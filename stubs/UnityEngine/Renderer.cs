@@ -1,4 +1,4 @@
-// Stand-in for Unity's Renderer, MeshRenderer, Light and Rigidbody (UnityEngine): state kept, world bounds from the mesh, nothing drawn or simulated.
+// Stand-in for Unity's Renderer, MeshRenderer, Light and Rigidbody (UnityEngine): state kept, world bounds from the mesh, nothing drawn; a Rigidbody only falls (Physics.Simulate).
 namespace UnityEngine
 {
 	public class Renderer : Component
@@ -122,7 +122,7 @@ namespace UnityEngine
 		public float intensity { get; set; } = 1f;
 	}
 
-	// Keeps what the code gives it; there is no physics step, so the body does not move by itself.
+	// Keeps what the code gives it; each frame's physics step moves it by its velocity under gravity.
 	public class Rigidbody : Component
 	{
 		public Vector3 velocity { get; set; }

@@ -138,8 +138,8 @@ public class GKTouchManager : MonoBehaviour
 		return c != null && c.enabled && c.Raycast(f.camera.ScreenPointToRay(new Vector3(position.x, position.y, 0f)), out hit, Mathf.Infinity);
 	}
 
-	// The enabled GKBase whose collider is the nearest hit along a camera's ray: the front-most
-	// (highest depth) camera's first, Camera.main's first among cameras of equal depth.
+	// The enabled GKBase whose collider is the nearest hit along a camera's ray within its clipping
+	// planes: the front-most (highest depth) camera's first, Camera.main's first among equal depths.
 	static GKBase Pick(Vector2 position, out Camera cam)
 	{
 		List<Camera> cams = new List<Camera>();
@@ -152,8 +152,11 @@ public class GKTouchManager : MonoBehaviour
 				cams.Insert(Camera.main != null && c.depth > Camera.main.depth ? cams.Count - 1 : cams.Count, c);
 		foreach (Camera c in cams)
 		{
-			RaycastHit hit;
-			if (!Physics.Raycast(c.ScreenPointToRay(new Vector3(position.x, position.y, 0f)), out hit))
+			RaycastHit hit = new RaycastHit();
+			foreach (RaycastHit h in Physics.RaycastAll(c.ScreenPointToRay(new Vector3(position.x, position.y, 0f)), c.farClipPlane - c.nearClipPlane))
+				if (hit.collider == null || h.distance < hit.distance)
+					hit = h;
+			if (hit.collider == null)
 				continue;
 			GKBase gk = hit.collider.gameObject.GetComponent<GKBase>();
 			if (gk != null && gk.enabled)

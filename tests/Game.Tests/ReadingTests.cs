@@ -1,0 +1,312 @@
+// Reading a book (book scene): opening from the shelf, turning pages, the contents page, read modes,
+// scene pages with their events, back to the menu, and the trial of a locked book.
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+public class ReadingTests : AppTest
+{
+	// The books as unzipping their four zips leaves them in caches/en: blank pictures, voices of 2 s,
+	// music and sounds. The shelf's arrows were used before, so it does not page by itself.
+	void Downloaded(params string[] scenes)
+	{
+		PlayerPrefs.SetInt("mainMenuArrowPressed", 1);
+		PlayerPrefs.Save();
+		byte[] png = File.ReadAllBytes(Path.Combine(DataPath(), "Resources", "BookMask.png"));
+		string pages = File.ReadAllText(Path.Combine(DataPath(), "Resources", "pages", "storybook.xml"));
+		foreach (string scene in scenes)
+		{
+			string d = Path.Combine(caches, "en", scene);
+			foreach (string part in new string[] { "", "_sounds", "_music", "_atlas", "/Cover" })
+				Directory.CreateDirectory(d + part);
+			foreach (Match m in Regex.Matches(pages, @"<(?:leftTexture|rightTexture|texture)>(\w+)<"))
+				File.WriteAllBytes(Path.Combine(d, m.Groups[1].Value + ".unity3d"), png);
+			foreach (string cover in new string[] { "cover-1", "cover-2", "inside-1", "inside-2", "side" })
+				File.WriteAllBytes(Path.Combine(d, "Cover", cover + ".unity3d"), png);
+			for (int i = 0; i < 5; i++)
+				Wav(Path.Combine(d, "voice" + i + ".unity3d"), 2f);
+			Wav(Path.Combine(d + "_music", "theme.unity3d"), 30f);
+			Wav(Path.Combine(d + "_music", "scene.unity3d"), 30f);
+			Wav(Path.Combine(d + "_sounds", "hero.unity3d"), 1f);
+			Wav(Path.Combine(d + "_sounds", "leaves.unity3d"), 1f);
+			File.WriteAllText(Path.Combine(d + "_atlas", "atlas.unity3d"), "atlas");
+		}
+	}
+
+	static void Wav(string path, float seconds)
+	{
+		int n = (int)(8000 * seconds);
+		using (BinaryWriter w = new BinaryWriter(File.Create(path)))
+		{
+			w.Write("RIFF".ToCharArray()); w.Write(36 + n); w.Write("WAVEfmt ".ToCharArray());
+			w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(8000); w.Write((short)1); w.Write((short)8);
+			w.Write("data".ToCharArray()); w.Write(n); w.Write(new byte[n]);
+		}
+	}
+
+	// From the main menu a tap on the shelf item opens the book; true once the cover is open on page 0.
+	Book OpenFromShelf(string item = "book1", bool start = true)
+	{
+		if (start)
+			StartToMainMenu();
+		Run(8f);
+		Tap(item);
+		Assert.True(RunUntil(delegate { return Book.currentBook != null && Book.currentBook.cover.progress == 0f && Book.currentBook.uimanager.isActive; }, 30f), "the book did not open: " + string.Join("\n", log));
+		Run(1f);
+		return Book.currentBook;
+	}
+
+	static AudioSource Voice(Book book, int page)
+	{
+		return book.pages[page].GetComponent<AudioSource>();
+	}
+
+	static void Drag(string name, float dx)
+	{
+		Assert.True(Program.Drag(name, dx, 0f), "no active object " + name);
+		Run(2f);
+	}
+
+	// A finger tap on a page (LeftPage or RightPage) at y pixels from the top of its 768 x 1152 contents picture.
+	static void TapPage(string side, int y)
+	{
+		Bounds b = Find(side).GetComponent<Collider>().bounds;
+		Vector3 s = Book.currentBook.rayCamera.WorldToScreenPoint(new Vector3(b.center.x, b.max.y - b.size.y * y / 1152f, b.min.z));
+		Player.Tap(new Vector2(s.x, s.y));
+		Run(2.5f);
+	}
+
+	// The parental gate: the digits it reads out, tapped in order.
+	void PassGate()
+	{
+		Assert.True(RunUntil(delegate { return Find("AlertParentControl_main") != null && Find("AlertParentControl_main").activeInHierarchy; }, 5f), "no gate");
+		Run(1f);
+		string[] words = "zero one two three four five six seven eight nine".Split(' ');
+		foreach (string w in Find("AlertParentControl_main").GetComponent<AlertParentControl>().gkcode.text.Split(','))
+			Tap("ParentControl/AlertParentControl_main/digit" + Array.IndexOf(words, w.Trim()));
+		Run(2f);
+	}
+
+	[Fact]
+	public void OpenBookAndTurnPages()
+	{
+		Downloaded("Princess", "Cinderella", "Meadow");
+		Book book = OpenFromShelf();
+		Assert.Equal(0, book.currentPage);
+		Assert.True(Voice(book, 0).isPlaying);
+		Drag("RightPage", -400f);
+		Assert.Equal(1, book.currentPage);
+		Assert.Equal("voice1", Voice(book, 1).clip.name);
+		Tap("RightButton");
+		Run(2f);
+		Assert.Equal(2, book.currentPage);
+		Tap("LeftButton");
+		Run(2f);
+		Assert.Equal(1, book.currentPage);
+		Assert.Equal(1, PlayerPrefs.GetInt("currentPage"));
+	}
+
+	// Harmless mistakes: a drag too short falls back, a turn before the first page only closes the cover,
+	// and past the last page only the back cover closes; the page stays in range.
+	[Fact]
+	public void ShortDragAndTurnsPastTheEndsKeepThePage()
+	{
+		Downloaded("Princess", "Cinderella", "Meadow");
+		Book book = OpenFromShelf();
+		Drag("RightPage", -20f);
+		Assert.Equal(0, book.currentPage);
+		Assert.Equal(0f, book.cover.pages_progress);
+		Tap("LeftButton");
+		Run(2f);
+		Assert.Equal(0, book.currentPage);
+		Assert.Equal(1f, book.cover.progress);
+		for (int i = 0; i <= book.pages.Length; i++)
+		{
+			Tap("RightButton");
+			Run(3f);
+		}
+		Assert.Equal(book.pages.Length - 1, book.currentPage);
+		Assert.Equal(-1f, book.cover.progress);
+	}
+
+	[Fact]
+	public void ContentsLinksAndTheRatePage()
+	{
+		Downloaded("Princess", "Cinderella", "Meadow");
+		Book book = OpenFromShelf();
+		Tap("ContentsButton");
+		Run(2.5f);
+		Assert.Equal(1, book.currentPage);
+		TapPage("LeftPage", 275);
+		Assert.Equal(2, book.currentPage);
+		Tap("ContentsButton");
+		Run(2.5f);
+		TapPage("LeftPage", 975);
+		Assert.Equal("Page-rate", book.pages[book.currentPage].name);
+		int coins = Singleton<UserData>.instance.getCoins();
+		TapPage("RightPage", 575);
+		PassGate();
+		Assert.Equal(coins + 50, Singleton<UserData>.instance.getCoins());
+		Assert.True(Logged("rate.html"));
+		Assert.Equal(1, PlayerPrefs.GetInt("IsRated_v.1.0.0"));
+		Assert.DoesNotContain(book.pages, delegate(Page p) { return p.name == "Page-rate"; });
+	}
+
+	// The title page's items: read to me (voice, no turn), read myself (no voice), read without stop
+	// (the page turns after its voice, up to the next page without one).
+	[Fact]
+	public void ReadModesFromTheTitlePage()
+	{
+		Downloaded("Princess", "Cinderella", "Meadow");
+		Book book = OpenFromShelf();
+		Assert.Equal(ReadMode.readToMe, book.readMode);
+		Assert.True(Voice(book, 0).isPlaying);
+		Run(4f);
+		Assert.Equal(0, book.currentPage);
+		TapPage("RightPage", 575);
+		Assert.Equal(ReadMode.readMySelf, book.readMode);
+		Assert.Equal(1, book.currentPage);
+		Assert.False(Voice(book, 1).isPlaying);
+		Tap("LeftButton");
+		Run(2.5f);
+		TapPage("RightPage", 775);
+		Assert.Equal(ReadMode.readWithoutStop, book.readMode);
+		Assert.Equal(2, book.currentPage);
+		Assert.True(Voice(book, 2).isPlaying);
+		Run(5f);
+		Assert.Equal(3, book.currentPage);
+		Run(5f);
+		Assert.Equal(3, book.currentPage);
+	}
+
+	// The auto page flip option (saved by the options switch) makes a book opened from the shelf read on
+	// by itself.
+	[Fact]
+	public void AutoPageFlipOptionReadsOnByItself()
+	{
+		Downloaded("Princess", "Cinderella", "Meadow");
+		PlayerPrefs.SetInt("autoPageFlip", 1);
+		PlayerPrefs.Save();
+		Book book = OpenFromShelf();
+		Assert.Equal(ReadMode.readWithoutStop, book.readMode);
+		Assert.True(RunUntil(delegate { return book.currentPage == 1 && !book.is_flipping; }, 5f));
+		Assert.True(Voice(book, 1).isPlaying);
+		Assert.True(RunUntil(delegate { return book.currentPage == 3; }, 10f));
+	}
+
+	// A scene page: the front view, its objects and start events; taps play the events that start on
+	// tap for that object, with their chains (move, then rotate, then a sound), tooltips and states.
+	[Fact]
+	public void ScenePageEventsPlayOnTap()
+	{
+		Downloaded("Princess", "Cinderella", "Meadow");
+		Book book = OpenFromShelf();
+		Tap("ContentsButton");
+		Run(2.5f);
+		TapPage("LeftPage", 575);
+		Assert.Contains("Tap the things in the picture.", Program.Show());
+		Run(1f);
+		Assert.Equal("scene1", book.pages[book.currentPage].name);
+		Assert.Equal(UIManager.CameraView.Front, book.uimanager.cameraView);
+		Assert.True(book.scene.isActive);
+		Assert.True(book.currentMusic.GetComponent<AudioSource>().isPlaying);
+		Tap("hero");
+		Assert.Contains("Hello! Will you read with me?", Program.Show());
+		Assert.True(Find("hero").GetComponent<AudioSource>().isPlaying);
+		Transform tree = Find("tree").transform;
+		Vector3 rest = tree.localPosition;
+		Tap("tree");
+		Assert.NotEqual(rest, tree.localPosition);
+		Run(1f);
+		Assert.True(Vector3.Distance(rest, tree.localPosition) < 0.01f);
+		Assert.True(Find("treeRustles").GetComponent<AudioSource>().isPlaying);
+		BookObject bird = Find("bird").GetComponent<BookObject>();
+		Tap("bird");
+		Assert.True(RunUntil(delegate { return bird.currentState == 1; }, 1f));
+	}
+
+	// Drag and drop on a scene page: dropped elsewhere the object goes back, dropped on its place it
+	// stays and its drop events run.
+	[Fact]
+	public void DragObjectOntoItsPlace()
+	{
+		Downloaded("Princess", "Cinderella", "Meadow");
+		Book book = OpenFromShelf();
+		Tap("ContentsButton");
+		Run(2.5f);
+		TapPage("LeftPage", 775);
+		Run(1f);
+		Assert.Equal("scene2", book.pages[book.currentPage].name);
+		Transform apple = Find("apple").transform;
+		Vector3 rest = apple.localPosition;
+		Assert.True(Program.Drag("apple", 0f, 150f));
+		Run(0.3f);
+		Assert.True(apple.localPosition.y > rest.y + 0.5f);
+		Run(1.5f);
+		Assert.True(Vector3.Distance(rest, apple.localPosition) < 0.01f);
+		Vector2 from, to;
+		Program.ScreenPosition("apple", out from);
+		Program.ScreenPosition("basket", out to);
+		Assert.True(Program.Drag("apple", to.x - from.x, to.y - from.y));
+		Run(1.5f);
+		Assert.True(Find("appleInBasket").GetComponent<EventDragedToPlace>().isPlayed);
+		Assert.True(Vector3.Distance(Find("basket").transform.localPosition, apple.localPosition) < 0.5f);
+		Assert.Contains("Thank you for the apple!", Program.Show());
+	}
+
+	// The menu button (or Escape) closes the book to its cover and goes through the loader back to the
+	// main menu; leaving this way forgets the continue position.
+	[Fact]
+	public void MenuButtonAndEscapeGoBackToTheMenu()
+	{
+		Downloaded("Princess", "Cinderella", "Meadow");
+		Book book = OpenFromShelf();
+		Tap("RightButton");
+		Run(2.5f);
+		Tap("MenuButton");
+		Assert.True(RunUntil(delegate { return book.currentPage == 0 && book.cover.progress == 1f; }, 5f));
+		Assert.True(RunUntil(delegate { return MainMenu.mainMenu != null; }, 20f), "no main menu");
+		Assert.True(log.FindLastIndex(delegate(string l) { return l.Contains("Loading scene SceneLoader"); }) > log.FindLastIndex(delegate(string l) { return l.Contains("Loading scene Princess"); }));
+		Assert.Equal("NA", PlayerPrefs.GetString("continueBookId"));
+		log.Clear();
+		Run(8f);
+		string dbg = "";
+		foreach (Camera c in Camera.allCameras) dbg += "CAM " + c.name + " " + c.transform.position + " " + c.depth + " " + c.tag + "\n";
+		Vector2 sp; Program.ScreenPosition("book2", out sp); dbg += "SP " + sp + "\n";
+		foreach (RaycastHit h in Physics.RaycastAll(Camera.main.ScreenPointToRay(new Vector3(sp.x, sp.y, 0)), 1000f)) dbg += "HIT " + h.collider.name + " " + h.distance + "\n";
+		dbg += "alertopen " + AlertBase.isOtherAlertOpen + " pixel " + Find("AlertPixel").GetComponent<GKObject>().opacity + "\n";
+		foreach (AlertBase a in UnityEngine.Object.FindObjectsOfType<AlertBase>()) dbg += "ALERT " + a.name + " " + a.transform.localPosition + "\n";
+		dbg += string.Join("\n", log);
+		File.WriteAllText("/tmp/j12/out.txt", dbg);
+		OpenFromShelf("book2", false);
+		Assert.Equal("Cinderella", Singleton<BooksManager>.instance.currentBook);
+		Player.Key(KeyCode.Escape);
+		Assert.True(RunUntil(delegate { return MainMenu.mainMenu != null; }, 20f), "no main menu after Escape");
+		Assert.True(Logged("Loading scene SceneLoader"));
+	}
+
+	// The app closed inside the book keeps the page to continue from; but with books in caches/en the next
+	// start's UpdateManager clears it, and the bookstore's loader clears the flag the main menu needs to
+	// offer it (notFromScene), so no AlertContinue is shown.
+	[Fact]
+	public void QuitInsideTheBookKeepsTheContinuePosition()
+	{
+		Downloaded("Princess", "Cinderella", "Meadow");
+		Book book = OpenFromShelf();
+		Tap("RightButton");
+		Run(2.5f);
+		Tap("RightButton");
+		Run(2.5f);
+		Application.Quit();
+		Run(0.1f);
+		Assert.Equal(2, PlayerPrefs.GetInt("continueBookPage"));
+		Assert.Equal("com.example.books.princess", PlayerPrefs.GetString("continueBookId"));
+		Restart();
+		StartToMainMenu();
+		Run(10f);
+		Assert.False(PlayerPrefs.HasKey("continueBookPage"));
+		Assert.False(Find("AlertContinue").activeInHierarchy);
+	}
+}

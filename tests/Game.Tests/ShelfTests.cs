@@ -1,0 +1,136 @@
+// The main menu's shelf: paging with the arrows and dots, paging by itself, the badges, and opening
+// a book from it.
+using UnityEngine;
+using Xunit;
+
+public class ShelfTests : ShopTest
+{
+	static string Cover(int i)
+	{
+		return Find("book" + i + "Normal").GetComponent<GKObject>().materials[0].mainTexture.name;
+	}
+
+	static string[] Page()
+	{
+		return new string[] { Cover(1), Cover(2), Cover(3), Cover(4) };
+	}
+
+	// The badge on a cover: "lock", "Download", "weekly" or none.
+	static string Badge(int i)
+	{
+		foreach (string name in new string[] { "lock", "Download", "weekly" })
+		{
+			if (Find("book" + i + "Normal").transform.Find(name) != null)
+				return name;
+		}
+		return null;
+	}
+
+	// A new start the same day, so no daily bonus holds up the menu.
+	void StartAgainToday()
+	{
+		Restart();
+		PlayerPrefs.SetString("DailyBonusDate", System.DateTime.Now.Date.ToString());
+		PlayerPrefs.Save();
+	}
+
+	static readonly string[] first = { "princess", "cinderella", "meadow", "kettle" };
+	static readonly string[] second = { "snowfox", "moonboat", "clockwork", "raincloud" };
+
+	[Fact]
+	public void ArrowsAndDotsTurnTheShelfFourBooksAtATime()
+	{
+		Downloaded("Princess", "Cinderella", "Meadow");
+		MainMenu menu = Menu();
+		Tap("RightArrow");
+		Run(1.5f);
+		Assert.Equal(second, Page());
+		Assert.Null(Badge(4));
+		Tap("dot1");
+		Run(1.5f);
+		Assert.Equal(first, Page());
+		Tap("LeftArrow");
+		Run(1.5f);
+		Assert.Equal(second, Page());
+		Assert.Equal(1, PlayerPrefs.GetInt("mainMenuArrowPressed"));
+	}
+
+	[Fact]
+	public void ShelfTurnsByItselfWithAGlowingArrowUntilAnArrowIsPressed()
+	{
+		Downloaded("Princess", "Cinderella", "Meadow");
+		MainMenu menu = Menu();
+		Assert.True(RunUntil(delegate { return menu.rightArrowGlow.activeSelf; }, 10f));
+		Assert.Equal(first, Page());
+		Assert.True(RunUntil(delegate { return Cover(1) == "snowfox"; }, 10f));
+		Assert.True(RunUntil(delegate { return menu.leftArrowGlow.activeSelf; }, 10f));
+		// Turning by itself is no arrow press: the next start still shows the way.
+		StartAgainToday();
+		menu = Menu();
+		Assert.True(RunUntil(delegate { return Cover(1) == "snowfox"; }, 15f));
+		Run(1f);
+		Tap("LeftArrow");
+		StartAgainToday();
+		menu = Menu();
+		Run(15f);
+		Assert.Equal(first, Page());
+		Assert.False(menu.rightArrowGlow.activeSelf);
+	}
+
+	[Fact]
+	public void BadgesShowEachBooksState()
+	{
+		Catalogue("Snowfox", "<isWeeklyOpen>True</isWeeklyOpen>", "Meadow", "<isFree>False</isFree>");
+		Downloaded("Princess");
+		StartToMainMenu();
+		Assert.Equal(new string[] { "snowfox", "princess", "cinderella", "meadow" }, Page());
+		Assert.Equal(new string[] { "weekly", null, "Download", "lock" }, new string[] { Badge(1), Badge(2), Badge(3), Badge(4) });
+	}
+
+	[Fact]
+	public void TapOnAnOwnedDownloadedBookOpensItsScene()
+	{
+		Downloaded("Princess", "Cinderella", "Meadow");
+		Menu();
+		Tap("book1Normal");
+		Assert.True(RunUntil(delegate { return Logged("Loading scene Princess"); }, 10f));
+		int loader = log.FindLastIndex(delegate(string l) { return l.Contains("Loading scene SceneLoader"); });
+		Assert.True(loader > 0 && loader < log.FindIndex(delegate(string l) { return l.Contains("Loading scene Princess"); }));
+		Assert.Equal("Princess", PlayerPrefs.GetString("SceneToLoad"));
+		Assert.True(Logged("Loading scene Environment"));
+		Assert.Equal("com.example.books.princess", PlayerPrefs.GetString("currentBookId"));
+	}
+
+	[Fact]
+	public void ComingSoonBookIgnoresTaps()
+	{
+		Downloaded("Princess", "Cinderella", "Meadow");
+		Menu();
+		Tap("RightArrow");
+		Run(1.5f);
+		Assert.Equal("raincloud", Cover(4));
+		Tap("book4Normal");
+		Run(3f);
+		Assert.False(AlertBase.isOtherAlertOpen);
+		Assert.False(Logged("OnBookPressed"));
+		Assert.False(Logged("Loading scene Raincloud"));
+	}
+
+	[Fact]
+	public void TapOnAnOwnedBookNotDownloadedStartsItsDownload()
+	{
+		Downloaded("Princess", "Cinderella");
+		MainMenu menu = StartToMainMenu();
+		// The first visit tries every owned book; with no bundle server it ends in the connection alert.
+		Assert.True(RunUntil(delegate { return menu.alertConnectionError.gameObject.activeSelf; }, 40f));
+		Run(0.6f);
+		Tap("ok");
+		Assert.True(RunUntil(delegate { return Logged("CheckAlertsOrder 10"); }, 10f));
+		Run(1f);
+		int tries = log.FindAll(delegate(string l) { return l.Contains("Meadow_android.zip"); }).Count;
+		Tap("book3Normal");
+		Assert.True(menu.alertDownload.isOpen);
+		Assert.True(RunUntil(delegate { return log.FindAll(delegate(string l) { return l.Contains("Meadow_android.zip"); }).Count > tries; }, 5f));
+		Assert.False(Logged("Loading scene Meadow"));
+	}
+}
