@@ -189,7 +189,26 @@ public static class Program
 			if (gk is GKText || (gk.materials != null && gk.materials.Length > 0))
 				return true;
 		}
+		foreach (Renderer r in t.gameObject.GetComponentsInChildren<Renderer>(false))
+		{
+			if (Pictures(r).Length > 0)
+				return true;
+		}
 		return false;
+	}
+
+	// The pictures a mesh of the app's own (not a GameKit one, e.g. a book's pages) shows.
+	static string Pictures(Renderer r)
+	{
+		string names = "";
+		if (!r.enabled || r.GetComponent<GKBase>() != null || r.sharedMaterials == null)
+			return names;
+		foreach (Material m in r.sharedMaterials)
+		{
+			if (m != null && m.mainTexture != null)
+				names += (names.Length > 0 ? ", " : "") + m.mainTexture.name;
+		}
+		return names;
 	}
 
 	static void Show(Transform t, int depth, StringBuilder sb)
@@ -203,6 +222,9 @@ public static class Program
 			Vector3 p = Camera.main != null ? Camera.main.WorldToScreenPoint(t.position) : Vector3.zero;
 			sb.Append(" \"").Append(ui.text).Append("\" at ").Append((int)p.x).Append(',').Append((int)p.y);
 		}
+		Renderer mesh = t.GetComponent<Renderer>();
+		if (mesh != null && Pictures(mesh).Length > 0)
+			sb.Append(" [").Append(Pictures(mesh)).Append(']');
 		GKBase gk = t.GetComponent<GKBase>();
 		if (gk != null && (gk is GKText || (gk.materials != null && gk.materials.Length > 0)))
 		{
@@ -211,7 +233,10 @@ public static class Program
 				sb.Append(" \"").Append(text.text).Append('"');
 			else if (gk.materials[0] != null && gk.materials[0].mainTexture != null)
 				sb.Append(" [").Append(gk.materials[0].mainTexture.name).Append(']');
-			sb.Append(" opacity ").Append(gk.opacity.ToString("0.##", CultureInfo.InvariantCulture));
+			// A picture faded through its material's tint (the maze games) shows that much less.
+			Renderer r = t.GetComponent<Renderer>();
+			float tint = r != null && r.sharedMaterial != null && r.sharedMaterial.HasProperty("_TintColor") ? r.sharedMaterial.GetColor("_TintColor").a : 1f;
+			sb.Append(" opacity ").Append((gk.opacity * tint).ToString("0.##", CultureInfo.InvariantCulture));
 			if (Camera.main != null)
 			{
 				Vector3 s = CameraFor(t.position).WorldToScreenPoint(t.position);

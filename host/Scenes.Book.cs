@@ -152,6 +152,7 @@ public static partial class Scenes
 
 		Page scene2 = ScenePage(book, "scene2", book.defaultMusic);
 		BookObject apple = Thing(scene2, "apple", -1.5f, 0.8f, 60f, 60f, true);
+		apple.transform.localPosition += new Vector3(0f, 0f, -0.1f);
 		apple.dragndrop = true;
 		BookObject basket = Thing(scene2, "basket", 1.5f, 0.6f, 120f, 80f, true);
 		EventDragedToPlace placed = Event<EventDragedToPlace>(scene2, "appleInBasket", apple, EventBase.StartOn.onDrag);

@@ -15,6 +15,8 @@ public static partial class Scenes
 		Player.RegisterResource("games/Mouse", PIBMousePrefab);
 		Player.RegisterResource("games/Hat", PIBHatPrefab);
 		Page scene1 = book.scenes[0], scene2 = book.scenes[1];
+		// The mazes' characters also follow the device's tilt.
+		Add<AccInput>("AccInput", book.guiCamera.transform.parent, 0f, 0f, 0f);
 		switch (sceneName)
 		{
 			case "Princess":
@@ -337,20 +339,19 @@ public static partial class Scenes
 		medal.readyPieces = new MedalPiece[4];
 		medal.arrayOfPieces = new GameMedal.Pieces[4];
 		medal.GOPieces = Gk("MedalTray", t, 0f, -2f, 0.2f, 900f, 160f, false).gameObject;
-		// The rows of pieces lie beside the game in the same place, so that opening the game does not
-		// switch them all on; each row is switched on when its turn comes.
-		Transform rows = Obj("MedalPieces", t.parent, 0f, 0f, -3f).transform;
 		for (int i = 0; i < 4; i++)
 		{
 			medal.readyPieces[i] = Quarter("MedalQuarter" + i, t, 0f, 1.2f, false);
+			medal.readyPieces[i].gameObject.SetActive(false);
 			medal.arrayOfPieces[i] = new GameMedal.Pieces();
 			medal.arrayOfPieces[i].pieces = new MedalPiece[4];
+			// Each quarter's row of pieces has its own line below the medal; it shows when its turn comes.
 			for (int j = 0; j < 4; j++)
 			{
-				medal.arrayOfPieces[i].pieces[j] = Quarter("MedalPiece" + i + j, rows, -3.3f + 2.2f * j, -2f, true);
-				medal.arrayOfPieces[i].pieces[j].gameObject.SetActive(false);
+				MedalPiece piece = Quarter("MedalPiece" + i + j, t, -3.3f + 2.2f * j, -0.6f - 0.8f * i, true);
+				piece.GetComponent<GKObject>().opacity = piece.blik.opacity = piece.shadow.opacity = 0f;
+				medal.arrayOfPieces[i].pieces[j] = piece;
 			}
-			medal.readyPieces[i].gameObject.SetActive(false);
 		}
 		medal.bg.gameObject.SetActive(false);
 		return medal;
@@ -358,9 +359,9 @@ public static partial class Scenes
 
 	static MedalPiece Quarter(string name, Transform parent, float x, float y, bool touch)
 	{
-		MedalPiece piece = Gk(name, parent, x, y, 0f, 120f, 120f, touch).gameObject.AddComponent<MedalPiece>();
-		piece.blik = Gk(name + "Blik", piece.transform, 0f, 0f, -0.02f, 120f, 120f, false);
-		piece.shadow = Gk(name + "Shadow", piece.transform, 0.1f, -0.1f, 0.02f, 120f, 120f, false);
+		MedalPiece piece = Gk(name, parent, x, y, 0f, 110f, 110f, touch).gameObject.AddComponent<MedalPiece>();
+		piece.blik = Gk(name + "Blik", piece.transform, 0f, 0f, -0.02f, 110f, 110f, false);
+		piece.shadow = Gk(name + "Shadow", piece.transform, 0.1f, -0.1f, 0.02f, 110f, 110f, false);
 		if (touch)
 			piece.transform.localScale = new Vector3(0.7f, 0.7f, 1f);
 		return piece;
@@ -392,7 +393,7 @@ public static partial class Scenes
 	static Object PIBMousePrefab()
 	{
 		GKObject mouse = Gk("PIBRunner", null, 0f, 0f, 0f, 160f, 100f, false);
-		mouse.gameObject.AddComponent<BoxCollider>().size = new Vector3(1.6f, 1f, 10f);
+		mouse.gameObject.AddComponent<BoxCollider>().size = new Vector3(1.6f, 1f, 1f);
 		return mouse.gameObject;
 	}
 
@@ -401,7 +402,7 @@ public static partial class Scenes
 	{
 		GKObject hat = Gk("Hat", null, 0f, 0f, 0f, 140f, 120f, false);
 		BoxCollider box = hat.gameObject.AddComponent<BoxCollider>();
-		box.size = new Vector3(1.4f, 1.2f, 10f);
+		box.size = new Vector3(1.4f, 1.2f, 1f);
 		box.isTrigger = true;
 		hat.gameObject.AddComponent<Rigidbody>();
 		hat.gameObject.AddComponent<FallDownScript>().pref = Add<ParticleSystem>("HatDust", hat.transform, 0f, 0f, 0f);

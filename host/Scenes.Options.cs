@@ -11,9 +11,8 @@ public static partial class Scenes
 		Player.RegisterScene("M2BookShelf", PromoShelfScene);
 	}
 
-	// The gate scene: ParentControl with its own camera and the three gates under it, so that moving
-	// the root (PCManager / ParentControl.Show) moves what the gate's camera sees; the camera's short
-	// range holds only the gates.
+	// The gate scene: ParentControl with the three gates under it. In the menus they stand in front of
+	// the menu's camera; inside a book (moved aside) the gate's own short-range camera sees them.
 	static void ParentControlScene()
 	{
 		ParentControl.ParentControl control = Obj("ParentControl", null, 0f, 0f, -4f).AddComponent<ParentControl.ParentControl>();
@@ -59,7 +58,7 @@ public static partial class Scenes
 
 	// ---- the main menu's part ----
 
-	static void Options(MainMenu menu, Transform alerts)
+	static void Options(MainMenu menu)
 	{
 		AlertOptions o = menu.options;
 		Transform t = o.transform;
@@ -195,6 +194,7 @@ public static partial class Scenes
 	static void PromoShelfScene()
 	{
 		Camera cam = Cam("Main Camera", 0f);
+		cam.transform.position = new Vector3(0f, 0f, -20f);
 		M2BooksShelf shelf = Obj("BookShelf", null, 0f, 0.3f, 0f).AddComponent<M2BooksShelf>();
 		shelf.mainCamera = cam;
 		shelf.booksize = new Vector2(300f, 400f);

@@ -110,10 +110,12 @@ public static partial class Scenes
 		alert.getFreeCoinsGlow = ShopPart<UISprite>("glow", alert.getFreeCoins.transform, 0f, 0f, 1f);
 	}
 
+	// AlertBuyBook2 puts the scroller 9 units below its centre; the banners' row is 10 units above that.
 	static Object BuyBookScrollerPrefab()
 	{
 		AlertBuyBookScrollArea area = new GameObject("BuyBookScroller").AddComponent<AlertBuyBookScrollArea>();
-		area.grid = ShopPart<UIGrid>("grid", area.transform, -300f, 0f, 0f);
+		area.grid = ShopPart<UIGrid>("grid", area.transform, 0f, 10f, -0.1f);
+		area.grid.transform.localScale = new Vector3(0.01f, 0.01f, 0.01f);
 		area.grid.cellWidth = 600f;
 		area.wrapper = area.grid.gameObject.AddComponent<UIWrapContent>();
 		return area.gameObject;
@@ -167,9 +169,9 @@ public static partial class Scenes
 		open.alertKiosk = kiosk;
 		open.itemPrefab = ShopPrefab("Shop/OpenBook");
 		open.buyAllPrefab = ShopPrefab("Shop/OpenAll");
-		open.upline = ShopPart<UIGrid>("upline", open.transform, -375f, 100f, 0f);
-		open.bottomline = ShopPart<UIGrid>("bottomline", open.transform, -375f, -200f, 0f);
-		open.upline.cellWidth = open.bottomline.cellWidth = 250f;
+		open.upline = ShopPart<UIGrid>("upline", open.transform, -400f, 100f, 0f);
+		open.bottomline = ShopPart<UIGrid>("bottomline", open.transform, -400f, -200f, 0f);
+		open.upline.cellWidth = open.bottomline.cellWidth = 200f;
 		kiosk.openBooksTab = open;
 
 		// The small alerts slide in front of the kiosk (z 350 in their holder), each over a dimming layer.
@@ -226,12 +228,12 @@ public static partial class Scenes
 		Transform t = item.transform;
 		item.normal = ShopPart<UITexture>("normal", t, 0f, 30f, 0f);
 		item.hover = ShopPart<UITexture>("hover", t, 0f, 30f, -1f);
-		item.bookButton = ShopButton("bookButton", t, 0f, 30f, 200f, 260f);
-		item.buyButton = ShopButton("buyButton", t, 0f, -130f, 200f, 60f);
+		item.bookButton = ShopButton("bookButton", t, 0f, 30f, 180f, 240f);
+		item.buyButton = ShopButton("buyButton", t, 0f, -120f, 180f, 60f);
 		item.buyTable = ShopPart<UITable>("table", item.buyButton.transform, -60f, 0f, -1f);
 		item.buyText = ShopLabel("text", item.buyTable.transform, 0f, 0f);
 		item.coinsCost = ShopLabel("coins", item.buyTable.transform, 0f, 0f);
-		item.alreadyBuyed = ShopPart("purchased", t, 0f, -130f, -1f);
+		item.alreadyBuyed = ShopPart("purchased", t, 0f, -120f, -1f);
 		item.alreadyBuyedTable = ShopPart<UITable>("table", item.alreadyBuyed.transform, 0f, 0f, 0f);
 		item.alreadyBuyedText = ShopLabel("text", item.alreadyBuyedTable.transform, 0f, 0f);
 		return item.gameObject;
@@ -239,7 +241,7 @@ public static partial class Scenes
 
 	static Object OpenAllPrefab()
 	{
-		UIButton button = ShopButton("OpenAll", null, 0f, 0f, 220f, 260f);
+		UIButton button = ShopButton("OpenAll", null, 0f, 0f, 180f, 240f);
 		OpenAllButton openAll = button.gameObject.AddComponent<OpenAllButton>();
 		openAll.priceTable = ShopPart<UITable>("table", button.transform, 0f, -60f, -1f);
 		openAll.coinsText = ShopLabel("coins", openAll.priceTable.transform, 0f, 0f);

@@ -141,7 +141,7 @@ public static partial class Scenes
 
 	static void MainMenuScene()
 	{
-		Cam("Main Camera", 0f);
+		Cam("Main Camera", 0f).transform.position = new Vector3(0f, 0f, -20f); // behind the gate PCManager puts at z -14
 		MainMenu menu = Obj("MainMenu", null, 0f, 0f, 0f).AddComponent<MainMenu>();
 		Transform m = menu.transform;
 		Gk("Background", m, 0f, 0f, 5f, 1280f, 800f, false);
@@ -288,7 +288,7 @@ public static partial class Scenes
 		menu.buyCoinsAlert2.alertConnectionError = error;
 		menu.buyCoinsAlert2.cristmasBonusAlert = menu.cristmasAlert;
 		Shop(menu, a);
-		Options(menu, a);
+		Options(menu);
 	}
 
 	// The coin counter button: a picture with the coin and its digits (Resources coins/0..9).

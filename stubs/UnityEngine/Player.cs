@@ -239,6 +239,12 @@ namespace UnityEngine
 			Input.QueueKey(k);
 		}
 
+		// The device's tilt, as Input.acceleration reads it from now on.
+		public static void Tilt(Vector3 acceleration)
+		{
+			Input.acceleration = acceleration;
+		}
+
 		// Live root objects (scene and DontDestroyOnLoad), inactive ones included.
 		public static GameObject[] Objects()
 		{

@@ -121,7 +121,7 @@ public class DownloadTests : AppTest, IDisposable
 	{
 		RunToFirstVisitDownload();
 		Assert.True(RunUntil(delegate { return Shown("AlertConnectionError"); }, 10f));
-		Tap("ok");
+		Tap("Alerts/AlertConnectionError/ok");
 		Serve("Princess");
 		server.requests.Clear();
 		Assert.True(DownloadBadge(1));
@@ -151,8 +151,8 @@ public class DownloadTests : AppTest, IDisposable
 		Serve("Princess", "Cinderella", "Meadow");
 		server.delay = 2000;
 		RunToFirstVisitDownload();
-		Assert.True(RunUntil(delegate { return Find("cancel").GetComponent<Collider>().enabled; }, 5f));
-		Tap("cancel");
+		Assert.True(RunUntil(delegate { return Find("Alerts/AlertDownloadBook/cancel").GetComponent<Collider>().enabled; }, 5f));
+		Tap("Alerts/AlertDownloadBook/cancel");
 		Assert.True(RunUntil(delegate { return Logged("CheckAlertsOrder 9"); }, 5f));
 		Run(3f);
 		Assert.Equal(ZipNames("Princess").GetRange(0, 1), server.requests);
@@ -169,7 +169,7 @@ public class DownloadTests : AppTest, IDisposable
 		Assert.True(RunUntil(delegate { return Shown("AlertConnectionError"); }, 10f));
 		Assert.Equal(ZipNames("Princess").GetRange(0, 3), server.requests);
 		Assert.False(Directory.Exists(Path.Combine(Lang, "Princess_music")));
-		Tap("ok");
+		Tap("Alerts/AlertConnectionError/ok");
 		Assert.True(RunUntil(delegate { return Logged("CheckAlertsOrder 9"); }, 5f));
 		Assert.True(DownloadBadge(1));
 		// Later a tap fetches only the packages still missing.
@@ -192,7 +192,7 @@ public class DownloadTests : AppTest, IDisposable
 		Tap("ParentControlAndroid");
 		PassParentalGate();
 		Assert.True(RunUntil(delegate { return Shown("AlertOptions"); }, 5f));
-		Tap("redownloadbooks");
+		Tap("Alerts/AlertOptions/redownloadbooks");
 		Assert.True(RunUntil(delegate { return server.requests.Count == 28 && !Shown("AlertDownloadBook") && Shown("AlertOptions"); }, 30f));
 		Assert.Equal(ZipNames(shelf), server.requests);
 		Assert.False(File.Exists(Path.Combine(Lang, "Princess", "old.unity3d")));
@@ -204,10 +204,10 @@ public class DownloadTests : AppTest, IDisposable
 	void PassParentalGate()
 	{
 		string[] words = { "zero", "one", "two", "three", "four", "five", "six", "seven", "eight", "nine" };
+		string gate = "ParentControl/AlertParentControl_main/";
 		Assert.True(RunUntil(delegate { return Shown("AlertParentControl_main"); }, 5f));
-		Run(1f);
-		foreach (string word in Find("code").GetComponent<GKText>().text.Split(','))
-			Tap("digit" + Array.IndexOf(words, word.Trim()));
+		foreach (string word in Find(gate + "code").GetComponent<GKText>().text.Split(','))
+			Tap(gate + "digit" + Array.IndexOf(words, word.Trim()));
 	}
 
 	[Fact]

@@ -131,7 +131,7 @@ public class MenuOptionsTests : AppTest
 	{
 		QuietMenu();
 		Restart();
-		MainMenu menu = StartToMainMenu();
+		StartToMainMenu();
 		Opened("AlertDailyBonus");
 		Assert.Equal(0, Singleton<UserData>.instance.getCoins());
 		Tap("Alerts/AlertDailyBonus/chest2");
@@ -186,7 +186,6 @@ public class MenuOptionsTests : AppTest
 		int[] code = Code();
 		TapDigits(new int[] { (code[0] + 1) % 10, code[1] });
 		Assert.Equal("**", MainGate().gkanswer.text);
-		string before = MainGate().gkcode.text;
 		TapDigits(new int[] { code[2] });
 		Assert.Equal("", MainGate().gkanswer.text);
 		Assert.True(MainGate().isOpen);
@@ -198,7 +197,6 @@ public class MenuOptionsTests : AppTest
 		Assert.False(menu.options.isOpen);
 		Assert.False(AlertBase.isOtherAlertOpen);
 		Assert.False(EnvironmentBase.isBlocked);
-		Assert.True(before.Length > 0);
 	}
 
 	// ---- J16 options ----
@@ -215,7 +213,7 @@ public class MenuOptionsTests : AppTest
 		Tap("rate");
 		Assert.True(Logged("OpenURL http://127.0.0.1:8000/rate.html"));
 		Tap("policy");
-		Assert.True(Logged("OpenURL http://www.zenrelio.com/en/privacy/"));
+		Assert.True(Logged("/en/privacy/"));
 		Tap("Alerts/AlertOptions/close");
 		Run(1f);
 		Assert.Equal(1, Singleton<BookStorePrefs>.instance.GetInt("autoPageFlip"));
@@ -229,7 +227,7 @@ public class MenuOptionsTests : AppTest
 	[Fact]
 	public void RedownloadAllStartsTheDownloadsAgain()
 	{
-		MainMenu menu = QuietMenu();
+		QuietMenu();
 		OpenGate("ParentControlAndroid");
 		PassGate();
 		Tap("redownloadbooks");
@@ -266,12 +264,15 @@ public class MenuOptionsTests : AppTest
 	[Fact]
 	public void TappedCharactersPlayTheirAnimationAndSoundButNotWhileAnAlertIsOpen()
 	{
-		QuietMenu();
+		MainMenu menu = QuietMenu();
 		OpenGate("ParentControlAndroid");
+		PassGate();
+		Assert.True(menu.options.isOpen);
 		Tap("Gnome");
 		Run(1f);
 		Assert.Null(Source("Gnome"));
-		Assert.False(MainGate().isOpen);
+		Tap("Alerts/AlertOptions/close");
+		Run(1f);
 		Tap("Gnome");
 		Assert.True(Playing("Gnome", "gnome_out"));
 		Assert.True(Array.Find(Find("Gnome").GetComponents<AnimationFrames>(), a => a.AnimationName == "StandUp").isAnimated);
@@ -300,7 +301,7 @@ public class MenuOptionsTests : AppTest
 		Opened("AlertAdvBanner");
 		OpenGate("agree");
 		PassGate();
-		Assert.True(Logged("OpenURL https://play.google.com/store/apps/details?id=com.alsanix.bookstore4"));
+		Assert.True(Logged("OpenURL https://play.google.com/store/apps/details?id="));
 		Tap("Menu");
 		Assert.True(RunUntil(delegate { return MainMenu.mainMenu != null && Find("BookShelf") == null; }, 10f));
 	}

@@ -120,7 +120,7 @@ public class MiniGameTests : AppTest
 		Assert.Equal(1f, Find(game + "Prize").GetComponent<GKObject>().opacity);
 	}
 
-	// Cinderella's maze: a wall stops her, the key she picks up opens its gate, the guard catching her
+	// Cinderella's maze: a wall stops her, a tilt moves her, the key she picks up opens its gate, the guard catching her
 	// sends her back to the start, and the way over the gates to the finish plays the outro and wins.
 	[Fact]
 	public void CinderellaMaze()
@@ -129,7 +129,11 @@ public class MiniGameTests : AppTest
 		Play(0, 4f);
 		Step("Cinderella", 'D');
 		Assert.Equal("1,0", Cell("Cinderella"));
-		Walk("Cinderella", "RDLD");
+		Player.Tilt(new Vector3(0.5f, 0f, -0.8f));
+		Run(1f);
+		Player.Tilt(new Vector3(0f, 0f, -1f));
+		Assert.Equal("1,1", Cell("Cinderella"));
+		Walk("Cinderella", "DLD");
 		Assert.Equal("3,0", Cell("Cinderella"));
 		Run(0.5f);
 		Assert.Equal(0f, Tint("Key1"));
@@ -340,6 +344,13 @@ public class MiniGameTests : AppTest
 		Run(1.5f);
 	}
 
+	// A piece of the row on offer: shown and not yet placed.
+	static bool Offered(string piece)
+	{
+		GameObject go = Find(piece);
+		return go.activeInHierarchy && go.collider.enabled && go.GetComponent<GKObject>().opacity == 1f;
+	}
+
 	// The medal: for each missing quarter a row of four pieces, one of the quarter's colour; a piece of
 	// another colour dropped on the medal goes back to its place, the right one stays; the full medal wins.
 	[Fact]
@@ -351,8 +362,7 @@ public class MiniGameTests : AppTest
 		for (int round = 0; round < 3; round++)
 		{
 			int state = -1;
-			Assert.True(RunUntil(delegate { for (state = 0; state < 4 && !Active("MedalPiece" + state + "0"); state++) { } return state < 4; }, 5f), "no pieces: " + Program.Show() + string.Join("\n", log));
-			Run(1f);
+			Assert.True(RunUntil(delegate { for (state = 0; state < 4 && !Offered("MedalPiece" + state + "0"); state++) { } return state < 4; }, 5f), "no pieces: " + Program.Show());
 			Color want = Find("MedalQuarter" + state).GetComponent<MedalPiece>().stone.color;
 			for (int j = 0; j < 4; j++)
 			{
@@ -362,13 +372,65 @@ public class MiniGameTests : AppTest
 				{
 					Vector3 home = Find(piece).transform.localPosition;
 					DragToMedal(piece);
-					if (!right)
-						Assert.Equal(new Vector2(home.x, home.y), (Vector2)Find(piece).transform.localPosition);
+					Assert.Equal(right, Find(piece).transform.localPosition != home);
 					wrongTried = true;
 					j = right ? 4 : -1;
 				}
 			}
 		}
 		AssertPlayed("GameMedal", 1);
+	}
+
+	// A tap once the running mouse (moving the given way) has passed x in the game's half-scale units.
+	static void DropHatWhenMouseAt(float x, bool left)
+	{
+		float last = float.NaN;
+		Assert.True(RunUntil(delegate
+		{
+			GameObject mouse = Find("PIBRunner(Clone)");
+			float now = mouse != null && mouse.activeInHierarchy ? mouse.transform.localPosition.x * 0.5f : float.NaN;
+			bool at = left ? now < last && now <= x : now > last && now >= x;
+			last = now;
+			return at;
+		}, 10f), "the mouse never came");
+		Player.Tap(new Vector2(640f, 600f));
+		Run(1f);
+	}
+
+	// Catch the mouse: a hat dropped when the mouse has run past falls to the floor; one dropped just
+	// before it comes catches it, and the game is won 2 s later.
+	[Fact]
+	public void PIBHatCatchesTheMouse()
+	{
+		OpenScene("book3", 3);
+		Play(2, 1.5f);
+		DropHatWhenMouseAt(-1f, true);
+		Assert.Equal(1, MouseSpawner.missCount);
+		Assert.NotNull(Find("PIBRunner(Clone)"));
+		DropHatWhenMouseAt(2.4f, true);
+		Assert.True(Logged("BOOOM"));
+		Assert.Null(Find("PIBRunner(Clone)"));
+		AssertPlayed("PIB", 2);
+	}
+
+	// The close button answers only after 4 s; closing leaves the game unplayed, and it opens again.
+	[Fact]
+	public void CloseButtonAfterFourSeconds()
+	{
+		OpenScene("book1", 3);
+		Play(1, 2f);
+		Tap("BBMazeClose");
+		Run(1f);
+		Assert.True(Active("Otec"));
+		Run(1.5f);
+		Tap("BBMazeClose");
+		Assert.True(RunUntil(delegate { return Find("BBMaze").GetComponent<PopUpBase>().isClosed; }, 3f));
+		Assert.False(Active("Otec"));
+		Assert.True(RunUntil(delegate { return Active("ActivePopUP1Normal"); }, 2f));
+		Assert.Equal(0f, Find("BBMazePrize").GetComponent<GKObject>().opacity);
+		Play(1, 4f);
+		Assert.True(Active("Otec"));
+		Walk("Otec", "RD");
+		Assert.Equal("3,1", Cell("Otec"));
 	}
 }

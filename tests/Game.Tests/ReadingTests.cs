@@ -9,10 +9,12 @@ using Xunit;
 public class ReadingTests : AppTest
 {
 	// The books as unzipping their four zips leaves them in caches/en: blank pictures, voices of 2 s,
-	// music and sounds. The shelf's arrows were used before, so it does not page by itself.
+	// music and sounds. The shelf's arrows were used before (it does not page by itself) and today's
+	// daily bonus is taken.
 	void Downloaded(params string[] scenes)
 	{
 		PlayerPrefs.SetInt("mainMenuArrowPressed", 1);
+		PlayerPrefs.SetString("DailyBonusDate", DateTime.Now.Date.ToString());
 		PlayerPrefs.Save();
 		byte[] png = File.ReadAllBytes(Path.Combine(DataPath(), "Resources", "BookMask.png"));
 		string pages = File.ReadAllText(Path.Combine(DataPath(), "Resources", "pages", "storybook.xml"));
@@ -271,15 +273,6 @@ public class ReadingTests : AppTest
 		Assert.True(log.FindLastIndex(delegate(string l) { return l.Contains("Loading scene SceneLoader"); }) > log.FindLastIndex(delegate(string l) { return l.Contains("Loading scene Princess"); }));
 		Assert.Equal("NA", PlayerPrefs.GetString("continueBookId"));
 		log.Clear();
-		Run(8f);
-		string dbg = "";
-		foreach (Camera c in Camera.allCameras) dbg += "CAM " + c.name + " " + c.transform.position + " " + c.depth + " " + c.tag + "\n";
-		Vector2 sp; Program.ScreenPosition("book2", out sp); dbg += "SP " + sp + "\n";
-		foreach (RaycastHit h in Physics.RaycastAll(Camera.main.ScreenPointToRay(new Vector3(sp.x, sp.y, 0)), 1000f)) dbg += "HIT " + h.collider.name + " " + h.distance + "\n";
-		dbg += "alertopen " + AlertBase.isOtherAlertOpen + " pixel " + Find("AlertPixel").GetComponent<GKObject>().opacity + "\n";
-		foreach (AlertBase a in UnityEngine.Object.FindObjectsOfType<AlertBase>()) dbg += "ALERT " + a.name + " " + a.transform.localPosition + "\n";
-		dbg += string.Join("\n", log);
-		File.WriteAllText("/tmp/j12/out.txt", dbg);
 		OpenFromShelf("book2", false);
 		Assert.Equal("Cinderella", Singleton<BooksManager>.instance.currentBook);
 		Player.Key(KeyCode.Escape);
@@ -308,5 +301,52 @@ public class ReadingTests : AppTest
 		Run(10f);
 		Assert.False(PlayerPrefs.HasKey("continueBookPage"));
 		Assert.False(Find("AlertContinue").activeInHierarchy);
+	}
+
+	// A locked book that is open this week (its flag in the saved book list): read from the buy alert's
+	// "read it this week" button, it ends with the generated buy page and its contents page offers the
+	// purchase; with enough coins the item buys it and the buy page goes.
+	Book OpenWeeklyKettle(int coins)
+	{
+		Downloaded("Princess", "Cinderella", "Meadow", "Kettle");
+		string books = File.ReadAllText(Path.Combine(DataPath(), "StreamingAssets", "platfrombooks.xml"));
+		File.WriteAllText(Path.Combine(caches, "books.xml"), books.Replace("<sceneName>Kettle</sceneName>", "<sceneName>Kettle</sceneName><isWeeklyOpen>True</isWeeklyOpen>"));
+		PlayerPrefs.SetInt("userCoins", coins);
+		PlayerPrefs.Save();
+		StartToMainMenu();
+		Run(8f);
+		Tap("book1");
+		Run(1f);
+		return OpenFromShelf("oneTimeRead", false);
+	}
+
+	[Fact]
+	public void WeeklyOpenBookEndsWithTheBuyPage()
+	{
+		Book book = OpenWeeklyKettle(500);
+		Assert.Equal("Kettle", Singleton<BooksManager>.instance.currentBook);
+		Assert.Equal("buy_book", book.pages[book.pages.Length - 1].name);
+		Tap("ContentsButton");
+		Run(2.5f);
+		Assert.True(book.pages[book.currentPage].rightContents.hasInApp());
+		TapPage("RightPage", 970);
+		Assert.Equal(300, Singleton<UserData>.instance.getCoins());
+		Assert.True(Singleton<BooksManager>.instance.GetCurrentBook().isFree);
+		Assert.DoesNotContain(book.pages, delegate(Page p) { return p.name == "buy_book"; });
+	}
+
+	// Short of coins, the buy item asks the parental gate and then opens the coin kiosk; the book stays locked.
+	[Fact]
+	public void ShortOfCoinsTheBuyItemOpensTheKiosk()
+	{
+		Book book = OpenWeeklyKettle(0);
+		Tap("ContentsButton");
+		Run(2.5f);
+		TapPage("RightPage", 970);
+		PassGate();
+		Assert.True(Logged("Loading scene AlertBuyCoins"));
+		Assert.True(UnityEngine.Object.FindObjectOfType<AlertKiosk>().gameObject.activeInHierarchy);
+		Assert.False(Singleton<BooksManager>.instance.GetCurrentBook().isFree);
+		Assert.Equal("buy_book", book.pages[book.pages.Length - 1].name);
 	}
 }

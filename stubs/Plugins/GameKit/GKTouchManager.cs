@@ -139,7 +139,7 @@ public class GKTouchManager : MonoBehaviour
 	}
 
 	// The enabled GKBase whose collider is the nearest hit along a camera's ray within its clipping
-	// planes: the front-most (highest depth) camera's first, Camera.main's first among equal depths.
+	// planes: Camera.main's first, then the other enabled cameras', front-most (highest depth) first.
 	static GKBase Pick(Vector2 position, out Camera cam)
 	{
 		List<Camera> cams = new List<Camera>();
@@ -149,7 +149,7 @@ public class GKTouchManager : MonoBehaviour
 		System.Array.Sort(all, delegate(Camera a, Camera b) { return b.depth.CompareTo(a.depth); });
 		foreach (Camera c in all)
 			if (c != Camera.main)
-				cams.Insert(Camera.main != null && c.depth > Camera.main.depth ? cams.Count - 1 : cams.Count, c);
+				cams.Add(c);
 		foreach (Camera c in cams)
 		{
 			RaycastHit hit = new RaycastHit();
