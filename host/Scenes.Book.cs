@@ -114,7 +114,7 @@ public static partial class Scenes
 		scene.talkAnimate = Add<TalkAnimate>("TalkAnimate", templates.transform, 0f, 0f, 0f);
 		templates.SetActive(false);
 
-		GameObject pages = Obj("Pages", b, 0f, 0f, 0f);
+		Obj("Pages", b, 0f, 0f, 0f);
 		Page scene1 = ScenePage(book, "scene1", Music("scene", musics.transform));
 		BookObject hero = Thing(scene1, "hero", -1.2f, 1.3f, 90f, 180f, true);
 		hero.soundName = "hero";
@@ -136,7 +136,6 @@ public static partial class Scenes
 		sway.onComplete = new EventBase[] { turn };
 		turn.onComplete = new EventBase[] { rustle };
 		BookObject bird = Thing(scene1, "bird", 1.8f, 2f, 80f, 60f, true);
-		bird.states = new List<GKObject>();
 		for (int i = 0; i < 2; i++)
 			bird.states.Add(Gk("bird-frame" + i, bird.transform, 0f, 0f, -0.01f, 80f, 60f, false));
 		EventStateAnimation flap = Event<EventStateAnimation>(scene1, "birdFlaps", bird, EventBase.StartOn.onTap);
@@ -146,6 +145,7 @@ public static partial class Scenes
 		flap.time = 1f;
 		EventInfoTooltip about = Event<EventInfoTooltip>(scene1, "sceneInfo", hero, EventBase.StartOn.none);
 		about.shortText = "book_scene1_info";
+		// Its voice (a blank clip of a second) sets how long the tooltip stays.
 		about.infoVoice = about.gameObject.AddComponent<GKMusic>();
 		about.gameObject.AddComponent<AudioSource>().clip = new AudioClip();
 		scene1.startEvents = new EventBase[] { about };

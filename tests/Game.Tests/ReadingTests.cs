@@ -133,6 +133,9 @@ public class ReadingTests : AppTest
 		Assert.Equal(-1f, book.cover.progress);
 	}
 
+	// The contents button and the contents page's bands go to their pages; the rate page's link asks the
+	// parental gate, then gives the rate-us coins and opens the rating page once: the page is gone, also
+	// when the book is opened again.
 	[Fact]
 	public void ContentsLinksAndTheRatePage()
 	{
@@ -154,6 +157,11 @@ public class ReadingTests : AppTest
 		Assert.True(Logged("rate.html"));
 		Assert.Equal(1, PlayerPrefs.GetInt("IsRated_v.1.0.0"));
 		Assert.DoesNotContain(book.pages, delegate(Page p) { return p.name == "Page-rate"; });
+		Tap("MenuButton");
+		Assert.True(RunUntil(delegate { return MainMenu.mainMenu != null; }, 20f), "no main menu");
+		book = OpenFromShelf("book1", false);
+		Assert.DoesNotContain(book.pages, delegate(Page p) { return p.name == "Page-rate"; });
+		Assert.Equal(coins + 50, Singleton<UserData>.instance.getCoins());
 	}
 
 	// The title page's items: read to me (voice, no turn), read myself (no voice), read without stop

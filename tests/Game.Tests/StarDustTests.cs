@@ -249,5 +249,7 @@ public class StarDustTests : AppTest
 			Tap("ParentControl/AlertParentControl_main/digit" + System.Array.IndexOf(words, word.Trim()));
 		Run(1f);
 		Assert.True(Logged("https://play.google.com/store/apps/details?id=com.alsanix.bookstore4"));
+		// The digits over the banner page do not reach the scroller behind the gate.
+		Assert.Single(log.FindAll(delegate(string l) { return l.StartsWith("bookName:"); }));
 	}
 }

@@ -74,9 +74,12 @@ public class EasyTouch : MonoBehaviour
 		if (instance == null) instance = this;
 	}
 
-	// Each scene starts with touches on, as it would with the EasyTouch object placed in the scene.
+	// Each scene starts with touches on, as it would with the EasyTouch object placed in the scene; a scene
+	// added to the current one (the parental gate) brings none and leaves them as they were.
 	void OnLevelWasLoaded(int level)
 	{
+		if (level != Application.loadedLevel)
+			return;
 		enable = true;
 		fingers.Clear();
 	}
