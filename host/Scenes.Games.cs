@@ -10,6 +10,8 @@ public static partial class Scenes
 {
 	static partial void AddPopUps(string sceneName, Book book)
 	{
+		if (sceneName != "Princess" && sceneName != "Cinderella" && sceneName != "Meadow")
+			return;
 		Player.RegisterResource("games/Sparkle", delegate { return new GameObject("Sparkle"); });
 		Player.RegisterResource("games/MedalStone", delegate { return Gk("MedalStone", null, 0f, 0f, 0f, 60f, 60f, false).gameObject; });
 		Player.RegisterResource("games/Mouse", PIBMousePrefab);
@@ -17,20 +19,20 @@ public static partial class Scenes
 		Page scene1 = book.scenes[0], scene2 = book.scenes[1];
 		// The mazes' characters also follow the device's tilt.
 		Add<AccInput>("AccInput", book.guiCamera.transform.parent, 0f, 0f, 0f);
-		switch (sceneName)
+		if (sceneName == "Princess")
 		{
-			case "Princess":
-				PopUps(book, scene1, SBGame(book), BBGame(book));
-				PopUps(book, scene2, FindGame(book, "FindByIndex", FindPopUpObjectType.BY_INDEX));
-				break;
-			case "Cinderella":
-				PopUps(book, scene1, CinderellaGame(book));
-				PopUps(book, scene2, TaskGame(book), MedalGame(book));
-				break;
-			case "Meadow":
-				PopUps(book, scene1, BasniGame(book), PIBMazeGame(book), PIBGame(book));
-				PopUps(book, scene2, FindGame(book, "FindByPosList", FindPopUpObjectType.BY_POSLIST), FindGame(book, "FindHidden", FindPopUpObjectType.HIDDEN));
-				break;
+			PopUps(book, scene1, SBGame(book), BBGame(book));
+			PopUps(book, scene2, FindGame(book, "FindByIndex", FindPopUpObjectType.BY_INDEX));
+		}
+		else if (sceneName == "Cinderella")
+		{
+			PopUps(book, scene1, CinderellaGame(book));
+			PopUps(book, scene2, TaskGame(book), MedalGame(book));
+		}
+		else
+		{
+			PopUps(book, scene1, BasniGame(book), PIBMazeGame(book), PIBGame(book));
+			PopUps(book, scene2, FindGame(book, "FindByPosList", FindPopUpObjectType.BY_POSLIST), FindGame(book, "FindHidden", FindPopUpObjectType.HIDDEN));
 		}
 	}
 
@@ -49,9 +51,9 @@ public static partial class Scenes
 		{
 			PopUpManager.PopUpItem item = new PopUpManager.PopUpItem();
 			item.startingType = PopUpManager.PopUpItem.popupStartingType.ICON_TAP;
-			item.unactivNormal = Picture("icon-off", 128, 128);
-			item.activNormal = item.activPressed = Picture("icon", 128, 128);
-			item.playedNormal = item.playedPressed = Picture("icon-played", 128, 128);
+			item.unactivNormal = IconPicture("icon-off", 128, 128);
+			item.activNormal = item.activPressed = IconPicture("icon", 128, 128);
+			item.playedNormal = item.playedPressed = IconPicture("icon-played", 128, 128);
 			item.eventsStopBeforePopUpShow = new EventBase[0];
 			EventSetOpacity won = Add<EventSetOpacity>(games[i].name + "Won", page.transform, 0f, 0f, 0f);
 			won.targetObject = Gk(games[i].name + "Prize", page.transform, 2.5f, 1.6f - 0.7f * i, -0.01f, 60f, 60f, false);
@@ -69,7 +71,7 @@ public static partial class Scenes
 	}
 
 	// A game's root in the GUI corner, with its close button and the pixel that dims the page.
-	static T Game<T>(Book book, string name) where T : PopUpBase
+	static T PopUpGame<T>(Book book, string name) where T : PopUpBase
 	{
 		Transform gui = book.guiCamera.transform.parent;
 		T game = Add<T>(name, gui, 0f, 0f, -3f);
@@ -81,20 +83,20 @@ public static partial class Scenes
 		return game;
 	}
 
-	static Texture2D Picture(string name, int w, int h)
+	static Texture2D IconPicture(string name, int w, int h)
 	{
 		Texture2D t = new Texture2D(w, h);
 		t.name = name;
 		return t;
 	}
 
-	static GameObject Prefab(string path)
+	static GameObject GamePrefab(string path)
 	{
 		return Resources.Load(path) as GameObject;
 	}
 
 	// A maze picture: the mazes fade it through its material's _TintColor; a collider makes it touchable.
-	static GameObject Sprite(string name, Transform parent, Vector3 at, float size, bool touch)
+	static GameObject MazeSprite(string name, Transform parent, Vector3 at, float size, bool touch)
 	{
 		GKObject gk = Gk(name, parent, at.x, at.y, at.z, size, size, touch);
 		gk.renderer.sharedMaterial.SetColor("_TintColor", Color.white);
@@ -102,20 +104,20 @@ public static partial class Scenes
 	}
 
 	// The centre of maze cell (row i, column j) of an 8 x 6 maze of unit cells.
-	static Vector3 Cell(int i, int j)
+	static Vector3 MazeCell(int i, int j)
 	{
 		return new Vector3(j - 3.5f, 2.5f - i, -0.2f);
 	}
 
 	static GameObject MazeBg(Transform parent, bool touch)
 	{
-		GameObject bg = Sprite("MazeBg", parent, new Vector3(0f, 0f, 0.5f), 100f, touch);
+		GameObject bg = MazeSprite("MazeBg", parent, new Vector3(0f, 0f, 0.5f), 100f, touch);
 		bg.transform.localScale = new Vector3(8.2f, 6.2f, 1f);
 		return bg;
 	}
 
 	// A frame animation of a maze character: frames (and idle pictures) switched on one at a time.
-	static CinderellaAnimation Anim(Transform parent, string name, int frames, int idles)
+	static CinderellaAnimation MazeAnim(Transform parent, string name, int frames, int idles)
 	{
 		CinderellaAnimation a = new CinderellaAnimation();
 		a.keyframes = new GameObject[frames];
@@ -133,42 +135,42 @@ public static partial class Scenes
 	// Voices and sounds from the book's Cinderella_sounds bundle.
 	static PopUpBase CinderellaGame(Book book)
 	{
-		CinderellaMaze maze = Game<CinderellaMaze>(book, "CinderellaMaze");
+		CinderellaMaze maze = PopUpGame<CinderellaMaze>(book, "CinderellaMaze");
 		Transform t = maze.transform;
 		maze.atlasTextureName = "maze_atlas";
 		maze.mazeBG = MazeBg(t, false);
-		maze.Cinderella = Sprite("Cinderella", t, Cell(1, 0), 80f, true);
-		maze.Guard = Sprite("Guard", t, Cell(5, 6), 80f, false);
-		maze.Keys = new GameObject[] { Sprite("Key1", t, Cell(3, 0), 50f, false), Sprite("Key2", t, Cell(2, 6), 50f, false), Sprite("Key3", t, Cell(0, 7), 50f, false) };
-		maze.Gates = new GameObject[] { Sprite("Gate1", t, Cell(0, 2), 90f, false), Sprite("Gate2", t, Cell(1, 5), 90f, false), Sprite("Gate3", t, Cell(4, 7), 90f, false) };
-		maze.particleEffect = Prefab("games/Sparkle");
+		maze.Cinderella = MazeSprite("Cinderella", t, MazeCell(1, 0), 80f, true);
+		maze.Guard = MazeSprite("Guard", t, MazeCell(5, 6), 80f, false);
+		maze.Keys = new GameObject[] { MazeSprite("Key1", t, MazeCell(3, 0), 50f, false), MazeSprite("Key2", t, MazeCell(2, 6), 50f, false), MazeSprite("Key3", t, MazeCell(0, 7), 50f, false) };
+		maze.Gates = new GameObject[] { MazeSprite("Gate1", t, MazeCell(0, 2), 90f, false), MazeSprite("Gate2", t, MazeCell(1, 5), 90f, false), MazeSprite("Gate3", t, MazeCell(4, 7), 90f, false) };
+		maze.particleEffect = GamePrefab("games/Sparkle");
 		maze.mazeAutoPlaySounds = new string[] { "maze_intro", "maze_outro" };
 		maze.mazeGatesSounds = new string[] { "maze_gate" };
 		maze.mazeGuardSounds = new string[] { "maze_guard" };
 		maze.keyFoundSound = "maze_key";
 		maze.cinderellaCatchedSound = "maze_caught";
 		maze.cinderellaFinishedSound = "maze_finish";
-		maze.cinderellaMouthAnim = Anim(maze.Cinderella.transform, "mouth", 2, 0);
-		maze.cinderellaEyesAnim = Anim(maze.Cinderella.transform, "eyes", 2, 0);
-		maze.guardMouthAnim = Anim(maze.Guard.transform, "mouth", 2, 0);
-		maze.guardEyesAnim = Anim(maze.Guard.transform, "eyes", 2, 0);
+		maze.cinderellaMouthAnim = MazeAnim(maze.Cinderella.transform, "mouth", 2, 0);
+		maze.cinderellaEyesAnim = MazeAnim(maze.Cinderella.transform, "eyes", 2, 0);
+		maze.guardMouthAnim = MazeAnim(maze.Guard.transform, "mouth", 2, 0);
+		maze.guardEyesAnim = MazeAnim(maze.Guard.transform, "eyes", 2, 0);
 		return maze;
 	}
 
 	// Beauty and the Beast's maze (Princess, scene 1): the father walks to the rose; voices from Resources.
 	static PopUpBase BBGame(Book book)
 	{
-		BBMaze maze = Game<BBMaze>(book, "BBMaze");
+		BBMaze maze = PopUpGame<BBMaze>(book, "BBMaze");
 		Transform t = maze.transform;
 		maze.MazeBg = MazeBg(t, false);
-		maze.Otec = Sprite("Otec", t, Cell(2, 0), 80f, true);
-		maze.Roza = Sprite("Roza", t, Cell(1, 7), 60f, false);
-		maze.showParticleEffect = Prefab("games/Sparkle");
-		maze.otecIntroSound = maze.otecOutroSound = "games/voice";
+		maze.Otec = MazeSprite("Otec", t, MazeCell(2, 0), 80f, true);
+		maze.Roza = MazeSprite("Roza", t, MazeCell(1, 7), 60f, false);
+		maze.showParticleEffect = GamePrefab("games/Sparkle");
+		maze.otecIntroSound = "games/voice";
 		maze.wrongWaysSounds = new string[] { "games/voice" };
 		maze.rightWaysSounds = new string[] { "games/voice" };
-		maze.otecMouthAnim = Anim(maze.Otec.transform, "mouth", 2, 0);
-		maze.otecEyesAnim = Anim(maze.Otec.transform, "eyes", 2, 0);
+		maze.otecMouthAnim = MazeAnim(maze.Otec.transform, "mouth", 2, 0);
+		maze.otecEyesAnim = MazeAnim(maze.Otec.transform, "eyes", 2, 0);
 		maze.MazeBg.SetActive(false);
 		maze.Otec.SetActive(false);
 		maze.Roza.SetActive(false);
@@ -179,22 +181,22 @@ public static partial class Scenes
 	// patrol. Voices from Resources.
 	static PopUpBase BasniGame(Book book)
 	{
-		BasniMaze maze = Game<BasniMaze>(book, "BasniMaze");
+		BasniMaze maze = PopUpGame<BasniMaze>(book, "BasniMaze");
 		Transform t = maze.transform;
 		maze.MazeBg = MazeBg(t, false);
-		maze.Hole = Sprite("Hole", t, Cell(0, 0), 90f, false);
-		maze.Mouse = Sprite("BasniMouse", t, Cell(0, 0), 70f, true);
-		maze.Kaban = Sprite("Kaban", t, Cell(3, 0), 80f, false);
-		maze.Medved = Sprite("Medved", t, Cell(1, 4), 80f, false);
-		maze.Lion = Sprite("Lion", t, Cell(5, 7), 90f, false);
-		maze.objectsOnPopUn = new GameObject[] { Sprite("Net", t, Cell(5, 7), 90f, false) };
-		maze.showParticleEffect = maze.bloodParticleEffect = maze.greenParticleEffect = Prefab("games/Sparkle");
-		maze.princIntroSound = maze.princOutroSound = maze.princOnHalfWay = "games/voice";
-		maze.mouseMouthAnim = Anim(maze.Mouse.transform, "mouth", 2, 0);
-		maze.mouseEyesAnim = Anim(maze.Mouse.transform, "eyes", 2, 0);
-		maze.hunter1EyesAnim = Anim(maze.Kaban.transform, "eyes", 2, 0);
-		maze.hunter2EyesAnim = Anim(maze.Medved.transform, "eyes", 2, 0);
-		maze.lionEyesAnim = Anim(maze.Lion.transform, "eyes", 2, 0);
+		maze.Hole = MazeSprite("Hole", t, MazeCell(0, 0), 90f, false);
+		maze.Mouse = MazeSprite("BasniMouse", t, MazeCell(0, 0), 70f, true);
+		maze.Kaban = MazeSprite("Kaban", t, MazeCell(3, 0), 80f, false);
+		maze.Medved = MazeSprite("Medved", t, MazeCell(1, 4), 80f, false);
+		maze.Lion = MazeSprite("Lion", t, MazeCell(5, 7), 90f, false);
+		maze.objectsOnPopUn = new GameObject[] { MazeSprite("Net", t, MazeCell(5, 7), 90f, false) };
+		maze.showParticleEffect = maze.bloodParticleEffect = maze.greenParticleEffect = GamePrefab("games/Sparkle");
+		maze.princIntroSound = "games/voice";
+		maze.mouseMouthAnim = MazeAnim(maze.Mouse.transform, "mouth", 2, 0);
+		maze.mouseEyesAnim = MazeAnim(maze.Mouse.transform, "eyes", 2, 0);
+		maze.hunter1EyesAnim = MazeAnim(maze.Kaban.transform, "eyes", 2, 0);
+		maze.hunter2EyesAnim = MazeAnim(maze.Medved.transform, "eyes", 2, 0);
+		maze.lionEyesAnim = MazeAnim(maze.Lion.transform, "eyes", 2, 0);
 		foreach (GameObject go in new GameObject[] { maze.MazeBg, maze.Hole, maze.Mouse, maze.Kaban, maze.Medved, maze.Lion, maze.objectsOnPopUn[0] })
 			go.SetActive(false);
 		return maze;
@@ -204,19 +206,19 @@ public static partial class Scenes
 	// Resources en/Meadow_sounds.
 	static PopUpBase PIBMazeGame(Book book)
 	{
-		PIBMaze maze = Game<PIBMaze>(book, "PIBMaze");
+		PIBMaze maze = PopUpGame<PIBMaze>(book, "PIBMaze");
 		Transform t = maze.transform;
 		maze.MazeBg = MazeBg(t, false);
-		maze.Hole = Sprite("PIBHole", t, Cell(0, 1), 90f, false);
-		maze.Mouse = Sprite("PIBMouse", t, Cell(0, 1), 70f, true);
-		maze.Lion = Sprite("PIBLion", t, Cell(5, 7), 90f, false);
+		maze.Hole = MazeSprite("PIBHole", t, MazeCell(0, 1), 90f, false);
+		maze.Mouse = MazeSprite("PIBMouse", t, MazeCell(0, 1), 70f, true);
+		maze.Lion = MazeSprite("PIBLion", t, MazeCell(5, 7), 90f, false);
 		maze.objectsOnPopUn = new GameObject[0];
-		maze.showParticleEffect = maze.bloodParticleEffect = maze.greenParticleEffect = Prefab("games/Sparkle");
+		maze.showParticleEffect = maze.bloodParticleEffect = maze.greenParticleEffect = GamePrefab("games/Sparkle");
 		maze.princIntroSound = "voice";
 		maze.helpSpeech = new string[] { "voice", "voice", "voice" };
-		maze.mouseMouthAnim = Anim(maze.Mouse.transform, "mouth", 2, 0);
-		maze.mouseEyesAnim = Anim(maze.Mouse.transform, "eyes", 2, 0);
-		maze.lionEyesAnim = Anim(maze.Lion.transform, "eyes", 2, 0);
+		maze.mouseMouthAnim = MazeAnim(maze.Mouse.transform, "mouth", 2, 0);
+		maze.mouseEyesAnim = MazeAnim(maze.Mouse.transform, "eyes", 2, 0);
+		maze.lionEyesAnim = MazeAnim(maze.Lion.transform, "eyes", 2, 0);
 		foreach (GameObject go in new GameObject[] { maze.MazeBg, maze.Hole, maze.Mouse, maze.Lion })
 			go.SetActive(false);
 		return maze;
@@ -227,27 +229,27 @@ public static partial class Scenes
 	// Resources.
 	static PopUpBase SBGame(Book book)
 	{
-		SBMaze maze = Game<SBMaze>(book, "SBMaze");
+		SBMaze maze = PopUpGame<SBMaze>(book, "SBMaze");
 		Transform t = maze.transform;
 		maze.MazeBg = MazeBg(t, true);
-		maze.Princ = Sprite("Princ", t, Cell(5, 0), 80f, true);
-		maze.Kaban = Sprite("SBKaban", t, Cell(3, 3), 80f, false);
-		maze.Medved = Sprite("SBMedved", t, Cell(0, 0), 80f, false);
-		maze.Volk = Sprite("Volk", t, Cell(0, 3), 80f, false);
-		maze.Swords = new GameObject[] { Sprite("Sword1", t, Cell(3, 1), 50f, false), Sprite("Sword2", t, Cell(5, 4), 50f, false), Sprite("Sword3", t, Cell(1, 1), 50f, false) };
-		maze.Kusti = new GameObject[] { Sprite("Bush1", t, Cell(5, 3), 90f, false), Sprite("Bush2", t, Cell(1, 6), 90f, false), Sprite("Bush3", t, Cell(1, 5), 90f, false) };
-		maze.showParticleEffect = maze.bloodParticleEffect = maze.greenParticleEffect = Prefab("games/Sparkle");
+		maze.Princ = MazeSprite("Princ", t, MazeCell(5, 0), 80f, true);
+		maze.Kaban = MazeSprite("SBKaban", t, MazeCell(3, 3), 80f, false);
+		maze.Medved = MazeSprite("SBMedved", t, MazeCell(0, 0), 80f, false);
+		maze.Volk = MazeSprite("Volk", t, MazeCell(0, 3), 80f, false);
+		maze.Swords = new GameObject[] { MazeSprite("Sword1", t, MazeCell(3, 1), 50f, false), MazeSprite("Sword2", t, MazeCell(5, 4), 50f, false), MazeSprite("Sword3", t, MazeCell(1, 1), 50f, false) };
+		maze.Kusti = new GameObject[] { MazeSprite("Bush1", t, MazeCell(5, 3), 90f, false), MazeSprite("Bush2", t, MazeCell(1, 6), 90f, false), MazeSprite("Bush3", t, MazeCell(1, 5), 90f, false) };
+		maze.showParticleEffect = maze.bloodParticleEffect = maze.greenParticleEffect = GamePrefab("games/Sparkle");
 		maze.princIntroSound = maze.princOutroSound = maze.princOnHalfWay = "games/voice";
 		maze.preKustiSounds = maze.vzyalMechSounds = maze.ubilZveryaSounds = new string[] { "games/voice" };
-		maze.princMouthAnim = Anim(maze.Princ.transform, "mouth", 2, 0);
-		maze.princEyesAnim = Anim(maze.Princ.transform, "eyes", 2, 0);
-		maze.princSwordAnim = Anim(maze.Princ.transform, "sword", 3, 2);
+		maze.princMouthAnim = MazeAnim(maze.Princ.transform, "mouth", 2, 0);
+		maze.princEyesAnim = MazeAnim(maze.Princ.transform, "eyes", 2, 0);
+		maze.princSwordAnim = MazeAnim(maze.Princ.transform, "sword", 3, 2);
 		maze.princSwordAnim.frameDelay = 0.2f;
 		MazeHint hint = Add<MazeHint>("SBHint", t, 0f, 0f, -1f);
-		hint.animation = Anim(hint.transform, "hand", 2, 0);
-		hint.hintObjects = new GameObject[] { Sprite("HintHand", hint.transform, new Vector3(0f, -1f, -0.1f), 120f, false) };
-		hint.circles = new GameObject[] { Sprite("HintCircle1", hint.transform, Vector3.zero, 60f, false), Sprite("HintCircle2", hint.transform, Vector3.zero, 90f, false) };
-		hint.pixel = Sprite("HintPixel", hint.transform, Vector3.zero, 100f, true);
+		hint.animation = MazeAnim(hint.transform, "hand", 2, 0);
+		hint.hintObjects = new GameObject[] { MazeSprite("HintHand", hint.transform, new Vector3(0f, -1f, -0.1f), 120f, false) };
+		hint.circles = new GameObject[] { MazeSprite("HintCircle1", hint.transform, Vector3.zero, 60f, false), MazeSprite("HintCircle2", hint.transform, Vector3.zero, 90f, false) };
+		hint.pixel = MazeSprite("HintPixel", hint.transform, Vector3.zero, 100f, true);
 		hint.pixel.transform.localScale = new Vector3(12.8f, 8f, 1f);
 		hint.popUpCloseButton = maze.closeButton.gameObject.AddComponent<GKButton>();
 		foreach (GameObject go in new GameObject[] { hint.hintObjects[0], hint.circles[0], hint.circles[1], hint.pixel })
@@ -266,7 +268,7 @@ public static partial class Scenes
 	// go to the row below. Voices from Resources en/find.
 	static PopUpBase FindGame(Book book, string name, FindPopUpObjectType mode)
 	{
-		FindPopUp find = Game<FindPopUp>(book, name);
+		FindPopUp find = PopUpGame<FindPopUp>(book, name);
 		find.popUpType = mode;
 		find.container = Obj(name + "Items", find.transform, 0f, 0f, 0f);
 		Transform c = find.container.transform;
@@ -301,7 +303,7 @@ public static partial class Scenes
 	// the book's Cinderella bundle, sounds from Cinderella_sounds.
 	static PopUpBase TaskGame(Book book)
 	{
-		PopUpTask task = Game<PopUpTask>(book, "PopUpTask");
+		PopUpTask task = PopUpGame<PopUpTask>(book, "PopUpTask");
 		task.self = task.gameObject.AddComponent<GKObject>();
 		task.bgTextureName = "task_bg";
 		string[] things = { "task_cup", "task_spoon", "task_plate" };
@@ -324,10 +326,10 @@ public static partial class Scenes
 	// prefab games/MedalStone, voices from Resources en/Cinderella_sounds.
 	static PopUpBase MedalGame(Book book)
 	{
-		GameMedal medal = Game<GameMedal>(book, "GameMedal");
+		GameMedal medal = PopUpGame<GameMedal>(book, "GameMedal");
 		Transform t = medal.transform;
 		medal.bg = Gk("MedalBackground", t, 0f, 0.5f, 0.3f, 900f, 650f, false);
-		medal.showParticleEffect = Prefab("games/Sparkle");
+		medal.showParticleEffect = GamePrefab("games/Sparkle");
 		medal.prefabName = "games/MedalStone";
 		medal.soundGameObject = Obj("MedalSounds", t, 0f, 0f, 0f);
 		medal.piecePicked = medal.medalIsReady = medal.rightPlace = medal.wrongPlace = medal.introVoice = "medal";
@@ -338,17 +340,18 @@ public static partial class Scenes
 		medal.symbols[0].opacity = medal.symbols[1].opacity = 0f;
 		medal.readyPieces = new MedalPiece[4];
 		medal.arrayOfPieces = new GameMedal.Pieces[4];
+		// The rows of pieces lie in the game itself (their Awake keeps their places, and opening the game
+		// switches them on), unseen until their turn; GOPieces, switched off on opening, is a tray picture.
 		medal.GOPieces = Gk("MedalTray", t, 0f, -2f, 0.2f, 900f, 160f, false).gameObject;
 		for (int i = 0; i < 4; i++)
 		{
-			medal.readyPieces[i] = Quarter("MedalQuarter" + i, t, 0f, 1.2f, false);
+			medal.readyPieces[i] = MedalQuarter("MedalQuarter" + i, t, 0f, 1.2f, false);
 			medal.readyPieces[i].gameObject.SetActive(false);
 			medal.arrayOfPieces[i] = new GameMedal.Pieces();
 			medal.arrayOfPieces[i].pieces = new MedalPiece[4];
-			// Each quarter's row of pieces has its own line below the medal; it shows when its turn comes.
 			for (int j = 0; j < 4; j++)
 			{
-				MedalPiece piece = Quarter("MedalPiece" + i + j, t, -3.3f + 2.2f * j, -0.6f - 0.8f * i, true);
+				MedalPiece piece = MedalQuarter("MedalPiece" + i + j, t, -3.3f + 2.2f * j, -0.6f - 0.8f * i, true);
 				piece.GetComponent<GKObject>().opacity = piece.blik.opacity = piece.shadow.opacity = 0f;
 				medal.arrayOfPieces[i].pieces[j] = piece;
 			}
@@ -357,7 +360,7 @@ public static partial class Scenes
 		return medal;
 	}
 
-	static MedalPiece Quarter(string name, Transform parent, float x, float y, bool touch)
+	static MedalPiece MedalQuarter(string name, Transform parent, float x, float y, bool touch)
 	{
 		MedalPiece piece = Gk(name, parent, x, y, 0f, 110f, 110f, touch).gameObject.AddComponent<MedalPiece>();
 		piece.blik = Gk(name + "Blik", piece.transform, 0f, 0f, -0.02f, 110f, 110f, false);
@@ -372,18 +375,18 @@ public static partial class Scenes
 	// above it.
 	static PopUpBase PIBGame(Book book)
 	{
-		BasePIB pib = Game<BasePIB>(book, "PIB");
+		BasePIB pib = PopUpGame<BasePIB>(book, "PIB");
 		Transform t = pib.transform;
 		t.localScale = new Vector3(0.5f, 0.5f, 1f);
 		pib.background = Gk("PIBBackground", t, 0f, 0f, 0.5f, 1600f, 1200f, false).gameObject;
 		pib.curtain = Gk("Curtain", t, -9f, 2f, 0.2f, 300f, 800f, false).gameObject;
 		pib.vase = Gk("Vase", t, 9f, -3f, 0.2f, 200f, 300f, false).gameObject;
 		MouseSpawner mice = Add<MouseSpawner>("MouseSpawner", t, 6.8f, -5f, -2f);
-		mice.mousePrefab = Prefab("games/Mouse").transform;
+		mice.mousePrefab = GamePrefab("games/Mouse").transform;
 		mice.hatMissSound = mice.mouseSound = mice.mouseCaughtSound = "pib";
 		mice.pussMissSpeach = new string[] { "pib", "pib", "pib" };
 		HatSpawner hats = Add<HatSpawner>("HatSpawner", t, 6f, -1f, -2f);
-		hats.hatPrefab = Prefab("games/Hat").transform;
+		hats.hatPrefab = GamePrefab("games/Hat").transform;
 		pib._objects = new GameObject[] { mice.gameObject, hats.gameObject };
 		foreach (GameObject go in new GameObject[] { pib.background, pib.curtain, pib.vase, mice.gameObject, hats.gameObject })
 			go.SetActive(false);

@@ -8,12 +8,12 @@ public static partial class Scenes
 	static void RegisterStarDust()
 	{
 		Player.RegisterScene("scroll", ScrollScene);
-		Player.RegisterResource("Sphere", delegate { return Star("Sphere"); });
-		Player.RegisterResource("Sphere2", delegate { return Star("Sphere2"); });
-		Player.RegisterResource("Cylindr", delegate { return Star("Cylindr"); });
+		Player.RegisterResource("Sphere", delegate { return StarPrefab("Sphere"); });
+		Player.RegisterResource("Sphere2", delegate { return StarPrefab("Sphere2"); });
+		Player.RegisterResource("Cylindr", delegate { return StarPrefab("Cylindr"); });
 	}
 
-	static GameObject Star(string name)
+	static GameObject StarPrefab(string name)
 	{
 		GameObject go = new GameObject(name);
 		go.AddComponent<MeshFilter>().sharedMesh = new Mesh();
@@ -21,7 +21,7 @@ public static partial class Scenes
 		return go;
 	}
 
-	static GKObject Hidden(GKObject gk)
+	static GKObject HiddenGk(GKObject gk)
 	{
 		gk.gameObject.SetActive(false);
 		return gk;
@@ -39,6 +39,7 @@ public static partial class Scenes
 		GameObject plane2 = Obj("TouchPlane", null, 0f, 0f, 10f);
 		Material lines = new Material(Shader.Find("Particles/Alpha Blended"));
 		lines.name = "lines";
+		lines.mainTexture = Blank("line");
 		Material itemMaterial = new Material(Shader.Find("Unlit/Transparent"));
 		itemMaterial.name = "items";
 
@@ -46,29 +47,29 @@ public static partial class Scenes
 		Transform templates = Obj("Templates", null, 0f, 20f, 0f).transform;
 		GKText taleName = Text("TaleName", ui, 0f, 4.2f, -1f);
 		GKObject home = Gk("Home", ui, -7.2f, 4.3f, -1f, 100f, 100f, true);
-		GKObject back = Hidden(Gk("Back", ui, -7.2f, 4.3f, -1f, 100f, 100f, true));
+		GKObject back = HiddenGk(Gk("Back", ui, -7.2f, 4.3f, -1f, 100f, 100f, true));
 		GKObject read = Gk("Read", ui, 6.4f, -4.2f, -1f, 240f, 90f, true);
-		GKObject restart = Hidden(Gk("Restart", ui, 6.4f, -4.2f, -1f, 100f, 100f, true));
-		GKObject help = Hidden(Gk("Help", ui, 7.2f, 4.3f, -1f, 100f, 100f, true));
+		GKObject restart = HiddenGk(Gk("Restart", ui, 6.4f, -4.2f, -1f, 100f, 100f, true));
+		GKObject help = HiddenGk(Gk("Help", ui, 7.2f, 4.3f, -1f, 100f, 100f, true));
 		GKObject easy = Gk("DifficultyEasy", ui, -6.4f, -4.2f, -1f, 240f, 90f, true);
 		GKObject hard = Gk("DifficultyHard", ui, -6.4f, -4.2f, -1.05f, 240f, 90f, false);
-		GKObject pixel = Hidden(Gk("Pixel", ui, 0f, 0f, -1.5f, 1280f, 800f, true));
-		GKObject next = Hidden(Gk("Next", ui, 0f, -2.5f, -2f, 240f, 90f, true));
+		GKObject pixel = HiddenGk(Gk("Pixel", ui, 0f, 0f, -1.5f, 1280f, 800f, true));
+		GKObject next = HiddenGk(Gk("Next", ui, 0f, -2.5f, -2f, 240f, 90f, true));
 		next.gameObject.AddComponent<GKButton>();
-		GKObject whitePixel = Hidden(Gk("WhitePixel", ui, 0f, 0f, -1.2f, 1280f, 800f, false));
-		GKObject tutPoint = Hidden(Gk("TutPoint", ui, 0.76f, -2.53f, -2f, 80f, 80f, false));
-		GKObject tutLine = Hidden(Gk("TutLine", ui, 2f, -1.18f, -1.5f, 300f, 40f, false));
+		GKObject whitePixel = HiddenGk(Gk("WhitePixel", ui, 0f, 0f, -1.2f, 1280f, 800f, false));
+		GKObject tutPoint = HiddenGk(Gk("TutPoint", ui, 0.76f, -2.53f, -2f, 80f, 80f, false));
+		GKObject tutLine = HiddenGk(Gk("TutLine", ui, 2f, -1.18f, -1.5f, 300f, 40f, false));
 		GKObject tutPlaced = Gk("TutPlaced", tutLine.transform, 0f, 0f, 0f, 80f, 80f, false);
-		GKObject falling = Hidden(Gk("FallingStar", ui, 0f, 0f, 0.1f, 60f, 60f, false));
+		GKObject falling = HiddenGk(Gk("FallingStar", ui, 0f, 0f, 0.1f, 60f, 60f, false));
 		// The reward panels wait below the screen at y -10, where the code looks for them.
 		GKObject coin = Gk("Coin", null, 0f, -10f, -1.8f, 300f, 200f, false);
-		GKObject littleCoin = Hidden(Gk("littleCoin", coin.transform, 0f, 0f, -0.1f, 100f, 100f, false));
+		GKObject littleCoin = HiddenGk(Gk("littleCoin", coin.transform, 0f, 0f, -0.1f, 100f, 100f, false));
 		GKObject coins = Gk("Coins", null, 0f, -10f, -1.8f, 500f, 200f, false);
 		GKObject[] littleCoins = new GKObject[3];
 		GKObject[] subCoin3 = new GKObject[3];
 		for (int i = 0; i < 3; i++)
 		{
-			littleCoins[i] = Hidden(Gk("littleCoin" + (i + 1), coins.transform, -1.5f + 1.5f * i, 0f, -0.1f, 100f, 100f, false));
+			littleCoins[i] = HiddenGk(Gk("littleCoin" + (i + 1), coins.transform, -1.5f + 1.5f * i, 0f, -0.1f, 100f, 100f, false));
 			subCoin3[i] = Gk("subCoin", littleCoins[i].transform, 0f, 0f, -0.05f, 60f, 60f, false);
 		}
 
@@ -123,7 +124,7 @@ public static partial class Scenes
 		scroller.bannerText = Text("MoreLevels", templates, 0f, 0f, 0f);
 		scroller.bannerText.gameObject.SetActive(false);
 
-		GKObject alertPixel = Hidden(Gk("AlertPixel", ui, 0f, 0f, -2.5f, 1280f, 800f, true));
+		GKObject alertPixel = HiddenGk(Gk("AlertPixel", ui, 0f, 0f, -2.5f, 1280f, 800f, true));
 		AlertWin win = Alert<AlertWin>("AlertWin", ui, alertPixel);
 		win.hidePosition = new Vector3(0f, 12f, -3f);
 		win.showPosition = new Vector3(0f, 0f, -3f);

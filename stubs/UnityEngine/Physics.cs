@@ -123,13 +123,14 @@ namespace UnityEngine
 		// (a Rigidbody on one of the two) sends OnTriggerEnter to both objects, once.
 		internal static void Simulate(float dt)
 		{
-			foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
+			Rigidbody[] bodies = Object.FindObjectsOfType<Rigidbody>();
+			foreach (Rigidbody body in bodies)
 			{
 				body.velocity += gravity * dt;
 				body.position += body.velocity * dt;
 			}
 			List<KeyValuePair<Collider, Collider>> now = new List<KeyValuePair<Collider, Collider>>();
-			Collider[] all = Object.FindObjectsOfType<Collider>();
+			Collider[] all = bodies.Length > 0 ? Object.FindObjectsOfType<Collider>() : new Collider[0];
 			foreach (Collider a in all)
 			{
 				foreach (Collider b in all)

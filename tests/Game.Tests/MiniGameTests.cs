@@ -1,6 +1,5 @@
 // The pop-up games of the book scenes: each opened as a user does, from the shelf into a free book, the
 // pages turned to its scene page and the game's icon tapped, then played through the input path.
-using System;
 using System.IO;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -31,6 +30,7 @@ public class MiniGameTests : AppTest
 		}
 	}
 
+	// A blank picture of size x size pixels: the header the stand-in reads.
 	static byte[] Png(int size)
 	{
 		byte[] png = { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R', 0, 0, 0, (byte)size, 0, 0, 0, (byte)size, 8, 6, 0, 0, 0 };
@@ -120,8 +120,9 @@ public class MiniGameTests : AppTest
 		Assert.Equal(1f, Find(game + "Prize").GetComponent<GKObject>().opacity);
 	}
 
-	// Cinderella's maze: a wall stops her, a tilt moves her, the key she picks up opens its gate, the guard catching her
-	// sends her back to the start, and the way over the gates to the finish plays the outro and wins.
+	// Cinderella's maze: a wall stops her, a tilt moves her, the key she picks up opens its gate, the guard
+	// catching her sends her back to the start, and the way over the gates to the finish plays the outro
+	// and wins.
 	[Fact]
 	public void CinderellaMaze()
 	{
@@ -145,7 +146,7 @@ public class MiniGameTests : AppTest
 		Assert.Equal(1f, Tint("Key1"));
 		Walk("Cinderella", "RURRRDRRRDDDL");
 		Assert.Equal("4,6", Cell("Cinderella"));
-		RunUntil(delegate { return Cell("Guard") == "5,3"; }, 8f);
+		Assert.True(RunUntil(delegate { return Cell("Guard") == "5,3"; }, 8f));
 		Walk("Cinderella", "DR");
 		Assert.Equal("5,7", Cell("Cinderella"));
 		AssertPlayed("CinderellaMaze", 0);
@@ -381,15 +382,15 @@ public class MiniGameTests : AppTest
 		AssertPlayed("GameMedal", 1);
 	}
 
-	// A tap once the running mouse (moving the given way) has passed x in the game's half-scale units.
-	static void DropHatWhenMouseAt(float x, bool left)
+	// A tap once the mouse, running to the left, has passed x (in the units of the half-scale game).
+	static void DropHatWhenMouseAt(float x)
 	{
 		float last = float.NaN;
 		Assert.True(RunUntil(delegate
 		{
 			GameObject mouse = Find("PIBRunner(Clone)");
 			float now = mouse != null && mouse.activeInHierarchy ? mouse.transform.localPosition.x * 0.5f : float.NaN;
-			bool at = left ? now < last && now <= x : now > last && now >= x;
+			bool at = now < last && now <= x;
 			last = now;
 			return at;
 		}, 10f), "the mouse never came");
@@ -404,10 +405,10 @@ public class MiniGameTests : AppTest
 	{
 		OpenScene("book3", 3);
 		Play(2, 1.5f);
-		DropHatWhenMouseAt(-1f, true);
+		DropHatWhenMouseAt(-1f);
 		Assert.Equal(1, MouseSpawner.missCount);
 		Assert.NotNull(Find("PIBRunner(Clone)"));
-		DropHatWhenMouseAt(2.4f, true);
+		DropHatWhenMouseAt(2.4f);
 		Assert.True(Logged("BOOOM"));
 		Assert.Null(Find("PIBRunner(Clone)"));
 		AssertPlayed("PIB", 2);

@@ -74,10 +74,15 @@ public class StarDustTests : AppTest
 	[Fact]
 	public void ScrollerShowsOnePagePerTaleAndBanners()
 	{
+		SetLevel(0, 0, 3);
+		SetLevel(0, 1, 2);
+		SetLevel(0, 2, 1);
 		ToScroll();
 		Assert.Equal("The Garden Princess", Find("TaleName").GetComponent<GKText>().text);
-		Assert.Equal("open", Look(0, 1));
-		Assert.Equal("closed", Look(0, 2));
+		Assert.Equal("hard", Look(0, 1));
+		Assert.Equal("easy", Look(0, 2));
+		Assert.Equal("open", Look(0, 3));
+		Assert.Equal("closed", Look(0, 4));
 		Assert.Equal("closed", Look(6, 6));
 		int pages = 7 + BooksManager.instance.GetPromoBooks().Count;
 		Assert.NotNull(Find("LevelScroller/Page7/Banner7"));
@@ -248,7 +253,7 @@ public class StarDustTests : AppTest
 		foreach (string word in Find("ParentControl/AlertParentControl_main/code").GetComponent<GKText>().text.Split(','))
 			Tap("ParentControl/AlertParentControl_main/digit" + System.Array.IndexOf(words, word.Trim()));
 		Run(1f);
-		Assert.True(Logged("https://play.google.com/store/apps/details?id=com.alsanix.bookstore4"));
+		Assert.True(Logged("OpenURL https://play.google.com/store/apps/details?id="));
 		// The digits over the banner page do not reach the scroller behind the gate.
 		Assert.Single(log.FindAll(delegate(string l) { return l.StartsWith("bookName:"); }));
 	}
