@@ -388,7 +388,7 @@ public class BasniMaze : PopUpBase
 		// FinishGame all walk this array, so it must exist before StartGame calls HideMazeObjects.
 		swordsMO = new CinderellaMazeObject[objectsOnPopUn.Length];
 		
-		// Cells are built row by row from cellsDatas; only SIMPLE cells are closed here, so KEY
+		// Cells are built row by row from cellsDatas; only EMPTY cells are closed here, so KEY
 		// and FINISH cells keep whatever state CinderellaCell gives them on construction.
 		for (int i = 0; i < mazeHeight; ++i)
 		{
@@ -589,7 +589,7 @@ public class BasniMaze : PopUpBase
 	
 	/// <summary>
 	/// Used when a hunter catches the player. It puts every character back on its start cell and
-	/// restores each cell's object type from cellsDatas; SIMPLE cells are also closed again and
+	/// restores each cell's object type from cellsDatas; EMPTY cells are also closed again and
 	/// marked as not visited.
 	/// </summary>
 	private void RestartGame()

@@ -407,7 +407,7 @@ public class PIBMaze : PopUpBase
 										cellsDatas [i * mazeWidth + j].GateIndex,
 										cellsDatas [i * mazeWidth + j].PreGateIndex);
 				cellsMap[i, j] = c;
-				// Only SIMPLE cells are closed, so the FINISH cell is left as built.
+				// Only EMPTY cells are closed, so the FINISH cell is left as built.
 				if(cellsDatas [i * mazeWidth + j].MazeObjectType == MazeTypes.MazeObjectType.EMPTY)
 				{
 					cellsMap[i, j].Close();
