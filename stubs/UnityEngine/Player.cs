@@ -89,6 +89,7 @@ namespace UnityEngine
 			Directory.CreateDirectory(Player.persistentDataPath);
 			PlayerPrefs.Clear();
 			Input.Clear();
+			Random.seed = 0;
 			Application.ResetState();
 		}
 
