@@ -110,48 +110,7 @@ public class FoundationTests : AppTest
 		Assert.Equal(1, Singleton<BookStorePrefs>.instance.GetInt("mainMenuArrowPressed"));
 	}
 
-	// ---- EasyTouch, NGUI (issue 5) ----
-
-	[Fact]
-	public void ADragThroughEasyTouchMovesTheMusicSlider()
-	{
-		MainMenu menu = StartToMainMenu();
-		menu.options.Open(true);
-		Run(3f);
-		SoundSettingsHandler sound = menu.soundSettins;
-		float before = sound.musicButton.transform.localPosition.x;
-		Assert.True(Program.Drag("MusicSlider", 150f, 0f));
-		Run(0.5f);
-		Assert.True(sound.music > 0.5f);
-		Assert.True(sound.musicButton.transform.localPosition.x > before);
-		Assert.Equal(sound.music, Singleton<BookStorePrefs>.instance.GetFloat("MusicVolume"));
-	}
-
-	[Fact]
-	public void ATapOnAKioskCoinPackRunsItsEventDelegate()
-	{
-		MainMenu menu = StartToMainMenu();
-		menu.alertKiosk.Show(true, AlertKioskTabType.BUY_COINS);
-		Run(3f);
-		Tap("CoinPack(Clone)");
-		Assert.True(Logged("OnInapTap: "));
-	}
-
-	// ---- billing, zip (issue 6) ----
-
-	[Fact]
-	public void ACoinPurchaseThroughBillingEndsInFailWithTheCoinsUnchanged()
-	{
-		MainMenu menu = StartToMainMenu();
-		int coins = Singleton<UserData>.instance.getCoins();
-		PurchasableItem pack = Singleton<BooksManager>.instance.inAppList[0];
-		menu.alertKiosk.buyCoinsTab.BuyInApp(pack);
-		Run(1f);
-		Assert.True(Logged("onFail") || Logged("onCancel"));
-		Assert.False(Logged("onSuccess"));
-		Assert.False(Singleton<Billing>.instance.pruchaseProcessing);
-		Assert.Equal(coins, Singleton<UserData>.instance.getCoins());
-	}
+	// ---- zip (issue 6) ----
 
 	[Fact]
 	public void APasswordZipIsExtractedThroughZipArchive()

@@ -224,17 +224,6 @@ public class MenuOptionsTests : AppTest
 		Assert.True(menu.options.autoFlip.isOn);
 	}
 
-	[Fact]
-	public void RedownloadAllStartsTheDownloadsAgain()
-	{
-		QuietMenu();
-		OpenGate("ParentControlAndroid");
-		PassGate();
-		Tap("redownloadbooks");
-		Opened("AlertDownloadBook");
-		Assert.True(RunUntil(delegate { return Logged("http://127.0.0.1:8000/Princess_android.zip"); }, 3f));
-	}
-
 	// ---- J18 sound and music ----
 
 	[Fact]

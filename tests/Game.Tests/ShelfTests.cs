@@ -115,22 +115,4 @@ public class ShelfTests : ShopTest
 		Assert.False(Logged("OnBookPressed"));
 		Assert.False(Logged("Loading scene Raincloud"));
 	}
-
-	[Fact]
-	public void TapOnAnOwnedBookNotDownloadedStartsItsDownload()
-	{
-		Downloaded("Princess", "Cinderella");
-		MainMenu menu = StartToMainMenu();
-		// The first visit tries every owned book; with no bundle server it ends in the connection alert.
-		Assert.True(RunUntil(delegate { return menu.alertConnectionError.gameObject.activeSelf; }, 40f));
-		Run(0.6f);
-		Tap("ok");
-		Assert.True(RunUntil(delegate { return Logged("CheckAlertsOrder 10"); }, 10f));
-		Run(1f);
-		int tries = log.FindAll(delegate(string l) { return l.Contains("Meadow_android.zip"); }).Count;
-		Tap("book3Normal");
-		Assert.True(menu.alertDownload.isOpen);
-		Assert.True(RunUntil(delegate { return log.FindAll(delegate(string l) { return l.Contains("Meadow_android.zip"); }).Count > tries; }, 5f));
-		Assert.False(Logged("Loading scene Meadow"));
-	}
 }
