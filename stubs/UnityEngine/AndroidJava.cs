@@ -94,9 +94,6 @@ namespace UnityEngine
 	public struct jvalue
 	{
 		public bool z;
-		public sbyte b;
-		public char c;
-		public short s;
 		public int i;
 		public long j;
 		public float f;

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Animation and AnimationClip (UnityEngine): named clips play once for their length on simulated time; no curves are sampled.
+// Stand-in for Unity's Animation and AnimationClip (UnityEngine): named clips with a length; no curves are sampled.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -18,8 +18,6 @@ namespace UnityEngine
 	{
 		List<string> names = new List<string>();
 		List<AnimationClip> clips = new List<AnimationClip>();
-		string playing;
-		float startTime;
 
 		public void AddClip(AnimationClip clip, string newName)
 		{
@@ -39,7 +37,6 @@ namespace UnityEngine
 			return i >= 0 ? clips[i] : null;
 		}
 
-		// Stops the clip that was playing and starts this one from its beginning.
 		public bool Play(string animation)
 		{
 			if (GetClip(animation) == null)
@@ -47,32 +44,7 @@ namespace UnityEngine
 				Debug.LogWarning("The animation state " + animation + " could not be played because it couldn't be found!");
 				return false;
 			}
-			playing = animation;
-			startTime = Time.time;
 			return true;
-		}
-
-		public bool IsPlaying(string name)
-		{
-			return name == playing && isPlaying;
-		}
-
-		public bool isPlaying
-		{
-			get
-			{
-				AnimationClip clip = playing != null ? GetClip(playing) : null;
-				if (clip == null || Time.time - startTime >= clip.length)
-				{
-					playing = null;
-				}
-				return playing != null;
-			}
-		}
-
-		public void Stop()
-		{
-			playing = null;
 		}
 	}
 }

@@ -55,7 +55,6 @@ namespace UnityEngine
 			set { frameRate = value; }
 		}
 
-		public static string loadedLevelName { get { return Player.loadedLevelName; } }
 		public static int loadedLevel { get { return Player.loadedLevel; } }
 
 		public static void LoadLevel(string name)

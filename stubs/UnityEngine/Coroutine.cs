@@ -57,11 +57,6 @@ namespace UnityEngine
 			this.methodName = methodName;
 		}
 
-		internal void Stop()
-		{
-			done = true;
-		}
-
 		// Called by the frame loop: resumes the routine when what it waits for is over.
 		internal void Poll(bool atEndOfFrame)
 		{

@@ -19,25 +19,19 @@ namespace UnityEngine
 		internal int m_FingerId;
 		internal Vector2 m_Position;
 		internal Vector2 m_PositionDelta;
-		internal float m_TimeDelta;
-		internal int m_TapCount;
 		internal TouchPhase m_Phase;
 
 		public int fingerId { get { return m_FingerId; } }
 		public Vector2 position { get { return m_Position; } }
 		public Vector2 deltaPosition { get { return m_PositionDelta; } }
-		public float deltaTime { get { return m_TimeDelta; } }
-		public int tapCount { get { return m_TapCount; } }
 		public TouchPhase phase { get { return m_Phase; } }
 	}
 
 	public struct AccelerationEvent
 	{
 		internal Vector3 m_Acceleration;
-		internal float m_TimeDelta;
 
 		public Vector3 acceleration { get { return m_Acceleration; } }
-		public float deltaTime { get { return m_TimeDelta; } }
 	}
 
 	public static class Input
@@ -84,7 +78,6 @@ namespace UnityEngine
 			touch.m_FingerId = fingerId;
 			touch.m_Position = position;
 			touch.m_Phase = phase;
-			touch.m_TapCount = 1;
 			queued[frame].Add(touch);
 			return frame;
 		}
@@ -105,7 +98,6 @@ namespace UnityEngine
 				Touch t = held.Value;
 				t.m_Phase = TouchPhase.Stationary;
 				t.m_PositionDelta = Vector2.zero;
-				t.m_TimeDelta = Time.deltaTime;
 				frame[held.Key] = t;
 			}
 			foreach (Touch e in events)
@@ -116,7 +108,6 @@ namespace UnityEngine
 					t.m_PositionDelta = e.m_Position - before.m_Position;
 				if (t.m_Phase == TouchPhase.Moved && t.m_PositionDelta == Vector2.zero)
 					t.m_Phase = TouchPhase.Stationary;
-				t.m_TimeDelta = Time.deltaTime;
 				frame[e.m_FingerId] = t;
 			}
 			current = new Touch[frame.Count];
@@ -197,7 +188,6 @@ namespace UnityEngine
 			{
 				AccelerationEvent e = new AccelerationEvent();
 				e.m_Acceleration = accel;
-				e.m_TimeDelta = Time.deltaTime;
 				return new AccelerationEvent[] { e };
 			}
 		}

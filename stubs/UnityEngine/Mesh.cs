@@ -45,7 +45,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Vector3[] normals { get { return (Vector3[])m_Normals.Clone(); } set { m_Normals = value == null ? new Vector3[0] : (Vector3[])value.Clone(); } }
 		public Vector2[] uv { get { return (Vector2[])m_Uv.Clone(); } set { m_Uv = value == null ? new Vector2[0] : (Vector2[])value.Clone(); } }
 		public Color[] colors { get { return (Color[])m_Colors.Clone(); } set { m_Colors = value == null ? new Color[0] : (Color[])value.Clone(); } }
 
@@ -92,7 +91,7 @@ namespace UnityEngine
 			subMeshes = s;
 		}
 
-		public Bounds bounds { get { return m_Bounds; } set { m_Bounds = value; } }
+		public Bounds bounds { get { return m_Bounds; } }
 
 		public void Clear()
 		{

@@ -36,7 +36,6 @@ namespace UnityEngine
 		internal static int frameCount;
 		internal static bool inEndOfFrame;
 		internal static bool quitRequested;
-		internal static string loadedLevelName = "";
 		internal static int loadedLevel = -1;
 		internal static string dataPath;
 		internal static string persistentDataPath;
@@ -82,7 +81,6 @@ namespace UnityEngine
 			frameCount = 0;
 			inEndOfFrame = false;
 			quitRequested = false;
-			loadedLevelName = "";
 			loadedLevel = -1;
 			Player.dataPath = dataPath ?? FindDataPath();
 			Player.persistentDataPath = persistentDataPath ?? Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH") ?? Path.Combine(Path.GetTempPath(), "unity-persistent");
@@ -697,7 +695,6 @@ namespace UnityEngine
 					if (go.transform.parent == null && !go.keepOnLoad && !go.destroyed)
 						go.DestroyNow();
 				}
-				loadedLevelName = name;
 				loadedLevel = index;
 				levelLoadTime = timeNow;
 			}

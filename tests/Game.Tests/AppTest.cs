@@ -3,8 +3,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Reflection.Emit;
+using System.Text;
+using ICSharpCode.SharpZipLib.Zip;
 using UnityEngine;
 using Xunit;
 
@@ -122,5 +126,160 @@ public abstract class AppTest : IDisposable
 		Assert.True(RunUntil(delegate { return MainMenu.mainMenu != null; }, 30f), "the main menu never loaded: " + string.Join("\n", log));
 		Run(1f);
 		return MainMenu.mainMenu;
+	}
+
+	// The picture on the main menu shelf's i-th book (1 to 4).
+	protected static string ShelfCover(int i)
+	{
+		return Find("book" + i + "Normal").GetComponent<GKObject>().materials[0].mainTexture.name;
+	}
+
+	// The pictures of the four books the shelf shows.
+	protected static string[] ShelfPage()
+	{
+		return new string[] { ShelfCover(1), ShelfCover(2), ShelfCover(3), ShelfCover(4) };
+	}
+
+	protected static BookStorePrefs Prefs { get { return Singleton<BookStorePrefs>.instance; } }
+
+	protected static bool Active(string name)
+	{
+		GameObject go = Find(name);
+		return go != null && go.activeInHierarchy;
+	}
+
+	protected static void SetCoins(int coins)
+	{
+		PlayerPrefs.SetInt("userCoins", coins);
+		PlayerPrefs.Save();
+	}
+
+	// The suffixes of a book's four content folders (and of its four zips).
+	protected static readonly string[] Parts = { "", "_sounds", "_music", "_atlas" };
+
+	// Books whose four content folders are in caches/en, each with a file, as a finished download leaves them.
+	protected void Unpacked(params string[] scenes)
+	{
+		foreach (string scene in scenes)
+		{
+			foreach (string part in Parts)
+			{
+				string dir = Path.Combine(caches, "en", scene + part);
+				Directory.CreateDirectory(dir);
+				File.WriteAllText(Path.Combine(dir, "data.bytes"), "x");
+			}
+		}
+	}
+
+	// The catalogue in the caches (plain, as before its first save) with elements added at the end of
+	// some books (a later element wins), given as scene name, elements, scene name, elements ...
+	protected void Catalogue(params string[] edits)
+	{
+		string xml = File.ReadAllText(Path.Combine(DataPath(), "StreamingAssets", "platfrombooks.xml"));
+		for (int i = 0; i < edits.Length; i += 2)
+		{
+			int end = xml.IndexOf("</book>", xml.IndexOf("<sceneName>" + edits[i] + "</sceneName>"));
+			xml = xml.Insert(end, edits[i + 1]);
+		}
+		File.WriteAllText(Path.Combine(caches, "books.xml"), xml);
+	}
+
+	// The main menu's parental gate in the "ParentControl" scene.
+	protected const string ParentalGate = "ParentControl/AlertParentControl_main";
+	static readonly string[] DigitWords = { "zero", "one", "two", "three", "four", "five", "six", "seven", "eight", "nine" };
+
+	// The digits the gate at this path spells out in words (" four, zero, seven").
+	protected static int[] GateCode(string gate)
+	{
+		string[] words = Find(gate).GetComponent<AlertParentControl>().gkcode.text.Split(',');
+		int[] code = new int[words.Length];
+		for (int i = 0; i < words.Length; i++)
+			code[i] = Array.IndexOf(DigitWords, words[i].Trim());
+		return code;
+	}
+
+	protected static void TapGateDigits(string gate, int[] digits)
+	{
+		foreach (int d in digits)
+			Tap(gate + "/digit" + d);
+	}
+
+	// A password zip (ZipCrypto, as zip -P writes it, with the zippassword of Resources/constants.xml)
+	// of the given entries.
+	protected static byte[] Zip(string[] names, byte[][] data)
+	{
+		MemoryStream mem = new MemoryStream();
+		using (ZipOutputStream zip = new ZipOutputStream(mem))
+		{
+			zip.Password = "storybooks";
+			for (int i = 0; i < names.Length; i++)
+			{
+				zip.PutNextEntry(new ZipEntry(names[i]));
+				zip.Write(data[i], 0, data[i].Length);
+			}
+		}
+		return mem.ToArray();
+	}
+
+	// One package: a zip holding a placeholder bundle with the given text.
+	protected static byte[] Package(string text)
+	{
+		return Zip(new string[] { "page1.unity3d" }, new byte[][] { Encoding.UTF8.GetBytes(text) });
+	}
+
+	// A copy of Assets whose platforms.xml points at the bundle server on this port; gives that platforms.xml.
+	protected static string CopyAssets(string to, int port)
+	{
+		CopyFolder(DataPath(), to);
+		string platforms = Path.Combine(to, "StreamingAssets", "platforms.xml");
+		File.WriteAllText(platforms, File.ReadAllText(platforms).Replace("127.0.0.1:8000", "127.0.0.1:" + port));
+		return platforms;
+	}
+
+	static void CopyFolder(string from, string to)
+	{
+		Directory.CreateDirectory(to);
+		foreach (string file in Directory.GetFiles(from))
+			File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+		foreach (string dir in Directory.GetDirectories(from))
+			CopyFolder(dir, Path.Combine(to, Path.GetFileName(dir)));
+	}
+
+	protected static int FreePort()
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		return port;
+	}
+
+	// A web server on 127.0.0.1: answer gets the name asked for and gives the body, or null for a 404.
+	protected static HttpListener LoopbackServer(int port, Func<string, byte[]> answer)
+	{
+		HttpListener server = new HttpListener();
+		server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+		server.Start();
+		AsyncCallback next = null;
+		next = delegate(IAsyncResult result)
+		{
+			try
+			{
+				HttpListenerContext c = server.EndGetContext(result);
+				server.BeginGetContext(next, null);
+				byte[] body = answer(c.Request.Url.AbsolutePath.TrimStart('/'));
+				if (body != null)
+				{
+					c.Response.ContentLength64 = body.Length;
+					c.Response.OutputStream.Write(body, 0, body.Length);
+				}
+				else
+					c.Response.StatusCode = 404;
+				c.Response.Close();
+			}
+			catch (Exception) { }
+		};
+		server.BeginGetContext(next, null);
+		return server;
 	}
 }

@@ -12,18 +12,6 @@ public class BackgroundTests : AppTest
 	const string Kettle = "com.example.books.kettle", Snowfox = "com.example.books.snowfox";
 
 	static BooksManager Books { get { return Singleton<BooksManager>.instance; } }
-	static BookStorePrefs Prefs { get { return Singleton<BookStorePrefs>.instance; } }
-
-	// A book's four folders unpacked in the caches, each with a file.
-	void Unpacked(string sceneName)
-	{
-		foreach (string suffix in new string[] { "", "_sounds", "_music", "_atlas" })
-		{
-			string dir = Path.Combine(caches, "en", sceneName + suffix);
-			Directory.CreateDirectory(dir);
-			File.WriteAllText(Path.Combine(dir, "data.bytes"), "x");
-		}
-	}
 
 	// The saved books.xml, deciphered with the key the app keeps in its prefs.
 	XmlDocument SavedBooks()

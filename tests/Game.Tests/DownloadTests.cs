@@ -5,17 +5,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using ICSharpCode.SharpZipLib.Zip;
 using UnityEngine;
 using Xunit;
 
 public class DownloadTests : AppTest, IDisposable
 {
-	const string Password = "storybooks"; // the zippassword constant of Resources/constants.xml
-	static readonly string[] Parts = { "", "_sounds", "_music", "_atlas" };
 	readonly BundleServer server = new BundleServer();
 
 	protected override string AssetsPath()
@@ -30,28 +26,6 @@ public class DownloadTests : AppTest, IDisposable
 	}
 
 	string Lang { get { return Path.Combine(caches, "en"); } }
-
-	// A password zip (ZipCrypto, as zip -P writes it) of the given entries.
-	static byte[] Zip(string[] names, byte[][] data)
-	{
-		MemoryStream mem = new MemoryStream();
-		using (ZipOutputStream zip = new ZipOutputStream(mem))
-		{
-			zip.Password = Password;
-			for (int i = 0; i < names.Length; i++)
-			{
-				zip.PutNextEntry(new ZipEntry(names[i]));
-				zip.Write(data[i], 0, data[i].Length);
-			}
-		}
-		return mem.ToArray();
-	}
-
-	// One package: a zip holding a placeholder bundle whose text names the package.
-	static byte[] Package(string folder)
-	{
-		return Zip(new string[] { "page1.unity3d" }, new byte[][] { Encoding.UTF8.GetBytes(folder) });
-	}
 
 	static List<string> ZipNames(params string[] scenes)
 	{
@@ -86,7 +60,7 @@ public class DownloadTests : AppTest, IDisposable
 	// pixel in front: then a tap opens it.
 	static bool FirstBookReady()
 	{
-		if (Shown("AlertPixel") || Find("book1Normal").GetComponent<GKObject>().materials[0].mainTexture.name != "princess")
+		if (Shown("AlertPixel") || ShelfCover(1) != "princess")
 			return false;
 		for (int i = 1; i <= 3; i++)
 		{
@@ -200,14 +174,11 @@ public class DownloadTests : AppTest, IDisposable
 			AssertUnpacked(scene);
 	}
 
-	// Taps the digits the gate spells out (" four, zero, seven").
+	// Taps the digits the gate spells out.
 	void PassParentalGate()
 	{
-		string[] words = { "zero", "one", "two", "three", "four", "five", "six", "seven", "eight", "nine" };
-		string gate = "ParentControl/AlertParentControl_main/";
 		Assert.True(RunUntil(delegate { return Shown("AlertParentControl_main"); }, 5f));
-		foreach (string word in Find(gate + "code").GetComponent<GKText>().text.Split(','))
-			Tap(gate + "digit" + Array.IndexOf(words, word.Trim()));
+		TapGateDigits(ParentalGate, GateCode(ParentalGate));
 	}
 
 	[Fact]
@@ -245,66 +216,24 @@ public class DownloadTests : AppTest, IDisposable
 		public readonly string assets;
 		public readonly List<string> requests = new List<string>();
 		public int delay;
-		readonly HttpListener listener = new HttpListener();
+		readonly HttpListener listener;
 
 		public BundleServer()
 		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			string url = "http://127.0.0.1:" + port + "/";
-			listener.Prefixes.Add(url);
-			listener.Start();
-			listener.BeginGetContext(Answer, null);
+			int port = FreePort();
+			listener = LoopbackServer(port, Answer);
 			Directory.CreateDirectory(root);
 			assets = Path.Combine(root + "-data", "Assets");
-			Copy(DataPath(), assets);
-			string platforms = Path.Combine(assets, "StreamingAssets", "platforms.xml");
-			File.WriteAllText(platforms, File.ReadAllText(platforms).Replace("http://127.0.0.1:8000/", url));
+			CopyAssets(assets, port);
 		}
 
-		static void Copy(string from, string to)
+		byte[] Answer(string name)
 		{
-			Directory.CreateDirectory(to);
-			foreach (string file in Directory.GetFiles(from))
-				File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-			foreach (string dir in Directory.GetDirectories(from))
-				Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
-		}
-
-		void Answer(IAsyncResult result)
-		{
-			HttpListenerContext context;
-			try
-			{
-				context = listener.EndGetContext(result);
-				listener.BeginGetContext(Answer, null);
-			}
-			catch (Exception)
-			{
-				return;
-			}
-			string name = context.Request.Url.AbsolutePath.TrimStart('/');
 			lock (requests)
 				requests.Add(name);
 			Thread.Sleep(delay);
 			string file = Path.Combine(root, name);
-			try
-			{
-				if (File.Exists(file))
-				{
-					byte[] bytes = File.ReadAllBytes(file);
-					context.Response.ContentLength64 = bytes.Length;
-					context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-				}
-				else
-					context.Response.StatusCode = 404;
-				context.Response.Close();
-			}
-			catch (Exception)
-			{
-			}
+			return File.Exists(file) ? File.ReadAllBytes(file) : null;
 		}
 
 		public void Stop()

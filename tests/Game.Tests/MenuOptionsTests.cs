@@ -1,24 +1,15 @@
 // Main menu jobs: the start-up alerts, daily bonus, parental gate, options, sound and music, the promo
 // shelf and the characters around the shelf.
 using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
 public class MenuOptionsTests : AppTest
 {
-	static readonly string[] Words = { "zero", "one", "two", "three", "four", "five", "six", "seven", "eight", "nine" };
-	const string Gate = "ParentControl/AlertParentControl_main";
-
 	// The owned books are already on the device, so the first-visit download has nothing to fetch.
 	void OwnedBooksDownloaded()
 	{
-		foreach (string book in new string[] { "Princess", "Cinderella", "Meadow" })
-			foreach (string part in new string[] { "", "_sounds", "_music", "_atlas" })
-			{
-				Directory.CreateDirectory(Path.Combine(caches, "en", book + part));
-				File.WriteAllText(Path.Combine(caches, "en", book + part, "x.unity3d"), "");
-			}
+		Unpacked("Princess", "Cinderella", "Meadow");
 	}
 
 	// The main menu after its start-up alerts have all been shown.
@@ -52,36 +43,21 @@ public class MenuOptionsTests : AppTest
 
 	static AlertParentControl MainGate()
 	{
-		return Find(Gate).GetComponent<AlertParentControl>();
-	}
-
-	static int[] Code()
-	{
-		string[] words = MainGate().gkcode.text.Split(',');
-		int[] code = new int[words.Length];
-		for (int i = 0; i < words.Length; i++)
-			code[i] = Array.IndexOf(Words, words[i].Trim());
-		return code;
-	}
-
-	static void TapDigits(int[] digits)
-	{
-		foreach (int d in digits)
-			Tap(Gate + "/digit" + d);
+		return Find(ParentalGate).GetComponent<AlertParentControl>();
 	}
 
 	// Taps the button that asks for the gate and waits until the gate has slid in.
 	static void OpenGate(string button)
 	{
 		Tap(button);
-		Assert.True(RunUntil(delegate { return Find(Gate) != null && MainGate().isOpen; }, 5f));
+		Assert.True(RunUntil(delegate { return Find(ParentalGate) != null && MainGate().isOpen; }, 5f));
 		Run(1f);
 	}
 
 	// Taps the digits the open gate spells out.
 	static void PassGate()
 	{
-		TapDigits(Code());
+		TapGateDigits(ParentalGate, GateCode(ParentalGate));
 		Run(1f);
 	}
 
@@ -167,12 +143,12 @@ public class MenuOptionsTests : AppTest
 	{
 		MainMenu menu = QuietMenu();
 		OpenGate("ParentControlAndroid");
-		int[] code = Code();
+		int[] code = GateCode(ParentalGate);
 		Assert.Equal(3, code.Length);
 		Assert.DoesNotContain(-1, code);
 		Assert.True(code[0] != code[1] && code[1] != code[2] && code[0] != code[2]);
 		Assert.True(EnvironmentBase.isBlocked);
-		TapDigits(code);
+		TapGateDigits(ParentalGate, code);
 		Run(1f);
 		Assert.False(MainGate().isOpen);
 		Assert.True(menu.options.isOpen);
@@ -183,15 +159,15 @@ public class MenuOptionsTests : AppTest
 	{
 		MainMenu menu = QuietMenu();
 		OpenGate("ParentControlAndroid");
-		int[] code = Code();
-		TapDigits(new int[] { (code[0] + 1) % 10, code[1] });
+		int[] code = GateCode(ParentalGate);
+		TapGateDigits(ParentalGate, new int[] { (code[0] + 1) % 10, code[1] });
 		Assert.Equal("**", MainGate().gkanswer.text);
-		TapDigits(new int[] { code[2] });
+		TapGateDigits(ParentalGate, new int[] { code[2] });
 		Assert.Equal("", MainGate().gkanswer.text);
 		Assert.True(MainGate().isOpen);
 		Assert.False(menu.options.isOpen);
-		Assert.Equal(3, Code().Length);
-		Tap(Gate + "/close");
+		Assert.Equal(3, GateCode(ParentalGate).Length);
+		Tap(ParentalGate + "/close");
 		Run(1f);
 		Assert.False(MainGate().isOpen);
 		Assert.False(menu.options.isOpen);

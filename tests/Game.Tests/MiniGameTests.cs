@@ -1,32 +1,23 @@
 // The pop-up games of the book scenes: each opened as a user does, from the shelf into a free book, the
 // pages turned to its scene page and the game's icon tapped, then played through the input path.
 using System.IO;
-using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-public class MiniGameTests : AppTest
+public class MiniGameTests : BookTest
 {
 	// The free books as their zips leave them in caches/en: blank pictures, voices, music and sounds, and
 	// what the games load from the bundles.
 	void Downloaded()
 	{
-		string pages = File.ReadAllText(Path.Combine(DataPath(), "Resources", "pages", "storybook.xml"));
 		foreach (string scene in new string[] { "Princess", "Cinderella", "Meadow" })
 		{
-			string d = Path.Combine(caches, "en", scene);
-			foreach (string part in new string[] { "", "_sounds", "_music", "_atlas", "/Cover" })
-				Directory.CreateDirectory(d + part);
-			foreach (Match m in Regex.Matches(pages, @"<(?:leftTexture|rightTexture|texture)>(\w+)<"))
-				File.WriteAllBytes(Path.Combine(d, m.Groups[1].Value + ".unity3d"), Png(150));
-			foreach (string name in new string[] { "Cover/cover-1", "Cover/cover-2", "Cover/inside-1", "Cover/inside-2", "Cover/side", "maze_atlas", "task_bg", "task_cup", "task_spoon", "task_plate" })
+			string d = UnzippedBook(scene, Png(150));
+			foreach (string name in new string[] { "maze_atlas", "task_bg", "task_cup", "task_spoon", "task_plate" })
 				File.WriteAllBytes(Path.Combine(d, name + ".unity3d"), Png(150));
-			for (int i = 0; i < 5; i++)
-				Wav(Path.Combine(d, "voice" + i + ".unity3d"), 2f);
 			foreach (string name in new string[] { "_music/theme", "_music/scene", "_sounds/hero", "_sounds/leaves", "_sounds/maze_intro", "_sounds/maze_outro", "_sounds/maze_gate",
 				"_sounds/maze_guard", "_sounds/maze_key", "_sounds/maze_caught", "_sounds/maze_finish", "_sounds/task_tap" })
 				Wav(d + name + ".unity3d", 1f);
-			File.WriteAllText(Path.Combine(d + "_atlas", "atlas.unity3d"), "atlas");
 		}
 	}
 
@@ -37,26 +28,11 @@ public class MiniGameTests : AppTest
 		return png;
 	}
 
-	static void Wav(string path, float seconds)
-	{
-		int n = (int)(1000 * seconds);
-		using (BinaryWriter w = new BinaryWriter(File.Create(path)))
-		{
-			w.Write("RIFF".ToCharArray()); w.Write(36 + n); w.Write("WAVEfmt ".ToCharArray());
-			w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(1000); w.Write(1000); w.Write((short)1); w.Write((short)8);
-			w.Write("data".ToCharArray()); w.Write(n); w.Write(new byte[n]);
-		}
-	}
-
 	// From the shelf into the book of the item, the pages turned to the scene page; waits for its icons.
 	void OpenScene(string item, int page)
 	{
 		Downloaded();
-		StartToMainMenu();
-		Run(8f);
-		Tap(item);
-		Assert.True(RunUntil(delegate { return Book.currentBook != null && Book.currentBook.cover.progress == 0f && Book.currentBook.uimanager.isActive; }, 30f), "the book did not open: " + string.Join("\n", log));
-		Run(1f);
+		OpenFromShelf(item);
 		for (int i = 0; i < page; i++)
 		{
 			Tap("RightButton");
@@ -64,12 +40,6 @@ public class MiniGameTests : AppTest
 		}
 		Assert.True(RunUntil(delegate { return Active("ActivePopUP0Normal"); }, 10f), "no game icon: " + Program.Show());
 		Run(1.5f);
-	}
-
-	static bool Active(string name)
-	{
-		GameObject go = Find(name);
-		return go != null && go.activeInHierarchy;
 	}
 
 	// A maze step: a finger put on the character and moved a cell (100 px) that way; waits until it stands.

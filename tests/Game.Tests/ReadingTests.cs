@@ -6,38 +6,29 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-public class ReadingTests : AppTest
+// What the tests inside the books share: the books' unzipped content and opening one from the shelf.
+public abstract class BookTest : AppTest
 {
-	// The books as unzipping their four zips leaves them in caches/en: blank pictures, voices of 2 s,
-	// music and sounds. The shelf's arrows were used before (it does not page by itself) and today's
-	// daily bonus is taken.
-	void Downloaded(params string[] scenes)
+	// A book's folders in caches/en as unzipping its four zips leaves them: the picture for each page and
+	// cover, five voices of 2 s and the atlas; music and sounds are the caller's. Gives the book's folder.
+	protected string UnzippedBook(string scene, byte[] picture)
 	{
-		PlayerPrefs.SetInt("mainMenuArrowPressed", 1);
-		PlayerPrefs.SetString("DailyBonusDate", DateTime.Now.Date.ToString());
-		PlayerPrefs.Save();
-		byte[] png = File.ReadAllBytes(Path.Combine(DataPath(), "Resources", "BookMask.png"));
 		string pages = File.ReadAllText(Path.Combine(DataPath(), "Resources", "pages", "storybook.xml"));
-		foreach (string scene in scenes)
-		{
-			string d = Path.Combine(caches, "en", scene);
-			foreach (string part in new string[] { "", "_sounds", "_music", "_atlas", "/Cover" })
-				Directory.CreateDirectory(d + part);
-			foreach (Match m in Regex.Matches(pages, @"<(?:leftTexture|rightTexture|texture)>(\w+)<"))
-				File.WriteAllBytes(Path.Combine(d, m.Groups[1].Value + ".unity3d"), png);
-			foreach (string cover in new string[] { "cover-1", "cover-2", "inside-1", "inside-2", "side" })
-				File.WriteAllBytes(Path.Combine(d, "Cover", cover + ".unity3d"), png);
-			for (int i = 0; i < 5; i++)
-				Wav(Path.Combine(d, "voice" + i + ".unity3d"), 2f);
-			Wav(Path.Combine(d + "_music", "theme.unity3d"), 30f);
-			Wav(Path.Combine(d + "_music", "scene.unity3d"), 30f);
-			Wav(Path.Combine(d + "_sounds", "hero.unity3d"), 1f);
-			Wav(Path.Combine(d + "_sounds", "leaves.unity3d"), 1f);
-			File.WriteAllText(Path.Combine(d + "_atlas", "atlas.unity3d"), "atlas");
-		}
+		string d = Path.Combine(caches, "en", scene);
+		foreach (string part in new string[] { "", "_sounds", "_music", "_atlas", "/Cover" })
+			Directory.CreateDirectory(d + part);
+		foreach (Match m in Regex.Matches(pages, @"<(?:leftTexture|rightTexture|texture)>(\w+)<"))
+			File.WriteAllBytes(Path.Combine(d, m.Groups[1].Value + ".unity3d"), picture);
+		foreach (string cover in new string[] { "cover-1", "cover-2", "inside-1", "inside-2", "side" })
+			File.WriteAllBytes(Path.Combine(d, "Cover", cover + ".unity3d"), picture);
+		for (int i = 0; i < 5; i++)
+			Wav(Path.Combine(d, "voice" + i + ".unity3d"), 2f);
+		File.WriteAllText(Path.Combine(d + "_atlas", "atlas.unity3d"), "atlas");
+		return d;
 	}
 
-	static void Wav(string path, float seconds)
+	// A silent WAV of the given length.
+	protected static void Wav(string path, float seconds)
 	{
 		int n = (int)(8000 * seconds);
 		using (BinaryWriter w = new BinaryWriter(File.Create(path)))
@@ -49,7 +40,7 @@ public class ReadingTests : AppTest
 	}
 
 	// From the main menu a tap on the shelf item opens the book; true once the cover is open on page 0.
-	Book OpenFromShelf(string item = "book1", bool start = true)
+	protected Book OpenFromShelf(string item = "book1", bool start = true)
 	{
 		if (start)
 			StartToMainMenu();
@@ -58,6 +49,28 @@ public class ReadingTests : AppTest
 		Assert.True(RunUntil(delegate { return Book.currentBook != null && Book.currentBook.cover.progress == 0f && Book.currentBook.uimanager.isActive; }, 30f), "the book did not open: " + string.Join("\n", log));
 		Run(1f);
 		return Book.currentBook;
+	}
+}
+
+public class ReadingTests : BookTest
+{
+	// The books as unzipping their four zips leaves them in caches/en: blank pictures, voices of 2 s,
+	// music and sounds. The shelf's arrows were used before (it does not page by itself) and today's
+	// daily bonus is taken.
+	void Downloaded(params string[] scenes)
+	{
+		PlayerPrefs.SetInt("mainMenuArrowPressed", 1);
+		PlayerPrefs.SetString("DailyBonusDate", DateTime.Now.Date.ToString());
+		PlayerPrefs.Save();
+		byte[] png = File.ReadAllBytes(Path.Combine(DataPath(), "Resources", "BookMask.png"));
+		foreach (string scene in scenes)
+		{
+			string d = UnzippedBook(scene, png);
+			Wav(Path.Combine(d + "_music", "theme.unity3d"), 30f);
+			Wav(Path.Combine(d + "_music", "scene.unity3d"), 30f);
+			Wav(Path.Combine(d + "_sounds", "hero.unity3d"), 1f);
+			Wav(Path.Combine(d + "_sounds", "leaves.unity3d"), 1f);
+		}
 	}
 
 	static AudioSource Voice(Book book, int page)
@@ -85,9 +98,7 @@ public class ReadingTests : AppTest
 	{
 		Assert.True(RunUntil(delegate { return Find("AlertParentControl_main") != null && Find("AlertParentControl_main").activeInHierarchy; }, 5f), "no gate");
 		Run(1f);
-		string[] words = "zero one two three four five six seven eight nine".Split(' ');
-		foreach (string w in Find("AlertParentControl_main").GetComponent<AlertParentControl>().gkcode.text.Split(','))
-			Tap("ParentControl/AlertParentControl_main/digit" + Array.IndexOf(words, w.Trim()));
+		TapGateDigits(ParentalGate, GateCode(ParentalGate));
 		Run(2f);
 	}
 
@@ -317,10 +328,8 @@ public class ReadingTests : AppTest
 	Book OpenWeeklyKettle(int coins)
 	{
 		Downloaded("Princess", "Cinderella", "Meadow", "Kettle");
-		string books = File.ReadAllText(Path.Combine(DataPath(), "StreamingAssets", "platfrombooks.xml"));
-		File.WriteAllText(Path.Combine(caches, "books.xml"), books.Replace("<sceneName>Kettle</sceneName>", "<sceneName>Kettle</sceneName><isWeeklyOpen>True</isWeeklyOpen>"));
-		PlayerPrefs.SetInt("userCoins", coins);
-		PlayerPrefs.Save();
+		Catalogue("Kettle", "<isWeeklyOpen>True</isWeeklyOpen>");
+		SetCoins(coins);
 		StartToMainMenu();
 		Run(8f);
 		Tap("book1");

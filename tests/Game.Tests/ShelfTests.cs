@@ -5,16 +5,6 @@ using Xunit;
 
 public class ShelfTests : ShopTest
 {
-	static string Cover(int i)
-	{
-		return Find("book" + i + "Normal").GetComponent<GKObject>().materials[0].mainTexture.name;
-	}
-
-	static string[] Page()
-	{
-		return new string[] { Cover(1), Cover(2), Cover(3), Cover(4) };
-	}
-
 	// The badge on a cover: "lock", "Download", "weekly" or none.
 	static string Badge(int i)
 	{
@@ -40,40 +30,40 @@ public class ShelfTests : ShopTest
 	[Fact]
 	public void ArrowsAndDotsTurnTheShelfFourBooksAtATime()
 	{
-		Downloaded("Princess", "Cinderella", "Meadow");
+		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
 		Tap("RightArrow");
 		Run(1.5f);
-		Assert.Equal(second, Page());
+		Assert.Equal(second, ShelfPage());
 		Assert.Null(Badge(4));
 		Tap("dot1");
 		Run(1.5f);
-		Assert.Equal(first, Page());
+		Assert.Equal(first, ShelfPage());
 		Tap("LeftArrow");
 		Run(1.5f);
-		Assert.Equal(second, Page());
+		Assert.Equal(second, ShelfPage());
 		Assert.Equal(1, PlayerPrefs.GetInt("mainMenuArrowPressed"));
 	}
 
 	[Fact]
 	public void ShelfTurnsByItselfWithAGlowingArrowUntilAnArrowIsPressed()
 	{
-		Downloaded("Princess", "Cinderella", "Meadow");
+		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
 		Assert.True(RunUntil(delegate { return menu.rightArrowGlow.activeSelf; }, 10f));
-		Assert.Equal(first, Page());
-		Assert.True(RunUntil(delegate { return Cover(1) == "snowfox"; }, 10f));
+		Assert.Equal(first, ShelfPage());
+		Assert.True(RunUntil(delegate { return ShelfCover(1) == "snowfox"; }, 10f));
 		Assert.True(RunUntil(delegate { return menu.leftArrowGlow.activeSelf; }, 10f));
 		// Turning by itself is no arrow press: the next start still shows the way.
 		StartAgainToday();
 		menu = Menu();
-		Assert.True(RunUntil(delegate { return Cover(1) == "snowfox"; }, 15f));
+		Assert.True(RunUntil(delegate { return ShelfCover(1) == "snowfox"; }, 15f));
 		Run(1f);
 		Tap("LeftArrow");
 		StartAgainToday();
 		menu = Menu();
 		Run(15f);
-		Assert.Equal(first, Page());
+		Assert.Equal(first, ShelfPage());
 		Assert.False(menu.rightArrowGlow.activeSelf);
 	}
 
@@ -81,16 +71,16 @@ public class ShelfTests : ShopTest
 	public void BadgesShowEachBooksState()
 	{
 		Catalogue("Snowfox", "<isWeeklyOpen>True</isWeeklyOpen>", "Meadow", "<isFree>False</isFree>");
-		Downloaded("Princess");
+		Unpacked("Princess");
 		StartToMainMenu();
-		Assert.Equal(new string[] { "snowfox", "princess", "cinderella", "meadow" }, Page());
+		Assert.Equal(new string[] { "snowfox", "princess", "cinderella", "meadow" }, ShelfPage());
 		Assert.Equal(new string[] { "weekly", null, "Download", "lock" }, new string[] { Badge(1), Badge(2), Badge(3), Badge(4) });
 	}
 
 	[Fact]
 	public void TapOnAnOwnedDownloadedBookOpensItsScene()
 	{
-		Downloaded("Princess", "Cinderella", "Meadow");
+		Unpacked("Princess", "Cinderella", "Meadow");
 		Menu();
 		Tap("book1Normal");
 		Assert.True(RunUntil(delegate { return Logged("Loading scene Princess"); }, 10f));
@@ -104,11 +94,11 @@ public class ShelfTests : ShopTest
 	[Fact]
 	public void ComingSoonBookIgnoresTaps()
 	{
-		Downloaded("Princess", "Cinderella", "Meadow");
+		Unpacked("Princess", "Cinderella", "Meadow");
 		Menu();
 		Tap("RightArrow");
 		Run(1.5f);
-		Assert.Equal("raincloud", Cover(4));
+		Assert.Equal("raincloud", ShelfCover(4));
 		Tap("book4Normal");
 		Run(3f);
 		Assert.False(AlertBase.isOtherAlertOpen);

@@ -2,53 +2,17 @@
 // the buy-all banner and opening books in the kiosk. Coins and books are set up beforehand in the
 // app's own storage (PlayerPrefs, the caches folder); everything else goes through taps.
 using System;
-using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
 public abstract class ShopTest : AppTest
 {
-	// Books whose four content folders are in the caches, as a finished download leaves them.
-	protected void Downloaded(params string[] scenes)
-	{
-		foreach (string scene in scenes)
-		{
-			foreach (string part in new string[] { "", "_sounds", "_music", "_atlas" })
-			{
-				string dir = Path.Combine(caches, "en", scene + part);
-				Directory.CreateDirectory(dir);
-				File.WriteAllText(Path.Combine(dir, "content.unity3d"), "");
-			}
-		}
-	}
-
-	protected static void SetCoins(int coins)
-	{
-		PlayerPrefs.SetInt("userCoins", coins);
-		PlayerPrefs.Save();
-	}
-
 	protected static int Coins()
 	{
 		return PlayerPrefs.GetInt("userCoins") - PlayerPrefs.GetInt("spent_coins");
-	}
-
-	// The catalogue in the caches (plain, as before its first save) with elements added at the end of
-	// some books (a later element wins), given as scene name, elements, scene name, elements ...
-	protected void Catalogue(params string[] edits)
-	{
-		string xml = File.ReadAllText(Path.Combine(DataPath(), "StreamingAssets", "platfrombooks.xml"));
-		for (int i = 0; i < edits.Length; i += 2)
-		{
-			int end = xml.IndexOf("</book>", xml.IndexOf("<sceneName>" + edits[i] + "</sceneName>"));
-			xml = xml.Insert(end, edits[i + 1]);
-		}
-		File.WriteAllText(Path.Combine(caches, "books.xml"), xml);
 	}
 
 	// The main menu once its start-up alerts are through.
@@ -70,9 +34,7 @@ public abstract class ShopTest : AppTest
 	{
 		Assert.True(RunUntil(delegate { GameObject g = Find("AlertParentControl_main"); return g != null && g.GetComponent<AlertParentControl>().isOpen; }, 5f), "no gate");
 		Run(0.6f);
-		string[] words = "zero one two three four five six seven eight nine".Split(' ');
-		foreach (string word in Find("AlertParentControl_main").GetComponent<AlertParentControl>().gkcode.text.Split(','))
-			Tap("digit" + Array.IndexOf(words, word.Trim()));
+		TapGateDigits(ParentalGate, GateCode(ParentalGate));
 		Run(1f);
 	}
 
@@ -94,27 +56,8 @@ public abstract class ShopTest : AppTest
 	// here): Billing is pointed at it, and it answers "true" to the ping and to every receipt.
 	protected static HttpListener VerificationServer()
 	{
-		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
-		HttpListener server = new HttpListener();
-		server.Prefixes.Add("http://127.0.0.1:" + port + "/");
-		server.Start();
-		new Thread(delegate()
-		{
-			try
-			{
-				while (server.IsListening)
-				{
-					HttpListenerContext c = server.GetContext();
-					byte[] body = Encoding.UTF8.GetBytes("true");
-					c.Response.OutputStream.Write(body, 0, body.Length);
-					c.Response.Close();
-				}
-			}
-			catch (Exception) { }
-		}) { IsBackground = true }.Start();
+		int port = FreePort();
+		HttpListener server = LoopbackServer(port, delegate(string name) { return Encoding.UTF8.GetBytes("true"); });
 		Billing billing = Singleton<Billing>.instance;
 		typeof(Billing).GetField("pingUrl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(billing, "http://127.0.0.1:" + port + "/ping");
 		typeof(Billing).GetField("verificationUrl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(billing, "http://127.0.0.1:" + port + "/validateiap");
@@ -128,7 +71,7 @@ public class ShopTests : ShopTest
 	public void EnoughCoinsBuyTheBookForItsPrice()
 	{
 		SetCoins(500);
-		Downloaded("Princess", "Cinderella", "Meadow");
+		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
 		Tap("book4Normal");
 		Run(0.6f);
@@ -149,7 +92,7 @@ public class ShopTests : ShopTest
 	[Fact]
 	public void TooFewCoinsOpenTheCoinKioskInstead()
 	{
-		Downloaded("Princess", "Cinderella", "Meadow");
+		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
 		Tap("book4Normal");
 		Run(0.6f);
@@ -167,7 +110,7 @@ public class ShopTests : ShopTest
 	{
 		SetCoins(500);
 		Catalogue("Kettle", "<isWeeklyOpen>True</isWeeklyOpen>");
-		Downloaded("Princess", "Cinderella", "Meadow", "Kettle");
+		Unpacked("Princess", "Cinderella", "Meadow", "Kettle");
 		MainMenu menu = Menu();
 		Assert.NotNull(Find("book1Normal").transform.Find("weekly"));
 		Tap("book1Normal");
@@ -183,7 +126,7 @@ public class ShopTests : ShopTest
 	public void CoinKioskOffersEachPackAndAnUnpaidPurchaseKeepsTheCoins()
 	{
 		SetCoins(100);
-		Downloaded("Princess", "Cinderella", "Meadow");
+		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
 		Tap("BuyCoinsAndroid");
 		Assert.False(menu.alertKiosk.isOpen);
@@ -204,7 +147,7 @@ public class ShopTests : ShopTest
 	public void StoreRefusesThePurchaseSoNoCoinsAreAdded()
 	{
 		SetCoins(100);
-		Downloaded("Princess", "Cinderella", "Meadow");
+		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
 		using (HttpListener server = VerificationServer())
 		{
@@ -221,7 +164,7 @@ public class ShopTests : ShopTest
 	public void PaidAndVerifiedPurchaseAddsThePackCoins()
 	{
 		SetCoins(100);
-		Downloaded("Princess", "Cinderella", "Meadow");
+		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
 		using (HttpListener server = VerificationServer())
 		{
@@ -240,7 +183,7 @@ public class ShopTests : ShopTest
 	public void PaidPurchaseIsNotCreditedWhenTheVerificationServerIsOut()
 	{
 		SetCoins(100);
-		Downloaded("Princess", "Cinderella", "Meadow");
+		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
 		Tap("BuyCoinsAndroid");
 		PassGate();
@@ -255,7 +198,7 @@ public class ShopTests : ShopTest
 	public void BuyAllBannerGoesThroughTheGateToTheStore()
 	{
 		SetCoins(100);
-		Downloaded("Princess", "Cinderella", "Meadow");
+		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
 		using (HttpListener server = VerificationServer())
 		{
@@ -273,7 +216,7 @@ public class ShopTests : ShopTest
 	public void OpenBooksTabUnlocksABookForItsPrice()
 	{
 		SetCoins(500);
-		Downloaded("Princess", "Cinderella", "Meadow");
+		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
 		Tap("BuyCoinsAndroid");
 		PassGate();
@@ -294,7 +237,7 @@ public class ShopTests : ShopTest
 	public void OpenAllShortOfCoinsOffersTheCoinTab()
 	{
 		SetCoins(500);
-		Downloaded("Princess", "Cinderella", "Meadow");
+		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
 		Tap("BuyCoinsAndroid");
 		PassGate();

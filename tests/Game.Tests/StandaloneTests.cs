@@ -4,18 +4,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
-using ICSharpCode.SharpZipLib.Zip;
 using UnityEngine;
 using Xunit;
 
 public class StandaloneTests : AppTest, IDisposable
 {
-	static readonly string[] Words = { "zero", "one", "two", "three", "four", "five", "six", "seven", "eight", "nine" };
-	static readonly string[] Parts = { "", "_sounds", "_music", "_atlas" };
 	string data;
 	int port;
 	HttpListener server;
@@ -33,28 +27,14 @@ public class StandaloneTests : AppTest, IDisposable
 	// default and points it at this test's bundle server; the book's menu is the one given.
 	void Edition(string menu)
 	{
-		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
+		port = FreePort();
 		data = Path.Combine(caches, "edition");
-		Copy(DataPath(), data);
-		string platforms = Path.Combine(data, "StreamingAssets", "platforms.xml");
-		string xml = Regex.Replace(File.ReadAllText(platforms), "<isDefault>(True|False)</isDefault>",
-			delegate(Match m) { return m.Groups[1].Value == "True" ? "<isDefault>False</isDefault>" : "<isDefault>True</isDefault>"; });
-		File.WriteAllText(platforms, xml.Replace("127.0.0.1:8000", "127.0.0.1:" + port));
+		string platforms = CopyAssets(data, port);
+		File.WriteAllText(platforms, Regex.Replace(File.ReadAllText(platforms), "<isDefault>(True|False)</isDefault>",
+			delegate(Match m) { return m.Groups[1].Value == "True" ? "<isDefault>False</isDefault>" : "<isDefault>True</isDefault>"; }));
 		string books = Path.Combine(data, "StreamingAssets", "platfrombooks.xml");
 		File.WriteAllText(books, File.ReadAllText(books).Replace("<menuType>EuroMenu</menuType>", "<menuType>" + menu + "</menuType>"));
 		Player.Reset(data, caches);
-	}
-
-	static void Copy(string from, string to)
-	{
-		Directory.CreateDirectory(to);
-		foreach (string f in Directory.GetFiles(from))
-			File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
-		foreach (string d in Directory.GetDirectories(from))
-			Copy(d, Path.Combine(to, Path.GetFileName(d)));
 	}
 
 	// A new process on the same caches folder and the same edition.
@@ -64,47 +44,17 @@ public class StandaloneTests : AppTest, IDisposable
 		Player.Reset(data, caches);
 	}
 
-	// A password zip holding one blank bundle, as the bundle server and StreamingAssets hold them.
-	static byte[] Zip()
-	{
-		MemoryStream ms = new MemoryStream();
-		using (ZipOutputStream zip = new ZipOutputStream(ms))
-		{
-			zip.Password = "storybooks";
-			zip.PutNextEntry(new ZipEntry("page1.unity3d"));
-			byte[] b = Encoding.UTF8.GetBytes("blank");
-			zip.Write(b, 0, b.Length);
-			zip.CloseEntry();
-		}
-		return ms.ToArray();
-	}
-
 	// The bundle server on 127.0.0.1: what `served` holds, 404 for the rest.
 	void Serve()
 	{
-		server = new HttpListener();
-		server.Prefixes.Add("http://127.0.0.1:" + port + "/");
-		server.Start();
-		new Thread(delegate()
+		server = LoopbackServer(port, delegate(string name)
 		{
-			try
-			{
-				while (true)
-				{
-					HttpListenerContext c = server.GetContext();
-					string name = c.Request.Url.AbsolutePath.TrimStart('/');
-					byte[] body;
-					lock (asked)
-						asked.Add(name);
-					if (served.TryGetValue(name, out body))
-						c.Response.OutputStream.Write(body, 0, body.Length);
-					else
-						c.Response.StatusCode = 404;
-					c.Response.Close();
-				}
-			}
-			catch (Exception) { }
-		}) { IsBackground = true }.Start();
+			byte[] body;
+			lock (asked)
+				asked.Add(name);
+			served.TryGetValue(name, out body);
+			return body;
+		});
 	}
 
 	string Folder(string part)
@@ -131,25 +81,21 @@ public class StandaloneTests : AppTest, IDisposable
 	void PassGate(string gate, bool wrongFirst)
 	{
 		Run(1.5f);
-		AlertParentControl a = Player.Find("ParentControl/" + gate).GetComponent<AlertParentControl>();
-		Assert.True(a.isOpen);
-		string[] code = a.gkcode.text.Split(',');
-		for (int i = 0; i < code.Length; i++)
-		{
-			int d = Array.IndexOf(Words, code[i].Trim());
-			Tap("ParentControl/" + gate + "/digit" + (wrongFirst && i == 0 ? (d + 1) % 10 : d));
-		}
+		string path = "ParentControl/" + gate;
+		Assert.True(Player.Find(path).GetComponent<AlertParentControl>().isOpen);
+		int[] code = GateCode(path);
+		if (wrongFirst)
+			code[0] = (code[0] + 1) % 10;
+		TapGateDigits(path, code);
 		Run(1.5f);
 	}
-
-	static BookStorePrefs Prefs { get { return BookStorePrefs.instance; } }
 
 	[Fact]
 	public void FirstRunDownloadsTheZipsUnpacksThemAndOpensTheBookMenu()
 	{
 		Edition("EuroMenu");
 		foreach (string p in Parts)
-			served["Lantern" + p + "_android.zip"] = Zip();
+			served["Lantern" + p + "_android.zip"] = Package("blank");
 		Serve();
 		Start();
 		Assert.True(RunUntil(delegate { return UnityEngine.Object.FindObjectOfType<SingleBookDownloader>() != null; }, 20f));
@@ -170,7 +116,7 @@ public class StandaloneTests : AppTest, IDisposable
 	public void FailedDownloadShowsTheNativeAlertWhoseButtonQuits()
 	{
 		Edition("EuroMenu");
-		served["Lantern_android.zip"] = Zip();
+		served["Lantern_android.zip"] = Package("blank");
 		Serve();
 		Start();
 		Assert.True(RunUntil(delegate { return EtceteraAndroid.alertButtons.Count > 0; }, 30f));
@@ -197,7 +143,7 @@ public class StandaloneTests : AppTest, IDisposable
 		Edition("EuroMenu");
 		string amazon = Path.Combine(data, "StreamingAssets", "AssetBundlesZips", "en", "Amazon");
 		Directory.CreateDirectory(amazon);
-		File.WriteAllBytes(Path.Combine(amazon, "Cinderella.zip"), Zip());
+		File.WriteAllBytes(Path.Combine(amazon, "Cinderella.zip"), Package("blank"));
 		Start("SingleBookLoader");
 		Run(1f);
 		Assert.True(File.Exists(Path.Combine(caches, "en", "Cinderella", "page1.unity3d")));

@@ -27,12 +27,6 @@ public class StarDustTests : AppTest
 		return Find("LevelScroller/Page" + page + "/item" + item).GetComponent<MeshFilter>().sharedMesh.name;
 	}
 
-	static bool Shown(string name)
-	{
-		GameObject go = Find(name);
-		return go != null && go.activeInHierarchy;
-	}
-
 	// A finger put on the object and moved by dx, dy pixels in steps, held still a frame (so the box does not coast) and lifted.
 	static void Drag(string name, float dx, float dy, int steps)
 	{
@@ -101,19 +95,19 @@ public class StarDustTests : AppTest
 		Tap("LevelScroller/Page0/item1");
 		Assert.True(GameObject.Find("Box").transform.childCount > 20);
 		Run(2f);
-		Assert.True(Shown("TutPoint"));
+		Assert.True(Active("TutPoint"));
 		Vector3 from = Find("TutPoint").transform.position, to = Find("TutPlaced").transform.position;
 		Drag("TutPoint", (to.x - from.x) * 80f, (to.y - from.y) * 80f, 10);
 		Assert.True(Rotate.levelComplete);
 		Assert.Equal(coins + 10, UserData.instance.getCoins());
 		Assert.Equal(2, Level(0, 0));
 		Assert.Equal(1, Level(0, 1));
-		Assert.True(RunUntil(delegate { return Shown("Next"); }, 10f));
+		Assert.True(RunUntil(delegate { return Active("Next"); }, 10f));
 		Run(0.5f);
 		Tap("Next");
 		Run(2f);
 		Assert.Equal(1, BookStorePrefs.instance.GetInt("level_id"));
-		Assert.True(Shown("TutPoint"));
+		Assert.True(Active("TutPoint"));
 	}
 
 	[Fact]
@@ -152,10 +146,10 @@ public class StarDustTests : AppTest
 		Run(3f);
 		TurnSkyBack();
 		Assert.Equal(3, Level(6, 5));
-		Assert.True(RunUntil(delegate { return Shown("Next"); }, 10f));
+		Assert.True(RunUntil(delegate { return Active("Next"); }, 10f));
 		Run(0.5f);
 		Tap("Next");
-		Assert.True(RunUntil(delegate { return Shown("AlertWin"); }, 5f));
+		Assert.True(RunUntil(delegate { return Active("AlertWin"); }, 5f));
 		Assert.Equal(coins + 30 + 100, UserData.instance.getCoins());
 		Assert.Contains("100", Find("GUI/AlertWin/subtitle").GetComponent<GKText>().text);
 	}
@@ -184,7 +178,7 @@ public class StarDustTests : AppTest
 		Assert.Equal(0, GameObject.Find("Box").transform.childCount);
 		Assert.True(Rotate.isScroll);
 		Assert.False(BookStorePrefs.instance.HasKey("level_id"));
-		Assert.True(Shown("Read"));
+		Assert.True(Active("Read"));
 	}
 
 	[Fact]
@@ -201,12 +195,7 @@ public class StarDustTests : AppTest
 	[Fact]
 	public void ReadOnADownloadedTaleOpensTheBook()
 	{
-		foreach (string part in new string[] { "", "_sounds", "_music", "_atlas" })
-		{
-			string dir = System.IO.Path.Combine(caches, "en", "Princess" + part);
-			System.IO.Directory.CreateDirectory(dir);
-			System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "page.unity3d"), "x");
-		}
+		Unpacked("Princess");
 		ToScroll();
 		Tap("Read");
 		Assert.True(RunUntil(delegate { return Logged("Loading scene Princess"); }, 10f));
@@ -242,16 +231,14 @@ public class StarDustTests : AppTest
 	[Fact]
 	public void BannerGoesThroughTheGateToTheStore()
 	{
-		string[] words = { "zero", "one", "two", "three", "four", "five", "six", "seven", "eight", "nine" };
 		ToScroll();
 		Tap("Dots/dot7");
 		Run(1.5f);
 		Tap("LevelScroller/Page7/Banner7");
-		Assert.True(RunUntil(delegate { return Shown("AlertParentControl_main") && Find("AlertParentControl_main").GetComponent<AlertBase>().isOpen; }, 5f));
+		Assert.True(RunUntil(delegate { return Active("AlertParentControl_main") && Find("AlertParentControl_main").GetComponent<AlertBase>().isOpen; }, 5f));
 		Run(1f);
 		Assert.False(Logged("play.google.com"));
-		foreach (string word in Find("ParentControl/AlertParentControl_main/code").GetComponent<GKText>().text.Split(','))
-			Tap("ParentControl/AlertParentControl_main/digit" + System.Array.IndexOf(words, word.Trim()));
+		TapGateDigits(ParentalGate, GateCode(ParentalGate));
 		Run(1f);
 		Assert.True(Logged("OpenURL https://play.google.com/store/apps/details?id="));
 		// The digits over the banner page do not reach the scroller behind the gate.

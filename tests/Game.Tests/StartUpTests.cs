@@ -1,18 +1,9 @@
 // Start-up: the first scene, Book-Loader, SceneLoader and the main menu with its shelf.
 using System.IO;
-using UnityEngine;
 using Xunit;
 
 public class StartUpTests : AppTest
 {
-	static string[] ShelfTextures()
-	{
-		string[] names = new string[4];
-		for (int i = 0; i < 4; i++)
-			names[i] = Find("book" + (i + 1) + "Normal").GetComponent<GKObject>().materials[0].mainTexture.name;
-		return names;
-	}
-
 	[Fact]
 	public void StartReachesMainMenuWithTheFirstFourBooks()
 	{
@@ -22,7 +13,7 @@ public class StartUpTests : AppTest
 		int sceneLoader = log.FindIndex(l => l.Contains("Loading scene SceneLoader"));
 		int menu = log.FindIndex(l => l.Contains("Loading scene MainMenu"));
 		Assert.True(0 <= start && start < loader && loader < sceneLoader && sceneLoader < menu);
-		Assert.Equal(new string[] { "princess", "cinderella", "meadow", "kettle" }, ShelfTextures());
+		Assert.Equal(new string[] { "princess", "cinderella", "meadow", "kettle" }, ShelfPage());
 		Assert.NotNull(Find("BuyCoinsAndroid"));
 	}
 
@@ -36,7 +27,7 @@ public class StartUpTests : AppTest
 		Assert.DoesNotContain("<", first);
 		Restart();
 		StartToMainMenu();
-		Assert.Equal(new string[] { "princess", "cinderella", "meadow", "kettle" }, ShelfTextures());
+		Assert.Equal(new string[] { "princess", "cinderella", "meadow", "kettle" }, ShelfPage());
 		Assert.Equal(8, Singleton<BooksManager>.instance.GetEnabledBooks().Count);
 	}
 }

@@ -138,11 +138,6 @@ public class UISpriteAnimation : MonoBehaviour
 {
 	bool mActive = true;
 
-	public bool isPlaying
-	{
-		get { return mActive; }
-	}
-
 	public void Play()
 	{
 		mActive = true;
