@@ -186,7 +186,7 @@ public static class Program
 		}
 		foreach (GKBase gk in t.gameObject.GetComponentsInChildren<GKBase>(false))
 		{
-			if (gk is GKText || (gk.materials != null && gk.materials.Length > 0))
+			if (DrawsItself(gk))
 				return true;
 		}
 		foreach (Renderer r in t.gameObject.GetComponentsInChildren<Renderer>(false))
@@ -195,6 +195,12 @@ public static class Program
 				return true;
 		}
 		return false;
+	}
+
+	// A GameKit text, or a GameKit picture with its material.
+	static bool DrawsItself(GKBase gk)
+	{
+		return gk is GKText || (gk.materials != null && gk.materials.Length > 0);
 	}
 
 	// The pictures a mesh of the app's own (not a GameKit one, e.g. a book's pages) shows.
@@ -223,10 +229,11 @@ public static class Program
 			sb.Append(" \"").Append(ui.text).Append("\" at ").Append((int)p.x).Append(',').Append((int)p.y);
 		}
 		Renderer mesh = t.GetComponent<Renderer>();
-		if (mesh != null && Pictures(mesh).Length > 0)
-			sb.Append(" [").Append(Pictures(mesh)).Append(']');
+		string pictures = mesh != null ? Pictures(mesh) : "";
+		if (pictures.Length > 0)
+			sb.Append(" [").Append(pictures).Append(']');
 		GKBase gk = t.GetComponent<GKBase>();
-		if (gk != null && (gk is GKText || (gk.materials != null && gk.materials.Length > 0)))
+		if (gk != null && DrawsItself(gk))
 		{
 			GKText text = gk as GKText;
 			if (text != null)

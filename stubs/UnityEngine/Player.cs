@@ -188,24 +188,12 @@ namespace UnityEngine
 			Input.NextFrame();
 			RunStarts();
 			Physics.Simulate(FrameTime);
-			foreach (MonoBehaviour b in behaviours.ToArray())
-			{
-				if (b.started && !b.destroyed && b.isActiveAndEnabled)
-					Send(b, "Update", null, false);
-			}
+			SendToStarted("Update");
 			PollCoroutines(false);
 			RunInvokes();
 			RunStarts();
-			foreach (MonoBehaviour b in behaviours.ToArray())
-			{
-				if (b.started && !b.destroyed && b.isActiveAndEnabled)
-					Send(b, "LateUpdate", null, false);
-			}
-			foreach (MonoBehaviour b in behaviours.ToArray())
-			{
-				if (b.started && !b.destroyed && b.isActiveAndEnabled)
-					Send(b, "OnGUI", null, false);
-			}
+			SendToStarted("LateUpdate");
+			SendToStarted("OnGUI");
 			inEndOfFrame = true;
 			PollCoroutines(true);
 			inEndOfFrame = false;
@@ -463,6 +451,16 @@ namespace UnityEngine
 			if (routine != null && !b.destroyed)
 				StartCoroutine(b, routine, null);
 			return found;
+		}
+
+		// A per-frame message to every started, enabled behaviour.
+		static void SendToStarted(string name)
+		{
+			foreach (MonoBehaviour b in behaviours.ToArray())
+			{
+				if (b.started && !b.destroyed && b.isActiveAndEnabled)
+					Send(b, name, null, false);
+			}
 		}
 
 		static void Broadcast(string name, object arg, bool hasArg)
