@@ -8,6 +8,8 @@ using System.Runtime.InteropServices;
 public class DownloadBinding : Singleton<DownloadBinding> {
 
 	public DownloadingCallback  onFinish;
+	// A book's four packages, each a zip on the server and a folder in the caches.
+	public static readonly AssetType[] bookPackages = { AssetType.ASSET, AssetType.AUDIO, AssetType.MUSIC, AssetType.ATLAS };
 	public bool 				canceled					= false;
 	public bool 				connectionError				= false;
 	private string 				pagesDataPath;
@@ -475,7 +477,6 @@ public class DownloadBinding : Singleton<DownloadBinding> {
     /// </summary>
     public IEnumerator ExtractBundlesFromStreamingAssets(string sceneName)
     {
-        AssetType[] types = new AssetType[] { AssetType.ASSET, AssetType.AUDIO, AssetType.MUSIC, AssetType.ATLAS };
         string languageFolder = CustomFunctions.CombinePath(Singleton<iOSBinding>.instance.GetCachesDirectory(), LanguagesManager.sharedObject().currentLanguage);
         string sourceFileName = CustomFunctions.CombinePath(Application.streamingAssetsPath, "AssetBundlesZips", LanguagesManager.sharedObject().currentLanguage, "Amazon", sceneName);
         string passsword = Singleton<ConstantsManager>.instance.GetConstant("zippassword");
@@ -485,7 +486,7 @@ public class DownloadBinding : Singleton<DownloadBinding> {
             Directory.CreateDirectory(languageFolder);
         }
 
-        foreach (AssetType type in types)
+        foreach (AssetType type in bookPackages)
         {
             string suffix = CustomFunctions.EnumStringValue(type);
             string destFileName = CustomFunctions.CombinePath(languageFolder, sceneName + suffix);

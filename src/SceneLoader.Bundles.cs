@@ -13,7 +13,7 @@ public partial class SceneLoader
 	/// </summary>
 	private IEnumerator ExtractZipBundles(string sceneName, string destFolder, Action<float> progress)
 	{
-		AssetType[] types = new AssetType[] { AssetType.ASSET, AssetType.AUDIO, AssetType.MUSIC, AssetType.ATLAS };
+		AssetType[] types = DownloadBinding.bookPackages;
 		string password = Singleton<ConstantsManager>.instance.GetConstant("zippassword");
 		for (int i = 0; i < types.Length; i++)
 		{

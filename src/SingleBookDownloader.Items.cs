@@ -9,7 +9,7 @@ public partial class SingleBookDownloader
 	/// </summary>
 	public static List<DownloadItem> GetItemsToDownload(string book, string baseUrl)
 	{
-		AssetType[] types = new AssetType[] { AssetType.ASSET, AssetType.AUDIO, AssetType.MUSIC, AssetType.ATLAS };
+		AssetType[] types = DownloadBinding.bookPackages;
 		string languageFolder = CustomFunctions.CombinePath(Singleton<iOSBinding>.instance.GetCachesDirectory(), LanguagesManager.sharedObject().currentLanguage);
 		// The archives are written straight into this folder.
 		if (!Directory.Exists(languageFolder))
