@@ -324,9 +324,8 @@ public class CinderellaMaze : PopUpBase
 
 				cellsMap[i,j] = cellInstance;
 				
-				// Cells typed EMPTY start closed. None are in the current table, so this only
-				// takes effect if the table gains such cells.
-				if (cellsDatas[i * mazeWidth + j].MazeObjectType == MazeTypes.MazeObjectType.EMPTY)
+				// Gate cells start closed; the key that names a gate opens it.
+				if (cellsDatas[i * mazeWidth + j].MazeObjectType == MazeTypes.MazeObjectType.GATE)
 				{
 					cellsMap[i,j].Close();
 				}
@@ -454,8 +453,7 @@ public class CinderellaMaze : PopUpBase
 	
 	/// <summary>
 	/// Called after a catch. It puts the heroine back on (1,0) and restores every cell's object
-	/// type from the table, so collected keys and cleared pregates return. Gates opened by keys are
-	/// not closed here.
+	/// type from the table, so collected keys and cleared pregates return, and closes the gates again.
 	/// </summary>
 	private void RestartGame()
 	{
@@ -465,7 +463,7 @@ public class CinderellaMaze : PopUpBase
 		{
 			for (int j = 0; j < mazeWidth; ++j)
 			{ 
-				if (cellsDatas[i * mazeWidth + j].MazeObjectType == MazeTypes.MazeObjectType.EMPTY)
+				if (cellsDatas[i * mazeWidth + j].MazeObjectType == MazeTypes.MazeObjectType.GATE)
 				{
 					cellsMap[i,j].Close();
 					cellsMap[i,j].IsVisited = false;

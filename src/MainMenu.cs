@@ -1195,7 +1195,7 @@ public class MainMenu : MonoBehaviour
 	{
 		isNothingDone = false;
 		
-		if (self != null) Singleton<BookStorePrefs>.instance.SetInt("mainMenuArrowPressed", 1);
+		Singleton<BookStorePrefs>.instance.SetInt("mainMenuArrowPressed", 1);
 		Singleton<BookStorePrefs>.instance.Save();
 		
 		Singleton<Analytics>.instance.LogEvent("MainMenu Left pressed", AnalyticsType.HISTORY);
@@ -1242,7 +1242,7 @@ public class MainMenu : MonoBehaviour
 	{
 		isNothingDone = false;
 		
-		if (self != null) Singleton<BookStorePrefs>.instance.SetInt("mainMenuArrowPressed", 1);
+		Singleton<BookStorePrefs>.instance.SetInt("mainMenuArrowPressed", 1);
 		Singleton<BookStorePrefs>.instance.Save();
 		
 		Singleton<Analytics>.instance.LogEvent("MainMenu Right pressed", AnalyticsType.HISTORY);

@@ -109,6 +109,7 @@ public class PopUpTask : PopUpBase
         Tween.ScaleTo(gkbase.gameObject, "x", objectsToFind[id].scaleTo,"y", objectsToFind[id].scaleTo, "time", 0.5f);
         Tween.MoveTo(gkbase.gameObject, 
                      "x", objectsToFind[id].positionOnDownShelf.x,
+                     "y", objectsToFind[id].positionOnDownShelf.y,
             "z", objectsToFind[id].positionOnDownShelf.z,
                      "time", 0.5f,
                      "oncomplete", new TweenCallback(() =>

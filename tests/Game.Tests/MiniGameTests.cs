@@ -90,9 +90,9 @@ public class MiniGameTests : BookTest
 		Assert.Equal(1f, Find(game + "Prize").GetComponent<GKObject>().opacity);
 	}
 
-	// Cinderella's maze: a wall stops her, a tilt moves her, the key she picks up opens its gate, the guard
-	// catching her sends her back to the start, and the way over the gates to the finish plays the outro
-	// and wins.
+	// Cinderella's maze: a wall stops her, a tilt moves her, a gate stops her until she picks up its key,
+	// the guard catching her sends her back to the start and closes the gates again, and the way
+	// over the gates with their keys to the finish plays the outro and wins.
 	[Fact]
 	public void CinderellaMaze()
 	{
@@ -104,7 +104,9 @@ public class MiniGameTests : BookTest
 		Run(1f);
 		Player.Tilt(new Vector3(0f, 0f, -1f));
 		Assert.Equal("1,1", Cell("Cinderella"));
-		Walk("Cinderella", "DLD");
+		Walk("Cinderella", "UR");
+		Assert.Equal("0,1", Cell("Cinderella"));
+		Walk("Cinderella", "DDLD");
 		Assert.Equal("3,0", Cell("Cinderella"));
 		Run(0.5f);
 		Assert.Equal(0f, Tint("Key1"));
@@ -114,7 +116,15 @@ public class MiniGameTests : BookTest
 		Assert.True(RunUntil(delegate { return Cell("Cinderella") == "1,0"; }, 8f), "the guard never came");
 		Run(0.5f);
 		Assert.Equal(1f, Tint("Key1"));
-		Walk("Cinderella", "RURRRDRRRDDDL");
+		Walk("Cinderella", "RUR");
+		Assert.Equal("0,1", Cell("Cinderella"));
+		Walk("Cinderella", "DDLDURUUR");
+		Assert.Equal("0,2", Cell("Cinderella"));
+		Walk("Cinderella", "RRDLLDDDRRRULLURRR");
+		Assert.Equal("2,6", Cell("Cinderella"));
+		Walk("Cinderella", "LLLDRRDLLLUUURRRRUR");
+		Assert.Equal("0,7", Cell("Cinderella"));
+		Walk("Cinderella", "LDRDDDL");
 		Assert.Equal("4,6", Cell("Cinderella"));
 		Assert.True(RunUntil(delegate { return Cell("Guard") == "5,3"; }, 8f));
 		Walk("Cinderella", "DR");
@@ -296,7 +306,7 @@ public class MiniGameTests : BookTest
 		Play(0, 2f);
 		Tap("GUI/PopUpTask/1");
 		Run(1f);
-		Assert.Equal(0f, Find("GUI/PopUpTask/1").transform.localPosition.x, 3);
+		Assert.Equal(new Vector3(0f, -2.5f, -0.2f), Find("GUI/PopUpTask/1").transform.localPosition);
 		Assert.Equal(0.5f, Find("GUI/PopUpTask/1").transform.localScale.x, 3);
 		Tap("GUI/PopUpTask/1");
 		Tap("GUI/PopUpTask/0");

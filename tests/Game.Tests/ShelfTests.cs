@@ -46,7 +46,7 @@ public class ShelfTests : ShopTest
 	}
 
 	[Fact]
-	public void ShelfTurnsByItselfWithAGlowingArrowUntilAnArrowIsPressed()
+	public void ShelfTurnsByItselfWithAGlowingArrowOnceOnly()
 	{
 		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
@@ -54,12 +54,8 @@ public class ShelfTests : ShopTest
 		Assert.Equal(first, ShelfPage());
 		Assert.True(RunUntil(delegate { return ShelfCover(1) == "snowfox"; }, 10f));
 		Assert.True(RunUntil(delegate { return menu.leftArrowGlow.activeSelf; }, 10f));
-		// Turning by itself is no arrow press: the next start still shows the way.
-		StartAgainToday();
-		menu = Menu();
-		Assert.True(RunUntil(delegate { return ShelfCover(1) == "snowfox"; }, 15f));
-		Run(1f);
-		Tap("LeftArrow");
+		// Its own turn saves the arrow as pressed: the next start stays on the first page.
+		Assert.Equal(1, PlayerPrefs.GetInt("mainMenuArrowPressed"));
 		StartAgainToday();
 		menu = Menu();
 		Run(15f);
