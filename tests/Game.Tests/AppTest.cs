@@ -45,10 +45,20 @@ public abstract class AppTest : IDisposable
 		return null;
 	}
 
-	// The Assets folder the app reads; a test may give it a copy with its own settings.
+	// The Assets folder the app reads: a copy whose bundle server is a free loopback port that nothing
+	// serves, so a server left running on the shipped port changes no outcome; a test may give its own.
+	protected static readonly int bundlePort = FreePort();
+	static string assets;
+
 	protected virtual string AssetsPath()
 	{
-		return DataPath();
+		if (assets == null)
+		{
+			assets = Path.Combine(Path.GetTempPath(), "game-assets-" + Guid.NewGuid().ToString("N"));
+			CopyAssets(assets, bundlePort);
+			AppDomain.CurrentDomain.ProcessExit += delegate { Directory.Delete(assets, true); };
+		}
+		return assets;
 	}
 
 	// A new process on the same caches folder: no objects, the game's statics as first loaded.

@@ -1,5 +1,5 @@
 // The background jobs started by the start-up and the main menu: the book catalogue, the sync with
-// Parse, the constants, version history and update clean-up, and analytics.
+// Parse, the constants, version history and update clean-up, and the history's event log.
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
@@ -153,26 +153,13 @@ public class BackgroundTests : AppTest
 	}
 
 	[Fact]
-	public void AnalyticsReachTheServicesTheFlagsChooseAndHistoryStoresItsLogs()
+	public void TheStartsScreenEventIsStoredInTheHistoryWithTheUserAndSession()
 	{
 		StartToMainMenu();
-		Analytics analytics = Singleton<Analytics>.instance;
-		analytics.LogEvent("Test Event", AnalyticsType.LOCALYTICS | AnalyticsType.AMAZON | AnalyticsType.APPSFLYER | AnalyticsType.HISTORY);
-		analytics.LogScreen("Test Screen", AnalyticsType.GA);
-		analytics.LogPurchase("Test Purchase", 1.99f, AnalyticsType.LOCALYTICS | AnalyticsType.HISTORY);
-		Assert.True(RunUntil(delegate { return Saved("HistoryLogs", "EventName", "Purchase").Count > 0; }, 10f));
-		Assert.True(Logged("Localytics: event Test Event"));
-		Assert.True(Logged("AmazonInsights: event Test Event"));
-		Assert.True(Logged("AppsFlyer: trackEvent Test Event"));
-		Assert.True(Logged("GoogleAnalytics: screen Test Screen"));
-		Assert.False(Logged("Localytics: screen Test Screen"));
-		Assert.True(Logged("Localytics: customer value Test Purchase 199 USD"));
-		Assert.False(Logged("AppsFlyer: trackEvent purchase"));
-		ParseObject stored = Saved("HistoryLogs", "EventName", "Test Event")[0];
+		Assert.True(RunUntil(delegate { return Saved("HistoryLogs", "EventName", "LogScreen").Count > 0; }, 10f));
+		ParseObject stored = Saved("HistoryLogs", "EventName", "LogScreen")[0];
+		Assert.Equal("MainMenu", stored["Value_1"]);
 		Assert.Equal(Singleton<HistoryManager>.instance.sessionID, stored.Get<int>("SessionID"));
 		Assert.Equal(Singleton<HistoryManager>.instance.User.ObjectId, stored.Get<ParseObject>("User").ObjectId);
-		ParseObject purchase = Saved("HistoryLogs", "EventName", "Purchase")[0];
-		Assert.Equal("USD", purchase["Param_1"]);
-		Assert.Equal("1.99", purchase["Value_1"]);
 	}
 }

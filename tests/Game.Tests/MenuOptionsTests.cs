@@ -187,7 +187,7 @@ public class MenuOptionsTests : AppTest
 		Tap("switchButton");
 		Assert.True(menu.options.autoFlip.isOn);
 		Tap("rate");
-		Assert.True(Logged("OpenURL http://127.0.0.1:8000/rate.html"));
+		Assert.True(Logged("OpenURL http://127.0.0.1:" + bundlePort + "/rate.html"));
 		Tap("policy");
 		Assert.True(Logged("/en/privacy/"));
 		Tap("Alerts/AlertOptions/close");

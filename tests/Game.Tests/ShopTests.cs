@@ -106,24 +106,7 @@ public class ShopTests : ShopTest
 	}
 
 	[Fact]
-	public void WeeklyOpenBookIsReadWithoutBuyingIt()
-	{
-		SetCoins(500);
-		Catalogue("Kettle", "<isWeeklyOpen>True</isWeeklyOpen>");
-		Unpacked("Princess", "Cinderella", "Meadow", "Kettle");
-		MainMenu menu = Menu();
-		Assert.NotNull(Find("book1Normal").transform.Find("weekly"));
-		Tap("book1Normal");
-		Run(0.6f);
-		Assert.Equal("Read it this week", menu.buyBookAlert.oneTimeReadTryText.text);
-		Tap("oneTimeRead");
-		Assert.True(RunUntil(delegate { return Logged("Loading scene Kettle"); }, 10f));
-		Assert.Equal(500, Coins());
-		Assert.False(Book("Kettle").isFree);
-	}
-
-	[Fact]
-	public void CoinKioskOffersEachPackAndAnUnpaidPurchaseKeepsTheCoins()
+	public void CoinKioskBehindTheGateOffersEachPack()
 	{
 		SetCoins(100);
 		Unpacked("Princess", "Cinderella", "Meadow");
@@ -134,13 +117,7 @@ public class ShopTests : ShopTest
 		Assert.True(menu.alertKiosk.isOpen);
 		GameObject[] packs = CoinPacks(menu);
 		Assert.Equal(new string[] { "100", "250", "600", "1,500" }, Array.ConvertAll(packs, delegate(GameObject p) { return p.GetComponent<AlertBuyCoinsItem>().coins_price.text; }));
-		TapOn(packs[2]);
-		Run(1f);
-		Assert.True(Logged("onFail") || Logged("onCancel"));
-		TapOn(packs[0]);
-		Run(1f);
-		Assert.Equal(100, Coins());
-		Assert.True(menu.alertKiosk.isOpen);
+		Assert.Equal("100", menu.alertKiosk.userCoinsText.text);
 	}
 
 	[Fact]

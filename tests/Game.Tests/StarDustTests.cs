@@ -1,4 +1,6 @@
 // Star Dust: the level scroller and the constellation game of the "scroll" scene, from the main menu's astronomer.
+using System.IO;
+using Microsoft.Data.Sqlite;
 using UnityEngine;
 using Xunit;
 
@@ -16,10 +18,26 @@ public class StarDustTests : AppTest
 		Run(4f);
 	}
 
+	// Runs SQL on the app's Star Dust database in the caches (copied there first, as the app does) with
+	// the tale, level and type as parameters.
+	static object Statistics(string sql, int tale, int level, int type)
+	{
+		new SqliteDatabase("stardustDB1.sqlite");
+		using (SqliteConnection connection = new SqliteConnection("Data Source=" + Path.Combine(Application.persistentDataPath, "stardustDB1.sqlite") + ";Pooling=False"))
+		{
+			connection.Open();
+			SqliteCommand command = connection.CreateCommand();
+			command.CommandText = sql;
+			command.Parameters.AddWithValue("$tale", tale);
+			command.Parameters.AddWithValue("$level", level);
+			command.Parameters.AddWithValue("$type", type);
+			return command.ExecuteScalar();
+		}
+	}
+
 	static int Level(int tale, int level)
 	{
-		DataTable dt = new SqliteDatabase("stardustDB1.sqlite").ExecuteQuery("SELECT level_type FROM Statistics WHERE tale_id = " + tale + " AND level_id = " + level);
-		return (int)dt[0]["level_type"];
+		return System.Convert.ToInt32(Statistics("SELECT level_type FROM Statistics WHERE tale_id = $tale AND level_id = $level", tale, level, 0));
 	}
 
 	static string Look(int page, int item)
@@ -42,7 +60,7 @@ public class StarDustTests : AppTest
 
 	static void SetLevel(int tale, int level, int type)
 	{
-		new SqliteDatabase("stardustDB1.sqlite").ExecuteNonQuery("UPDATE Statistics SET level_type = " + type + " WHERE tale_id = " + tale + " AND level_id = " + level);
+		Statistics("UPDATE Statistics SET level_type = $type WHERE tale_id = $tale AND level_id = $level", tale, level, type);
 	}
 
 	// What the player does: tilts the sky back (vertical drag turns it about the screen's x axis) and

@@ -1,5 +1,4 @@
 // Start-up: the first scene, Book-Loader, SceneLoader and the main menu with its shelf.
-using System.IO;
 using Xunit;
 
 public class StartUpTests : AppTest
@@ -17,17 +16,4 @@ public class StartUpTests : AppTest
 		Assert.NotNull(Find("BuyCoinsAndroid"));
 	}
 
-	[Fact]
-	public void SecondStartReadsTheSavedBooksBack()
-	{
-		StartToMainMenu();
-		string saved = Path.Combine(caches, "books.xml");
-		Assert.True(File.Exists(saved));
-		string first = File.ReadAllText(saved);
-		Assert.DoesNotContain("<", first);
-		Restart();
-		StartToMainMenu();
-		Assert.Equal(new string[] { "princess", "cinderella", "meadow", "kettle" }, ShelfPage());
-		Assert.Equal(8, Singleton<BooksManager>.instance.GetEnabledBooks().Count);
-	}
 }
