@@ -4,13 +4,13 @@ using System.IO;
 using System.Text;
 
 /// <summary>
-/// Binary messages: lists (decoded as ArrayList), tables (decoded as Hashtable), strings, int, long,
-/// float, double, bool and null, nested freely. Each value is a type byte and its data
+/// Binary messages: lists (decoded as ArrayList), tables (decoded as Hashtable), strings, int, bool
+/// and null, nested freely. Each value is a type byte and its data
 /// (little-endian, strings UTF-8 with a length), after the header "BM" 1.
 /// </summary>
 public static class BinMsg
 {
-	const byte NULL = 0, FALSE = 1, TRUE = 2, INT = 3, LONG = 4, FLOAT = 5, DOUBLE = 6, STRING = 7, LIST = 8, TABLE = 9;
+	const byte NULL = 0, FALSE = 1, TRUE = 2, INT = 3, STRING = 7, LIST = 8, TABLE = 9;
 
 	public static byte[] Encode(object data)
 	{
@@ -45,21 +45,6 @@ public static class BinMsg
 		{
 			writer.Write(INT);
 			writer.Write((int)value);
-		}
-		else if (value is long)
-		{
-			writer.Write(LONG);
-			writer.Write((long)value);
-		}
-		else if (value is float)
-		{
-			writer.Write(FLOAT);
-			writer.Write((float)value);
-		}
-		else if (value is double)
-		{
-			writer.Write(DOUBLE);
-			writer.Write((double)value);
 		}
 		else if (value is string)
 		{
@@ -98,9 +83,6 @@ public static class BinMsg
 		case FALSE: return false;
 		case TRUE: return true;
 		case INT: return reader.ReadInt32();
-		case LONG: return reader.ReadInt64();
-		case FLOAT: return reader.ReadSingle();
-		case DOUBLE: return reader.ReadDouble();
 		case STRING: return reader.ReadString();
 		case LIST:
 		{

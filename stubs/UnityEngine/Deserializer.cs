@@ -1,6 +1,6 @@
 // Stand-in for what Unity's scene deserializer leaves in a behaviour's serialized fields: null arrays,
 // lists, strings and [Serializable] objects come out empty; null object references (which a scene built
-// from the host's table leaves unset) get a blank placeholder of the field's type (DESIGN.md).
+// from the host's table leaves unset) get a blank placeholder of the field's type.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

@@ -5,16 +5,7 @@ using UnityEngine;
 
 public class UIGrid : MonoBehaviour
 {
-	public enum Arrangement
-	{
-		Horizontal,
-		Vertical,
-	}
-
-	public Arrangement arrangement = Arrangement.Horizontal;
-	public int maxPerLine = 0;
 	public float cellWidth = 200f;
-	public float cellHeight = 200f;
 	public bool repositionNow = false;
 
 	void Update()
@@ -31,18 +22,12 @@ public class UIGrid : MonoBehaviour
 		Reposition();
 	}
 
-	// Cell i sits i cells along the line from the grid's origin (x to the right, y downwards), wrapping after maxPerLine cells.
+	// Cell i sits i cells to the right of the grid's origin, on one line.
 	public void Reposition()
 	{
 		List<Transform> list = ActiveChildren(transform);
 		for (int i = 0; i < list.Count; i++)
-		{
-			int along = maxPerLine > 0 ? i % maxPerLine : i;
-			int across = maxPerLine > 0 ? i / maxPerLine : 0;
-			int col = arrangement == Arrangement.Horizontal ? along : across;
-			int row = arrangement == Arrangement.Horizontal ? across : along;
-			list[i].localPosition = new Vector3(col * cellWidth, -row * cellHeight, list[i].localPosition.z);
-		}
+			list[i].localPosition = new Vector3(i * cellWidth, 0f, list[i].localPosition.z);
 	}
 
 	internal static List<Transform> ActiveChildren(Transform parent)
