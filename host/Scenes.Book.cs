@@ -8,7 +8,7 @@ using UnityEngine;
 
 public static partial class Scenes
 {
-	static readonly string[] bookScenes = { "Princess", "Cinderella", "Meadow", "Kettle", "Snowfox", "Moonboat", "Clockwork", "Raincloud", "Stargazer", "Lantern" };
+	static readonly string[] bookScenes = { "Princess", "Cinderella", "Meadow", "Kettle", "Snowfox", "Moonboat", "Clockwork", "Raincloud", "Stargazer" };
 
 	static void RegisterBooks()
 	{

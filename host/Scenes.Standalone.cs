@@ -12,12 +12,14 @@ public static partial class Scenes
 		Player.RegisterScene("RussianMenu", RussianMenuScene);
 		Player.RegisterScene("EuroLoader", EuroLoaderScene);
 		Player.RegisterScene("RussianLoader", RussianLoaderScene);
-		// The single book: the book scene of the shelf's books, with its own page list (the trial's
-		// free pages and the buy page).
-		Player.RegisterScene("Lantern", delegate
+		// The single book is Cinderella, the book SingleBookLoader unpacks: the bookstore's Cinderella
+		// scene, whose Book in the single-book build reads that build's own page list (the trial's free
+		// pages and the buy page).
+		Player.RegisterScene("Cinderella", delegate
 		{
-			BookSceneFor("Lantern");
-			Object.FindObjectOfType<Book>().xmlFileName = "lantern";
+			BookSceneFor("Cinderella");
+			if (PlatformsManager.sharedObject().GetDefaultPlatform().name.ToLower().Contains("standalone"))
+				Object.FindObjectOfType<Book>().xmlFileName = "singlebook";
 		});
 	}
 

@@ -13,7 +13,7 @@ public static partial class Scenes
 		Player.RegisterScene("MainMenu", MainMenuScene);
 		string[] later = { "EuroLoader", "RussianLoader", "Environment", "scroll", "M2BookShelf", "ParentControl",
 			"AlertBuyCoins", "EuroMenu", "RussianMenu", "SingleBookDownloader",
-			"Princess", "Cinderella", "Meadow", "Kettle", "Snowfox", "Moonboat", "Clockwork", "Raincloud", "Stargazer", "Lantern" };
+			"Princess", "Cinderella", "Meadow", "Kettle", "Snowfox", "Moonboat", "Clockwork", "Raincloud", "Stargazer" };
 		foreach (string name in later)
 			Player.RegisterScene(name, delegate { });
 		RegisterOptions();

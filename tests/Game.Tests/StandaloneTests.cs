@@ -59,7 +59,7 @@ public class StandaloneTests : AppTest, IDisposable
 
 	string Folder(string part)
 	{
-		return Path.Combine(caches, "en", "Lantern" + part);
+		return Path.Combine(caches, "en", "Cinderella" + part);
 	}
 
 	// The book's folders as the first-run download leaves them, so the menu opens at once.
@@ -95,7 +95,7 @@ public class StandaloneTests : AppTest, IDisposable
 	{
 		Edition("EuroMenu");
 		foreach (string p in Parts)
-			served["Lantern" + p + "_android.zip"] = Package("blank");
+			served["Cinderella" + p + "_android.zip"] = Package("blank");
 		Serve();
 		Start();
 		Assert.True(RunUntil(delegate { return UnityEngine.Object.FindObjectOfType<SingleBookDownloader>() != null; }, 20f));
@@ -116,7 +116,7 @@ public class StandaloneTests : AppTest, IDisposable
 	public void FailedDownloadShowsTheNativeAlertWhoseButtonQuits()
 	{
 		Edition("EuroMenu");
-		served["Lantern_android.zip"] = Package("blank");
+		served["Cinderella_android.zip"] = Package("blank");
 		Serve();
 		Start();
 		Assert.True(RunUntil(delegate { return EtceteraAndroid.alertButtons.Count > 0; }, 30f));
@@ -138,19 +138,23 @@ public class StandaloneTests : AppTest, IDisposable
 	}
 
 	[Fact]
-	public void SingleBookLoaderUnpacksTheBundledBookAndOpensEuroMenu()
+	public void SingleBookLoaderUnpacksTheBundledBookAndReadOpensItsPages()
 	{
 		Edition("EuroMenu");
 		string amazon = Path.Combine(data, "StreamingAssets", "AssetBundlesZips", "en", "Amazon");
 		Directory.CreateDirectory(amazon);
-		File.WriteAllBytes(Path.Combine(amazon, "Cinderella.zip"), Package("blank"));
+		byte[] png = File.ReadAllBytes(Path.Combine(data, "Resources", "BookMask.png"));
+		File.WriteAllBytes(Path.Combine(amazon, "Cinderella.zip"), Zip(new string[] { "title_left.unity3d", "title_right.unity3d" }, new byte[][] { png, png }));
 		Start("SingleBookLoader");
 		Run(1f);
-		Assert.True(File.Exists(Path.Combine(caches, "en", "Cinderella", "page1.unity3d")));
+		Assert.True(File.Exists(Path.Combine(caches, "en", "Cinderella", "title_left.unity3d")));
 		Assert.False(File.Exists(Path.Combine(caches, "en", "Cinderella.zip")));
 		Assert.True(Find("StudioLogo").activeInHierarchy);
 		Assert.True(RunUntil(delegate { return UnityEngine.Object.FindObjectOfType<UIManagerEn>() != null; }, 10f));
 		Assert.Equal(1, Prefs.GetInt("Launch"));
+		Run(4f);
+		Read();
+		Assert.Contains("PagesMesh [title_left, title_right]", Program.Show());
 	}
 
 	[Fact]
@@ -160,12 +164,12 @@ public class StandaloneTests : AppTest, IDisposable
 		Extracted();
 		Menu<UIManagerEn>();
 		Tap("ReadMySelf");
-		Assert.True(RunUntil(delegate { return Logged("Loading scene Lantern"); }, 15f));
-		Assert.True(log.FindIndex(l => l.Contains("Loading scene EuroLoader")) < log.FindIndex(l => l.Contains("Loading scene Lantern")));
+		Assert.True(RunUntil(delegate { return Logged("Loading scene Cinderella"); }, 15f));
+		Assert.True(log.FindIndex(l => l.Contains("Loading scene EuroLoader")) < log.FindIndex(l => l.Contains("Loading scene Cinderella")));
 		Assert.Equal(1, Prefs.GetInt("SingleBookReadMode"));
 		Assert.Equal("ReadMySelf", Prefs.GetString("BookReadMode"));
 		Assert.Equal(1, Prefs.GetInt("isFromEuroMenu"));
-		Assert.Equal("Lantern", Prefs.GetString("SceneToLoad"));
+		Assert.Equal("Cinderella", Prefs.GetString("SceneToLoad"));
 	}
 
 	[Fact]
@@ -253,7 +257,7 @@ public class StandaloneTests : AppTest, IDisposable
 		Tap("ShelfPixel");
 		Run(1.5f);
 		Tap("AutoPlay");
-		Assert.True(RunUntil(delegate { return Logged("Loading scene Lantern"); }, 15f));
+		Assert.True(RunUntil(delegate { return Logged("Loading scene Cinderella"); }, 15f));
 		Assert.True(Logged("Loading scene RussianLoader"));
 		Assert.Equal("ReadWithoutStop", Prefs.GetString("BookReadMode"));
 		Assert.Equal(1, Prefs.GetInt("isFromRussianMenu"));
@@ -279,10 +283,15 @@ public class StandaloneTests : AppTest, IDisposable
 		Assert.Equal(-0.5f, Find("Menu").transform.localPosition.y, 2);
 	}
 
-	// From the Euro menu's read button to the open book; the book's pages by name.
+	// From the start to the Euro menu and its read button to the open book; the book's pages by name.
 	Book OpenBook()
 	{
 		Menu<UIManagerEn>();
+		return Read();
+	}
+
+	Book Read()
+	{
 		Tap("ReadToMe");
 		Assert.True(RunUntil(delegate { return Book.currentBook != null && Book.currentBook.cover.progress == 0f && Book.currentBook.uimanager.isActive; }, 40f), string.Join("\n", log));
 		Run(1f);
