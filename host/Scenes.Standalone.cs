@@ -212,6 +212,7 @@ public static partial class Scenes
 		sound.soundButton = Gk("soundButton", sound.transform, 0f, -0.8f, -0.1f, 60f, 60f, true);
 		sound.musicSlider = Slider("MusicSlider", sound.transform, 0f);
 		sound.soundSlider = Slider("SoundSlider", sound.transform, -0.8f);
+		Sound(sound);
 		menu.soundSettings = sound;
 		menu.optionsMenu = options;
 		menu.locations = new MenuLocationRu[] { en };

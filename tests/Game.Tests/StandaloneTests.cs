@@ -271,6 +271,9 @@ public class StandaloneTests : AppTest, IDisposable
 		Menu<BookMainMenuRu>();
 		Tap("SettingsAndroid");
 		PassGate("AlertParentControl_rus", false);
+		Assert.True(Program.Drag("MusicSlider", -100f, 0f));
+		Run(0.5f);
+		Assert.InRange(Prefs.GetFloat("MusicVolume"), 0.1f, 0.3f);
 		Tap("Policy");
 		Assert.True(Logged("OpenURL http://storybooks.example/privacy/"));
 		Tap("Restore");
