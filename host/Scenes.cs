@@ -115,6 +115,7 @@ public static partial class Scenes
 		Transform tale = loader.tale.transform;
 		loader.taleTitleEng = Gk("TaleTitleEng", tale, 0f, 1f, -0.1f, 800f, 200f, false);
 		loader.taleTitleRus = Gk("TaleTitleRus", tale, 0f, 1f, -0.1f, 800f, 200f, false);
+		loader.taleTitleRus.opacity = 0f;
 		loader.taleTitleM4 = Gk("TaleTitleM4", tale, 0f, 1f, -0.1f, 800f, 200f, false);
 		loader.taleLogoM4 = Gk("TaleLogoM4", tale, 0f, -1.5f, -0.1f, 300f, 300f, false);
 		loader.logo.gameObject.SetActive(false);
