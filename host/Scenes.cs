@@ -259,6 +259,10 @@ public static partial class Scenes
 		CloseButton(menu.alertKiosk);
 		menu.alertInviteBonus = Alert<AlertInviteBonus>("AlertInviteBonus", a, pixel);
 		menu.alertRegInform = Alert<AlertRegistrationInform>("AlertRegistrationInform", a, pixel);
+		// Its NGUI sign-up button, joined to OnRegClick as the buy-book alert's buttons are.
+		UIButton signUp = ShopButton("signUp", ShopUi(menu.alertRegInform.transform, -0.2f), 0f, -150f, 300f, 110f, menu.alertRegInform, "OnRegClick");
+		menu.alertRegInform.regButtonText = ShopLabel("text", signUp.transform, -40f, 0f);
+		menu.alertRegInform.regButtonPrice = ShopLabel("price", signUp.transform, 80f, 0f);
 		menu.appInstallInform = Alert<AlertAppInstallInform>("AlertAppInstallInform", a, pixel);
 		menu.alertKiosk.recommendToFriends = Alert<AlertVkInvitefriends>("AlertVkInvitefriends", a, pixel);
 		menu.alertKiosk.inviteBonus = menu.alertInviteBonus;

@@ -91,6 +91,8 @@ public class MenuOptionsTests : AppTest
 		StartToMainMenu();
 		Opened("AlertRegistrationInform");
 		Assert.False(Shown("AlertDailyBonus"));
+		Tap("Alerts/AlertRegistrationInform/UI/signUp");
+		Assert.True(Logged("log_in/?action=register"));
 		Tap("Alerts/AlertRegistrationInform/close");
 		Opened("AlertDailyBonus");
 		Assert.False(Logged("playing en/sounds/hello"));
