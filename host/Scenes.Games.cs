@@ -341,7 +341,8 @@ public static partial class Scenes
 		medal.readyPieces = new MedalPiece[4];
 		medal.arrayOfPieces = new GameMedal.Pieces[4];
 		// The rows of pieces lie in the game itself (their Awake keeps their places, and opening the game
-		// switches them on), unseen until their turn; GOPieces, switched off on opening, is a tray picture.
+		// switches them on), unseen until their turn; GOPieces, a tray picture that the game only ever
+		// switches off, starts off.
 		medal.GOPieces = Gk("MedalTray", t, 0f, -2f, 0.2f, 900f, 160f, false).gameObject;
 		for (int i = 0; i < 4; i++)
 		{
@@ -357,6 +358,7 @@ public static partial class Scenes
 			}
 		}
 		medal.bg.gameObject.SetActive(false);
+		medal.GOPieces.SetActive(false);
 		return medal;
 	}
 
