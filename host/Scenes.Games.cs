@@ -46,7 +46,9 @@ public static partial class Scenes
 		manager.popups = games;
 		manager.items = new PopUpManager.PopUpItem[games.Length];
 		EventBase[] start = new EventBase[page.startEvents.Length + games.Length];
-		page.startEvents.CopyTo(start, 0);
+		// The icons light first: EventShowPopUp stops every info tooltip, so the page's own start events
+		// (its tooltip) come after them.
+		page.startEvents.CopyTo(start, games.Length);
 		for (int i = 0; i < games.Length; i++)
 		{
 			PopUpManager.PopUpItem item = new PopUpManager.PopUpItem();
@@ -65,7 +67,7 @@ public static partial class Scenes
 			show.popUpManager = manager;
 			show.popUpIndex = i;
 			show.time = -1f;
-			start[page.startEvents.Length + i] = show;
+			start[i] = show;
 		}
 		page.startEvents = start;
 	}

@@ -228,6 +228,7 @@ public class ReadingTests : BookTest
 		Run(2.5f);
 		TapPage("LeftPage", 575);
 		Assert.Contains("Tap the things in the picture.", Program.Show());
+		Assert.True(RunUntil(delegate { return Find("InfoTooltip(Clone)/text").GetComponent<GKText>().opacity == 1f; }, 1f), Program.Show());
 		Run(1f);
 		Assert.Equal("scene1", book.pages[book.currentPage].name);
 		Assert.Equal(UIManager.CameraView.Front, book.uimanager.cameraView);
