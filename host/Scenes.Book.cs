@@ -27,8 +27,9 @@ public static partial class Scenes
 
 	public static void BookSceneFor(string sceneName)
 	{
-		// The buttons and tooltips live in their own corner of the world, seen only by the GUI camera.
-		GameObject gui = Obj("GUI", null, -50f, 0f, 0f);
+		// The buttons and tooltips live in their own corner of the world, seen only by the GUI camera: at
+		// x 20, where HatSpawner takes 20 off a tap's x and PCManager puts the parental gate in a book.
+		GameObject gui = Obj("GUI", null, 20f, 0f, 0f);
 		Camera guiCam = Obj("GUICamera", gui.transform, 0f, 0f, -10f).AddComponent<Camera>();
 		guiCam.tag = "MainCamera";
 		guiCam.orthographic = true;

@@ -376,7 +376,7 @@ public static partial class Scenes
 
 	// Catch the mouse with the hat (Meadow, scene 1): the root is named PIB (the spawners parent the
 	// mouse and the hat to it); at half scale the mouse runs along the bottom and a tap drops the hat from
-	// above it.
+	// above it: HatSpawner, in the middle, adds the tap's x less 20 (the GUI's middle) to its own.
 	static PopUpBase PIBGame(Book book)
 	{
 		BasePIB pib = PopUpGame<BasePIB>(book, "PIB");
@@ -389,7 +389,7 @@ public static partial class Scenes
 		mice.mousePrefab = GamePrefab("games/Mouse").transform;
 		mice.hatMissSound = mice.mouseSound = mice.mouseCaughtSound = "pib";
 		mice.pussMissSpeach = new string[] { "pib", "pib", "pib" };
-		HatSpawner hats = Add<HatSpawner>("HatSpawner", t, 6f, -1f, -2f);
+		HatSpawner hats = Add<HatSpawner>("HatSpawner", t, 0f, -1f, -2f);
 		hats.hatPrefab = GamePrefab("games/Hat").transform;
 		pib._objects = new GameObject[] { mice.gameObject, hats.gameObject };
 		foreach (GameObject go in new GameObject[] { pib.background, pib.curtain, pib.vase, mice.gameObject, hats.gameObject })

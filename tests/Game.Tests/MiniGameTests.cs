@@ -352,8 +352,9 @@ public class MiniGameTests : BookTest
 		AssertPlayed("GameMedal", 1);
 	}
 
-	// A tap once the mouse, running to the left, has passed x (in the units of the half-scale game).
-	static void DropHatWhenMouseAt(float x)
+	// A tap at screen x tapX once the mouse, running to the left, has passed x (in the units of the
+	// half-scale game); the hat falls under the finger.
+	static void DropHatWhenMouseAt(float x, float tapX)
 	{
 		float last = float.NaN;
 		Assert.True(RunUntil(delegate
@@ -364,8 +365,10 @@ public class MiniGameTests : BookTest
 			last = now;
 			return at;
 		}, 10f), "the mouse never came");
-		Player.Tap(new Vector2(640f, 600f));
-		Run(1f);
+		Player.Tap(new Vector2(tapX, 600f));
+		Run(0.1f);
+		Assert.Equal(tapX, Camera.main.WorldToScreenPoint(Find("Hat(Clone)").transform.position).x, 0);
+		Run(0.9f);
 	}
 
 	// Catch the mouse: a hat dropped when the mouse has run past falls to the floor; one dropped just
@@ -375,10 +378,10 @@ public class MiniGameTests : BookTest
 	{
 		OpenScene("book3", 3);
 		Play(2, 1.5f);
-		DropHatWhenMouseAt(-1f);
+		DropHatWhenMouseAt(-1f, 840f);
 		Assert.Equal(1, MouseSpawner.missCount);
 		Assert.NotNull(Find("PIBRunner(Clone)"));
-		DropHatWhenMouseAt(2.4f);
+		DropHatWhenMouseAt(2.4f, 640f);
 		Assert.True(Logged("BOOOM"));
 		Assert.Null(Find("PIBRunner(Clone)"));
 		AssertPlayed("PIB", 2);
