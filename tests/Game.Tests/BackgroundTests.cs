@@ -131,7 +131,7 @@ public class BackgroundTests : AppTest
 	{
 		StartToMainMenu();
 		Assert.Equal(0, Prefs.GetInt("HistorySessionID"));
-		Assert.Equal("1.0.0", Prefs.GetString("AppVersion"));
+		Assert.Equal("2.0.1", Prefs.GetString("AppVersion"));
 		Assert.False(Singleton<HistoryManager>.instance.isUpdate);
 		// The last run was version 1.0.5 with a pre-opened book; two books are unpacked.
 		Books.GetBookByProductID(Kettle).isPreOpen = true;
@@ -146,10 +146,15 @@ public class BackgroundTests : AppTest
 		Assert.Equal(1, Prefs.GetInt("HistorySessionID"));
 		Assert.True(history.isUpdate);
 		Assert.Equal("1.0.5", history.previousVersion);
-		Assert.Equal("1.0.0", Prefs.GetString("AppVersion"));
+		Assert.Equal("2.0.1", Prefs.GetString("AppVersion"));
 		Assert.False(Directory.Exists(Path.Combine(caches, "en", "Kettle_sounds")));
 		Assert.True(File.Exists(Path.Combine(caches, "en", "Snowfox_sounds", "data.bytes")));
 		Assert.Single(Saved("HistoryLogs", "EventName", "Update App"));
+		// The next start, at the same version, keeps the pre-opened book unpacked again.
+		Unpacked("Kettle");
+		Restart();
+		StartToMainMenu();
+		Assert.True(File.Exists(Path.Combine(caches, "en", "Kettle_sounds", "data.bytes")));
 	}
 
 	[Fact]
