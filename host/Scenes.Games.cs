@@ -46,7 +46,9 @@ public static partial class Scenes
 		manager.popups = games;
 		manager.items = new PopUpManager.PopUpItem[games.Length];
 		EventBase[] start = new EventBase[page.startEvents.Length + games.Length];
-		page.startEvents.CopyTo(start, 0);
+		// The icons light first: EventShowPopUp stops every info tooltip, so the page's own start events
+		// (its tooltip) come after them.
+		page.startEvents.CopyTo(start, games.Length);
 		for (int i = 0; i < games.Length; i++)
 		{
 			PopUpManager.PopUpItem item = new PopUpManager.PopUpItem();
@@ -65,7 +67,7 @@ public static partial class Scenes
 			show.popUpManager = manager;
 			show.popUpIndex = i;
 			show.time = -1f;
-			start[page.startEvents.Length + i] = show;
+			start[i] = show;
 		}
 		page.startEvents = start;
 	}
@@ -341,7 +343,8 @@ public static partial class Scenes
 		medal.readyPieces = new MedalPiece[4];
 		medal.arrayOfPieces = new GameMedal.Pieces[4];
 		// The rows of pieces lie in the game itself (their Awake keeps their places, and opening the game
-		// switches them on), unseen until their turn; GOPieces, switched off on opening, is a tray picture.
+		// switches them on), unseen until their turn; GOPieces, a tray picture that the game only ever
+		// switches off, starts off.
 		medal.GOPieces = Gk("MedalTray", t, 0f, -2f, 0.2f, 900f, 160f, false).gameObject;
 		for (int i = 0; i < 4; i++)
 		{
@@ -357,6 +360,7 @@ public static partial class Scenes
 			}
 		}
 		medal.bg.gameObject.SetActive(false);
+		medal.GOPieces.SetActive(false);
 		return medal;
 	}
 
@@ -372,7 +376,7 @@ public static partial class Scenes
 
 	// Catch the mouse with the hat (Meadow, scene 1): the root is named PIB (the spawners parent the
 	// mouse and the hat to it); at half scale the mouse runs along the bottom and a tap drops the hat from
-	// above it.
+	// above it: HatSpawner, in the middle, adds the tap's x less 20 (the GUI's middle) to its own.
 	static PopUpBase PIBGame(Book book)
 	{
 		BasePIB pib = PopUpGame<BasePIB>(book, "PIB");
@@ -385,7 +389,7 @@ public static partial class Scenes
 		mice.mousePrefab = GamePrefab("games/Mouse").transform;
 		mice.hatMissSound = mice.mouseSound = mice.mouseCaughtSound = "pib";
 		mice.pussMissSpeach = new string[] { "pib", "pib", "pib" };
-		HatSpawner hats = Add<HatSpawner>("HatSpawner", t, 6f, -1f, -2f);
+		HatSpawner hats = Add<HatSpawner>("HatSpawner", t, 0f, -1f, -2f);
 		hats.hatPrefab = GamePrefab("games/Hat").transform;
 		pib._objects = new GameObject[] { mice.gameObject, hats.gameObject };
 		foreach (GameObject go in new GameObject[] { pib.background, pib.curtain, pib.vase, mice.gameObject, hats.gameObject })

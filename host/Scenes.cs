@@ -115,6 +115,7 @@ public static partial class Scenes
 		Transform tale = loader.tale.transform;
 		loader.taleTitleEng = Gk("TaleTitleEng", tale, 0f, 1f, -0.1f, 800f, 200f, false);
 		loader.taleTitleRus = Gk("TaleTitleRus", tale, 0f, 1f, -0.1f, 800f, 200f, false);
+		loader.taleTitleRus.opacity = 0f;
 		loader.taleTitleM4 = Gk("TaleTitleM4", tale, 0f, 1f, -0.1f, 800f, 200f, false);
 		loader.taleLogoM4 = Gk("TaleLogoM4", tale, 0f, -1.5f, -0.1f, 300f, 300f, false);
 		loader.logo.gameObject.SetActive(false);
@@ -258,6 +259,10 @@ public static partial class Scenes
 		CloseButton(menu.alertKiosk);
 		menu.alertInviteBonus = Alert<AlertInviteBonus>("AlertInviteBonus", a, pixel);
 		menu.alertRegInform = Alert<AlertRegistrationInform>("AlertRegistrationInform", a, pixel);
+		// Its NGUI sign-up button, joined to OnRegClick as the buy-book alert's buttons are.
+		UIButton signUp = ShopButton("signUp", ShopUi(menu.alertRegInform.transform, -0.2f), 0f, -150f, 300f, 110f, menu.alertRegInform, "OnRegClick");
+		menu.alertRegInform.regButtonText = ShopLabel("text", signUp.transform, -40f, 0f);
+		menu.alertRegInform.regButtonPrice = ShopLabel("price", signUp.transform, 80f, 0f);
 		menu.appInstallInform = Alert<AlertAppInstallInform>("AlertAppInstallInform", a, pixel);
 		menu.alertKiosk.recommendToFriends = Alert<AlertVkInvitefriends>("AlertVkInvitefriends", a, pixel);
 		menu.alertKiosk.inviteBonus = menu.alertInviteBonus;
