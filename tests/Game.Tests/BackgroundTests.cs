@@ -88,15 +88,18 @@ public class BackgroundTests : AppTest
 	{
 		Start();
 		Assert.True(RunUntil(delegate { return Singleton<HistoryManager>.instance.User != null; }, 10f));
-		// Another device of this user has synced 500 coins and the kettle book.
-		ParseObject user = Singleton<HistoryManager>.instance.User;
+		// Another device of this user has synced 500 coins and the kettle book; the server keeps them
+		// over a restart, and the next start finds the same user again.
 		ParseObject other = new ParseObject("Bookstore");
-		other["user"] = user;
+		other["user"] = Singleton<HistoryManager>.instance.User;
 		other["coins"] = 500;
 		other["bookList"] = new List<object> { Kettle };
 		other["isCristmasBonusReceived"] = false;
 		other.SaveAsync();
+		Restart();
+		Start();
 		Assert.True(RunUntil(delegate { return Logged("SyncWithParse end"); }, 30f), string.Join("\n", log));
+		ParseObject user = Singleton<HistoryManager>.instance.User;
 		// Both sides are valued with their books (450 here, 500 + 200 there); the larger wins, less
 		// the merged books (650).
 		Assert.Equal(50, Singleton<UserData>.instance.getCoins());
@@ -121,8 +124,9 @@ public class BackgroundTests : AppTest
 		Assert.Equal("50", Singleton<ConstantsManager>.instance.GetConstant("rateUsCoinsValue"));
 		Assert.Equal(string.Empty, Singleton<ConstantsManager>.instance.GetConstant("noSuchConstant"));
 		Assert.True(File.Exists(Path.Combine(caches, "Parse.constants")));
+		// A new server on the same caches: the value comes from the app's own file.
+		File.Delete(Path.Combine(caches, "parse-server.json"));
 		Restart();
-		Assert.Empty(Saved("Constants", "name", "offerDelay"));
 		Assert.Equal(7, Singleton<ParseConstants>.instance.GetInt("offerDelay", 0));
 	}
 

@@ -1,17 +1,22 @@
-// Stand-in for the Parse SDK (namespace Parse): there is no server; what is saved in this run is kept in
-// memory and queries answer over it. Tasks come back completed.
+// Stand-in for the Parse SDK (namespace Parse): there is no server; what is saved is kept in the file
+// parse-server.json of persistentDataPath (read lazily, written on every save) and queries answer over it,
+// so a fresh caches folder is a fresh server and the same folder is the same one. Tasks come back completed.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Threading.Tasks;
+using LitJson;
 
 namespace Parse
 {
 	public class ParseObject
 	{
 		// The "server": one saved copy per object, in the order first saved.
-		static List<ParseObject> store = new List<ParseObject>();
+		static readonly object gate = new object();
+		static List<ParseObject> store;
+		static string loadedFrom;
 		static int lastId;
 
 		string className;
@@ -42,8 +47,9 @@ namespace Parse
 
 		public Task SaveAsync()
 		{
-			lock (store)
+			lock (gate)
 			{
+				List<ParseObject> store = Store();
 				if (ObjectId == null)
 					ObjectId = "o" + (++lastId).ToString("D9");
 				int index = store.FindIndex(delegate(ParseObject o) { return o.ObjectId == ObjectId; });
@@ -51,6 +57,27 @@ namespace Parse
 					store.Add(Copy(this));
 				else
 					store[index] = Copy(this);
+				JsonWriter writer = new JsonWriter();
+				writer.WriteArrayStart();
+				foreach (ParseObject saved in store)
+				{
+					writer.WriteObjectStart();
+					writer.WritePropertyName("className");
+					writer.Write(saved.className);
+					writer.WritePropertyName("objectId");
+					writer.Write(saved.ObjectId);
+					writer.WritePropertyName("fields");
+					writer.WriteObjectStart();
+					foreach (KeyValuePair<string, object> pair in saved.data)
+					{
+						writer.WritePropertyName(pair.Key);
+						Write(writer, pair.Value);
+					}
+					writer.WriteObjectEnd();
+					writer.WriteObjectEnd();
+				}
+				writer.WriteArrayEnd();
+				File.WriteAllText(loadedFrom, writer.ToString());
 			}
 			return Task.CompletedTask;
 		}
@@ -63,9 +90,9 @@ namespace Parse
 		internal static List<ParseObject> Find(string className, List<KeyValuePair<string, object>> where, int limit)
 		{
 			List<ParseObject> found = new List<ParseObject>();
-			lock (store)
+			lock (gate)
 			{
-				foreach (ParseObject saved in store)
+				foreach (ParseObject saved in Store())
 				{
 					if (found.Count >= limit || saved.className != className)
 						continue;
@@ -80,6 +107,84 @@ namespace Parse
 				}
 			}
 			return found;
+		}
+
+		// The saved objects of the current caches folder, read from its file the first time they are asked for.
+		static List<ParseObject> Store()
+		{
+			string path = Path.Combine(UnityEngine.Application.persistentDataPath, "parse-server.json");
+			if (store != null && loadedFrom == path)
+				return store;
+			store = new List<ParseObject>();
+			loadedFrom = path;
+			if (File.Exists(path))
+			{
+				foreach (JsonData saved in (IList)JsonMapper.ToObject(File.ReadAllText(path)))
+				{
+					ParseObject o = new ParseObject((string)saved["className"]);
+					o.ObjectId = (string)saved["objectId"];
+					foreach (DictionaryEntry field in (IDictionary)saved["fields"])
+						o.data[(string)field.Key] = Read((JsonData)field.Value);
+					store.Add(o);
+				}
+			}
+			// Ids are given in order, one to each stored object.
+			lastId = store.Count;
+			return store;
+		}
+
+		// Values as the server's JSON has them: a reference to an object is {"className": ..., "objectId": ...}.
+		static void Write(JsonWriter writer, object value)
+		{
+			if (value is ParseObject)
+			{
+				writer.WriteObjectStart();
+				writer.WritePropertyName("className");
+				writer.Write(((ParseObject)value).className);
+				writer.WritePropertyName("objectId");
+				writer.Write(((ParseObject)value).ObjectId);
+				writer.WriteObjectEnd();
+			}
+			else if (value is IList)
+			{
+				writer.WriteArrayStart();
+				foreach (object item in (IList)value)
+					Write(writer, item);
+				writer.WriteArrayEnd();
+			}
+			else if (value is bool)
+				writer.Write((bool)value);
+			else if (value is int)
+				writer.Write((int)value);
+			else if (value is long)
+				writer.Write((long)value);
+			else if (IsNumber(value))
+				writer.Write(Convert.ToDouble(value, CultureInfo.InvariantCulture));
+			else
+				writer.Write((string)value);
+		}
+
+		static object Read(JsonData json)
+		{
+			if (json == null)
+				return null;
+			switch (json.GetJsonType())
+			{
+				case JsonType.Array:
+					List<object> list = new List<object>();
+					foreach (JsonData item in (IList)json)
+						list.Add(Read(item));
+					return list;
+				case JsonType.Object:
+					ParseObject pointer = new ParseObject((string)json["className"]);
+					pointer.ObjectId = (string)json["objectId"];
+					return pointer;
+				case JsonType.String: return (string)json;
+				case JsonType.Boolean: return (bool)json;
+				case JsonType.Int: return (int)json;
+				case JsonType.Long: return (long)json;
+				default: return (double)json;
+			}
 		}
 
 		static bool Same(object a, object b)
