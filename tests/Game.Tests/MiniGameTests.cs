@@ -338,6 +338,7 @@ public class MiniGameTests : BookTest
 	public void GameMedalPieces()
 	{
 		OpenScene("book2", 5);
+		Assert.False(Active("MedalTray"));
 		Play(1, 3f);
 		bool wrongTried = false;
 		for (int round = 0; round < 3; round++)
