@@ -30,7 +30,6 @@ public class ShelfTests : ShopTest
 	[Fact]
 	public void ArrowsAndDotsTurnTheShelfFourBooksAtATime()
 	{
-		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
 		Tap("RightArrow");
 		Run(1.5f);
@@ -48,7 +47,6 @@ public class ShelfTests : ShopTest
 	[Fact]
 	public void ShelfTurnsByItselfWithAGlowingArrowOnceOnly()
 	{
-		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
 		Assert.True(RunUntil(delegate { return menu.rightArrowGlow.activeSelf; }, 10f));
 		Assert.Equal(first, ShelfPage());
@@ -76,7 +74,6 @@ public class ShelfTests : ShopTest
 	[Fact]
 	public void TapOnAnOwnedDownloadedBookOpensItsScene()
 	{
-		Unpacked("Princess", "Cinderella", "Meadow");
 		Menu();
 		Tap("book1Normal");
 		Assert.True(RunUntil(delegate { return Logged("Loading scene Princess"); }, 10f));
@@ -90,7 +87,6 @@ public class ShelfTests : ShopTest
 	[Fact]
 	public void ComingSoonBookIgnoresTaps()
 	{
-		Unpacked("Princess", "Cinderella", "Meadow");
 		Menu();
 		Tap("RightArrow");
 		Run(1.5f);

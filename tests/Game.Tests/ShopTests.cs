@@ -15,9 +15,10 @@ public abstract class ShopTest : AppTest
 		return PlayerPrefs.GetInt("userCoins") - PlayerPrefs.GetInt("spent_coins");
 	}
 
-	// The main menu once its start-up alerts are through.
+	// The main menu, with the free books unpacked, once its start-up alerts are through.
 	protected MainMenu Menu()
 	{
+		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = StartToMainMenu();
 		Assert.True(RunUntil(delegate { return Logged("CheckAlertsOrder 10"); }, 30f), "the start-up alerts never ended");
 		Run(1f);
@@ -36,6 +37,13 @@ public abstract class ShopTest : AppTest
 		Run(0.6f);
 		TapGateDigits(ParentalGate, GateCode(ParentalGate));
 		Run(1f);
+	}
+
+	// The coin kiosk, opened with its button through the parental gate.
+	protected static void OpenKiosk()
+	{
+		Tap("BuyCoinsAndroid");
+		PassGate();
 	}
 
 	// A tap on this very object (names repeat in lists).
@@ -71,7 +79,6 @@ public class ShopTests : ShopTest
 	public void EnoughCoinsBuyTheBookForItsPrice()
 	{
 		SetCoins(500);
-		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
 		Tap("book4Normal");
 		Run(0.6f);
@@ -92,7 +99,6 @@ public class ShopTests : ShopTest
 	[Fact]
 	public void TooFewCoinsOpenTheCoinKioskInstead()
 	{
-		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
 		Tap("book4Normal");
 		Run(0.6f);
@@ -109,7 +115,6 @@ public class ShopTests : ShopTest
 	public void CoinKioskBehindTheGateOffersEachPack()
 	{
 		SetCoins(100);
-		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
 		Tap("BuyCoinsAndroid");
 		Assert.False(menu.alertKiosk.isOpen);
@@ -124,12 +129,10 @@ public class ShopTests : ShopTest
 	public void StoreRefusesThePurchaseSoNoCoinsAreAdded()
 	{
 		SetCoins(100);
-		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
 		using (HttpListener server = VerificationServer())
 		{
-			Tap("BuyCoinsAndroid");
-			PassGate();
+			OpenKiosk();
 			TapOn(CoinPacks(menu)[1]);
 			Assert.True(RunUntil(delegate { return Logged("onCancel"); }, 5f));
 		}
@@ -141,12 +144,10 @@ public class ShopTests : ShopTest
 	public void PaidAndVerifiedPurchaseAddsThePackCoins()
 	{
 		SetCoins(100);
-		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
 		using (HttpListener server = VerificationServer())
 		{
-			Tap("BuyCoinsAndroid");
-			PassGate();
+			OpenKiosk();
 			Unibiller.approveNextPurchaseForTest = true;
 			TapOn(CoinPacks(menu)[1]);
 			Assert.True(RunUntil(delegate { return Logged("onSuccess"); }, 5f));
@@ -160,10 +161,8 @@ public class ShopTests : ShopTest
 	public void PaidPurchaseIsNotCreditedWhenTheVerificationServerIsOut()
 	{
 		SetCoins(100);
-		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
-		Tap("BuyCoinsAndroid");
-		PassGate();
+		OpenKiosk();
 		Unibiller.approveNextPurchaseForTest = true;
 		TapOn(CoinPacks(menu)[1]);
 		Run(2f);
@@ -175,7 +174,6 @@ public class ShopTests : ShopTest
 	public void BuyAllBannerGoesThroughTheGateToTheStore()
 	{
 		SetCoins(100);
-		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
 		using (HttpListener server = VerificationServer())
 		{
@@ -193,10 +191,8 @@ public class ShopTests : ShopTest
 	public void OpenBooksTabUnlocksABookForItsPrice()
 	{
 		SetCoins(500);
-		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
-		Tap("BuyCoinsAndroid");
-		PassGate();
+		OpenKiosk();
 		Tap("OpenBooksTab");
 		Assert.True(menu.alertKiosk.openBooksTab.gameObject.activeSelf);
 		Assert.False(menu.alertKiosk.buyCoinsTab.gameObject.activeSelf);
@@ -214,10 +210,8 @@ public class ShopTests : ShopTest
 	public void OpenAllShortOfCoinsOffersTheCoinTab()
 	{
 		SetCoins(500);
-		Unpacked("Princess", "Cinderella", "Meadow");
 		MainMenu menu = Menu();
-		Tap("BuyCoinsAndroid");
-		PassGate();
+		OpenKiosk();
 		Tap("OpenBooksTab");
 		Tap("OpenAll(Clone)");
 		Run(0.6f);
