@@ -47,7 +47,9 @@ public static partial class Scenes
 
 		Book book = Obj("Book", null, 0f, 0f, 0f).AddComponent<Book>();
 		Transform b = book.transform;
-		book.xmlFileName = "storybook";
+		// A single-book edition (its default platform's name contains "standalone", as BookLoader tests)
+		// reads its own page list: the trial's free pages and the buy page.
+		book.xmlFileName = PlatformsManager.sharedObject().GetDefaultPlatform().name.ToLower().Contains("standalone") ? "singlebook" : "storybook";
 		book.rayCamera = bookCam;
 		book.guiCamera = guiCam;
 		book.cameraGo = cameraGo.transform;

@@ -12,15 +12,6 @@ public static partial class Scenes
 		Player.RegisterScene("RussianMenu", RussianMenuScene);
 		Player.RegisterScene("EuroLoader", EuroLoaderScene);
 		Player.RegisterScene("RussianLoader", RussianLoaderScene);
-		// The single book is Cinderella, the book SingleBookLoader unpacks: the bookstore's Cinderella
-		// scene, whose Book in the single-book build reads that build's own page list (the trial's free
-		// pages and the buy page).
-		Player.RegisterScene("Cinderella", delegate
-		{
-			BookSceneFor("Cinderella");
-			if (PlatformsManager.sharedObject().GetDefaultPlatform().name.ToLower().Contains("standalone"))
-				Object.FindObjectOfType<Book>().xmlFileName = "singlebook";
-		});
 	}
 
 	// First scene of the Amazon single-book build: unpacks the bundled book, logos, then EuroMenu.
