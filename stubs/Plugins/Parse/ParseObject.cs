@@ -121,8 +121,7 @@ namespace Parse
 			{
 				foreach (JsonData saved in (IList)JsonMapper.ToObject(File.ReadAllText(path)))
 				{
-					ParseObject o = new ParseObject((string)saved["className"]);
-					o.ObjectId = (string)saved["objectId"];
+					ParseObject o = (ParseObject)Read(saved);
 					foreach (DictionaryEntry field in (IDictionary)saved["fields"])
 						o.data[(string)field.Key] = Read((JsonData)field.Value);
 					store.Add(o);
@@ -133,7 +132,8 @@ namespace Parse
 			return store;
 		}
 
-		// Values as the server's JSON has them: a reference to an object is {"className": ..., "objectId": ...}.
+		// Values as the server's JSON has them: a reference to an object is {"className": ..., "objectId": ...},
+		// and a stored object is its reference with "fields" added.
 		static void Write(JsonWriter writer, object value)
 		{
 			if (value is ParseObject)
