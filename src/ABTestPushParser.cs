@@ -154,7 +154,7 @@ public class ABTestPushParser : Singleton<ABTestPushParser> {
             {
                 foreach (string ID in arr)
                 {
-                    if (book_dict[ID].isFree == false)
+                    if (book_dict.ContainsKey(ID) && book_dict[ID].isFree == false)
                     {
                         weekly_books.Add(book_dict[ID]);
                     }
@@ -342,7 +342,7 @@ public class ABTestPushParser : Singleton<ABTestPushParser> {
         int count = 0;
         query.CountAsync().ContinueWith(t =>
         {
-            count = t.Result;
+            count = (t.IsFaulted || t.IsCanceled) ? 0 : t.Result;
             if (count == 0)
             {
                 isQueryComplete = true;
@@ -353,10 +353,17 @@ public class ABTestPushParser : Singleton<ABTestPushParser> {
                 query.FirstAsync().ContinueWith(m =>
                 {
 
+                try
+                {
                 parsedOpenBooks = m.Result;
 
                 books = parsedOpenBooks.Get<List<object>>("books");
                 expirationDate = parsedOpenBooks.Get<DateTime>("expiration_date");
+                }
+                catch (Exception)
+                {
+                    books = null;
+                }
 
                 isQueryComplete = true;
 
