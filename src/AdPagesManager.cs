@@ -128,6 +128,7 @@ public class AdPagesManager : Singleton<AdPagesManager>
   }
   
   private List<AdPagesManager.Advertise> adsList = new List<AdPagesManager.Advertise>();
+  private List<Hashtable> otherLanguageAds = new List<Hashtable>();
   public List<AdPagesManager.Advertise> tmpList = new List<AdPagesManager.Advertise>();
   public bool zero;
   private bool isLoading = true;
@@ -145,6 +146,7 @@ public class AdPagesManager : Singleton<AdPagesManager>
   private List<AdPagesManager.Advertise> loadAllAds()
   {
     List<AdPagesManager.Advertise> ads = new List<AdPagesManager.Advertise>();
+    this.otherLanguageAds.Clear();
     string path = Path.Combine(filePath, AdPagesManager.AdsFileName);
     if (!File.Exists(path))
     {
@@ -154,6 +156,10 @@ public class AdPagesManager : Singleton<AdPagesManager>
     {
       string json = reader.ReadToEnd();
       ArrayList items = JSON.JsonDecode(json) as ArrayList;
+      if (items == null)
+      {
+        return ads;
+      }
       for (int i = 0; i < items.Count; i++)
       {
         AdPagesManager.Advertise ad = new AdPagesManager.Advertise();
@@ -161,6 +167,10 @@ public class AdPagesManager : Singleton<AdPagesManager>
         if(ad.language == LanguagesManager.sharedObject().currentLanguage)
         {
           ads.Add(ad);
+        }
+        else
+        {
+          this.otherLanguageAds.Add(items[i] as Hashtable);
         }
       }
     }
@@ -175,6 +185,7 @@ public class AdPagesManager : Singleton<AdPagesManager>
       Hashtable description = ads[i].description();
       items.Add(description);
     }
+    items.AddRange(this.otherLanguageAds);
     using (StreamWriter writer = new StreamWriter(Path.Combine(filePath, AdPagesManager.AdsFileName), false))
     {
       writer.Write(JSON.JsonEncode(items));
@@ -296,8 +307,20 @@ public class AdPagesManager : Singleton<AdPagesManager>
             if (this.adsList[j].version != wwwAds[i].version)
             {
               adsChanged = true;
+              string adPath = GetPath(this.adsList[j].name);
+              if (this.adsList[j].resourcesLink != wwwAds[i].resourcesLink && IsInAdsFolder(adPath) && Directory.Exists(adPath))
+              {
+                Directory.Delete(adPath, true);
+              }
               this.adsList[j].copyImportantPropertiesFromAd(wwwAds[i]);
             }
+          }
+        }
+        foreach (Hashtable other in this.otherLanguageAds)
+        {
+          if (other != null && other["name"] as string == wwwAds[i].name && other["language"] as string == wwwAds[i].language)
+          {
+            found = true;
           }
         }
         if (!found)
@@ -442,7 +465,7 @@ public class AdPagesManager : Singleton<AdPagesManager>
     if (this.tmpList[0].displayCount == 0)
     {
       this.ResetDisplayFrequency();
-      if (zero)
+      if (zero || !this.tmpList.Exists(a => a.frequency > 0))
       {
         return;
       }
