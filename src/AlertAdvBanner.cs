@@ -82,13 +82,15 @@ public class AlertAdvBanner : AlertBase
 		agreeBtnGKText.text = coreText.getCurrentLocale("more_bonuses");
 		agreeBtnGKText.outlineColor = textColor;
 		agreeBtnGKText.ForceUpdateMesh();
-		agree.onTap += (GKBase a, int b) =>
-        {
-			iOSBinding.instance.Log ("Tap");
-			Close(delegate() {
-				OpenParentControl();
-			});
-        };
+		agree.onTap += OnAgreeTap;
+	}
+
+	private void OnAgreeTap(GKBase a, int b)
+	{
+		iOSBinding.instance.Log ("Tap");
+		Close(delegate() {
+			OpenParentControl();
+		});
 	}
 
 	/// <summary>
@@ -121,5 +123,6 @@ public class AlertAdvBanner : AlertBase
 	void OnDisable()
 	{
 		onClose -= OnClose;
+		agree.onTap -= OnAgreeTap;
 	}
 }
