@@ -47,17 +47,23 @@ public class AlertBuyAll2Buttons : AlertBase
 		
 		// Closes first, then opens the gate after 0.5 s. The Invoke strings must match the method
 		// names.
-		restore.onTap += (GKBase a, int b) =>
-        {
-			Close(null);
-            Invoke("AlertPCOpenRestore", 0.5f);
-        };
+		restore.onTap -= OnRestoreTap;
+		restore.onTap += OnRestoreTap;
 		
-		buyAll.onTap += (GKBase a, int b) =>
-        {
-			Close(null);
-			Invoke("AlertPCOpen", 0.5f);
-        };
+		buyAll.onTap -= OnBuyAllTap;
+		buyAll.onTap += OnBuyAllTap;
+	}
+
+	private void OnRestoreTap(GKBase a, int b)
+	{
+		Close(null);
+		Invoke("AlertPCOpenRestore", 0.5f);
+	}
+
+	private void OnBuyAllTap(GKBase a, int b)
+	{
+		Close(null);
+		Invoke("AlertPCOpen", 0.5f);
 	}
 
 	/// <summary>
