@@ -44,7 +44,8 @@ public class AlertBuyBook2 : AlertBase
         // The NGUI grid and table are repositioned at several lifecycle points because their
         // children may change size after layout.
         RepositionInvoke(); 
-        // OnOpen is added again on each enable, so every enable adds one more handler.
+        // OnOpen is removed before being added, so repeated enables keep a single handler.
+        onOpen -= new AlertCallback(OnOpen);
         onOpen += new AlertCallback(OnOpen);
     }
 
