@@ -52,7 +52,7 @@ public class AlertContinue : AlertBase
         if (gkIcon != null) {
             // The icon is rebuilt on each enable, so it is destroyed on disable to avoid stacking
             // copies.
-            UnityEngine.Object.Destroy(gkIcon);
+            UnityEngine.Object.Destroy(gkIcon.gameObject);
         }
     }
 
