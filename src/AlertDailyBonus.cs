@@ -48,7 +48,7 @@ public class AlertDailyBonus : AlertBase
 	private int closeCounter;
 	
 	/// <summary>
-	/// Ensures the win is rolled and credited only once per component, even though openChest runs
+	/// Ensures the win is rolled and credited only once per showing, even though openChest runs
 	/// again for every other chest.
 	/// </summary>
 	private bool first = true;
@@ -73,11 +73,14 @@ public class AlertDailyBonus : AlertBase
 		}
 		
 		chestTapped = false;
+		first = true;
+		closeCounter = 0;
 		
-		// Subscribed on every enable and never removed, so each re-enable adds another call of
-		// OnClose and OnHide.
+		// Removed before subscribing, so each enable leaves a single call of OnClose and OnHide.
+		onClose -= this.OnClose;
 		onClose += this.OnClose;
 		
+		onHide -= this.OnHide;
 		onHide += this.OnHide;
 		
 		System.Random rnd = new System.Random();
