@@ -128,6 +128,11 @@ public class AlertOpenBookDecision : UnityEngine.MonoBehaviour
 			{
 				pixel.alpha = 0;
 				pixel.gameObject.SetActive(false);
+				if (tempGkEvent != null)
+				{
+					gkpixel.onTap = tempGkEvent;
+					tempGkEvent = null;
+				}
 
 				if(dummyDelegate != null)
 				tp.RemoveOnFinished(dummyDelegate);
