@@ -237,8 +237,8 @@ public class AlertParentControl : AlertBase {
 					gkanswer.ForceUpdateMesh ();
 					++count;
 					if (count == codeNumbers.Length) {
-						// Outside a book, a correct code hides the alert; any failed attempt, or
-						// any attempt inside a book, redraws the code.
+						// Outside a book, a correct code hides the alert; inside a book, a correct
+						// code waits for the alert to close; any failed attempt redraws the code.
 						if (isRight && count != 0 && false == isInsideBook) {
 							Tween.OpacityTo(pixel, "to", 0f, "time", moveTime, "oncomplete", (TweenCallback)delegate {
 								if (pixel != null) {
@@ -247,7 +247,7 @@ public class AlertParentControl : AlertBase {
 							});
 							Hide();
 						}
-						else
+						else if (!(isRight && isInsideBook))
 							OnEnable ();
 					}
 				};
