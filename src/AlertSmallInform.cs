@@ -91,11 +91,14 @@ public class AlertSmallInform : UnityEngine.MonoBehaviour
 		text.text = sharedText.getCurrentLocale("alert_not_enough_coins_text").Replace("@COINS", notEnoughCoins.ToString());
 		buyCoinsText.text = sharedText.getCurrentLocale("alert_not_enough_coins_buy_text");
 		getFreeCoinsText.text = sharedText.getCurrentLocale("alert_not_enough_coins_getfree_text");
-		// The free-coins button is hidden inside a book or for English; nothing here shows it
-		// again.
+		// The free-coins button is hidden inside a book or for English; otherwise it is shown.
 		if(Book.currentBook != null || manager.currentLanguage == "en")
 		{
 			rightButton.gameObject.SetActive(false);
+		}
+		else
+		{
+			rightButton.gameObject.SetActive(true);
 		}
 		
 		buttonsGrid.repositionNow = true;
@@ -137,6 +140,8 @@ public class AlertSmallInform : UnityEngine.MonoBehaviour
 			{
 				pixel.alpha = 0;
 				pixel.gameObject.SetActive(false);
+				gkpixel.onTap = tempGkEvent;
+				tempGkEvent = null;
 
 				if(dummyDelegate != null)
 				tp.RemoveOnFinished(dummyDelegate);
