@@ -63,8 +63,7 @@ public class AnimatedTreeOnAlert : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// The opacity argument is ignored: every layer starts fully opaque and the coroutines hide the
-	/// ones not in use.
+	/// Every layer starts at the given opacity and the coroutines show or hide the ones in use.
 	/// </summary>
 	protected GKObject getGKObjectFromTexture(string name, Texture2D texture, int opacity = 0)
 	{
@@ -72,7 +71,7 @@ public class AnimatedTreeOnAlert : MonoBehaviour
 		obj.transform.localPosition = position;
 		obj.transform.localScale = new Vector3(1.0f,1.0f,1.0f);
 		obj.gameObject.layer = LayerMask.NameToLayer("GUI");
-		obj.opacity = 1.0f;
+		obj.opacity = opacity;
 		obj.gameObject.SetActive(true);
 		
 		return obj;
@@ -186,6 +185,8 @@ public class AnimatedTreeOnAlert : MonoBehaviour
 			// instead of 0.2.
 			if (currentEyeState >= gkEyes.Length)
 			{
+				yield return new WaitForSeconds(0.2f);
+				
 				for (int i = 0; i < gkEyes.Length; i++)
 				{
 					gkEyes[i].opacity = 0.0f;
@@ -204,8 +205,8 @@ public class AnimatedTreeOnAlert : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Stops audio, both loops and any pending Invoke; CancelInvoke runs last, so the delayed face
-	/// clear scheduled by sayAnimationStop is cancelled too.
+	/// Stops audio, both loops and any pending Invoke; the face clear that sayAnimationStop
+	/// delays is cancelled with them, so the face layers are cleared at once.
 	/// </summary>
 	public void StopAnimations()
 	{
@@ -216,5 +217,6 @@ public class AnimatedTreeOnAlert : MonoBehaviour
 		sayAnimationStop();
 		eyesAnimationStop();
 		CancelInvoke();
+		setGkFaceOpacity();
 	}
 }
