@@ -82,7 +82,7 @@ public class AnimationFrames : EnvironmentBase
 			if (animationType == aType.ping_pong) 
 			{
 				direction = -1;
-				updateCurFrame(frames.Count-1);
+				updateCurFrame(frames.Count-2);
 			}
 		}
 		
@@ -116,6 +116,7 @@ public class AnimationFrames : EnvironmentBase
 		timer = frames[curFrame].time + Time.time;
 		foreach(AnimationTransforms obj in frames[curFrame].transforms)
 		{
+			if (obj.gameObject == null) continue;
 			iTween.MoveTo(obj.gameObject,
 				iTween.Hash("position", obj.position, "time", frames[curFrame].time, "easetype", "linear", "islocal", true));
 			iTween.RotateTo(obj.gameObject, 
