@@ -297,10 +297,14 @@ public class AssetBundleManager2 : Singleton<AssetBundleManager2>
 			
 		for (int i=0; i<assets.Count; i++)
 		{
-			unloadAsset( assets[i] );
+			if (assetsContainer.ContainsKey(assets[i]) && assetsCounter.ContainsKey(assetsContainer[assets[i]]))
+			{
+				unloadAsset( assets[i] );
+			}
 		}
 		
 		assets.Clear();
+		assetsContainer.Clear();
 		
 		for(int i=0; i<resourcesList.Count; i++)
 		{
