@@ -100,6 +100,10 @@ public class Banner : MonoBehaviour
 	
 	private void On_DragEnd(Gesture gesture)
 	{
+		if (gesture.pickObject == null || gesture.fingerIndex != 0)
+		{
+			return;
+		}
 		// moveTime and deltaY change from start values to durations and distances here.
 		moveTime = Time.time - moveTime;
 		deltaY = cachedTransform.position.y - deltaY;
