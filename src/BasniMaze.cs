@@ -494,17 +494,17 @@ public class BasniMaze : PopUpBase
 			if (hunter2EyesAnim != null) medved.eyesAnimation = hunter2EyesAnim;
 
 
-			mouseEyesAnim.ResetAnimation();
-			lionEyesAnim.ResetAnimation();
-			hunter1EyesAnim.ResetAnimation();
-			hunter2EyesAnim.ResetAnimation();
+			if (mouseEyesAnim != null) mouseEyesAnim.ResetAnimation();
+			if (lionEyesAnim != null) lionEyesAnim.ResetAnimation();
+			if (hunter1EyesAnim != null) hunter1EyesAnim.ResetAnimation();
+			if (hunter2EyesAnim != null) hunter2EyesAnim.ResetAnimation();
 			
-			mouseMouthAnim.Hide();
+			if (mouseMouthAnim != null) mouseMouthAnim.Hide();
 			
-			StartCoroutine(mouseEyesAnim.AnimateForATime(-1));
-			StartCoroutine(lionEyesAnim.AnimateForATime(-1));
-			StartCoroutine(hunter1EyesAnim.AnimateForATime(-1));
-			StartCoroutine(hunter2EyesAnim.AnimateForATime(-1));
+			if (mouseEyesAnim != null) StartCoroutine(mouseEyesAnim.AnimateForATime(-1));
+			if (lionEyesAnim != null) StartCoroutine(lionEyesAnim.AnimateForATime(-1));
+			if (hunter1EyesAnim != null) StartCoroutine(hunter1EyesAnim.AnimateForATime(-1));
+			if (hunter2EyesAnim != null) StartCoroutine(hunter2EyesAnim.AnimateForATime(-1));
 			
 			isPlayersInited = true;
 			
@@ -721,8 +721,8 @@ public class BasniMaze : PopUpBase
 		Mouse.audio.clip = speechSound;
 		Mouse.audio.Play();
 		
-		mouseMouthAnim.ResetAnimation();
-		StartCoroutine(mouseMouthAnim.AnimateForATime(speechSound.length));
+		if (mouseMouthAnim != null) mouseMouthAnim.ResetAnimation();
+		if (mouseMouthAnim != null) StartCoroutine(mouseMouthAnim.AnimateForATime(speechSound.length));
 	}
 	
 	private void PlayIntroSound()
@@ -741,8 +741,8 @@ public class BasniMaze : PopUpBase
 		Mouse.audio.clip = speechSound;
 		Mouse.audio.Play();
 		
-		mouseMouthAnim.ResetAnimation();
-		StartCoroutine(mouseMouthAnim.AnimateForATime(speechSound.length));
+		if (mouseMouthAnim != null) mouseMouthAnim.ResetAnimation();
+		if (mouseMouthAnim != null) StartCoroutine(mouseMouthAnim.AnimateForATime(speechSound.length));
 	}
 	
 	private void PlayOutroSound()
@@ -761,11 +761,11 @@ public class BasniMaze : PopUpBase
 		Mouse.audio.clip = speechSound;
 		Mouse.audio.Play();
 		
-		mouseMouthAnim.ResetAnimation();
+		if (mouseMouthAnim != null) mouseMouthAnim.ResetAnimation();
 		// Movement pauses for as long as the outro plays, and Played is scheduled for the moment
 		// the clip ends.
 		mouse.PauseMove(speechSound.length);
-		StartCoroutine(mouseMouthAnim.AnimateForATime(speechSound.length));
+		if (mouseMouthAnim != null) StartCoroutine(mouseMouthAnim.AnimateForATime(speechSound.length));
 		
 		Invoke("Played", speechSound.length);
 	}
