@@ -68,7 +68,7 @@ public class BookScene : MonoBehaviour {
 		{
 			flipVoice = new CoreAudio();
 			flip = new GameObject("flipScene");
-			flip.transform.parent = page.transform;
+			flip.transform.parent = transform;
 			flipVoice.Load("ru/sounds/Music/scene_open22", flip);
 		}
 
