@@ -2,14 +2,18 @@ using UnityEngine;
 using System.IO;
 
 /// <summary>
-/// Persists the scene name for the next book to open in a text file under the streaming assets
+/// Persists the scene name for the next book to open in a text file under the persistent data
 /// folder, so it survives between scene loads.
 /// </summary>
 public class BookSwitch : MonoBehaviour {
 
 	private static BookSwitch sharedObj;
 
-	private string filePath = Application.streamingAssetsPath + "/SceneToLoad.txt";
+	private string filePath;
+
+	void Awake(){
+		filePath = Application.persistentDataPath + "/SceneToLoad.txt";
+	}
 
 	/// <summary>
 	/// Lazily creates a host GameObject on first access; the instance is not marked to survive
