@@ -948,8 +948,15 @@ public class BooksManager : Singleton<BooksManager>
 
         int count = 0;
         ParseQuery<ParseObject> query = ParseObject.GetQuery("Bookstore").WhereEqualTo("user", user);
+        bool isQueryFailed = false;
         query.CountAsync().ContinueWith(t =>
             {
+                if (t.IsFaulted || t.IsCanceled)
+                {
+                    isQueryFailed = true;
+                    isQueryComplete = true;
+                    return;
+                }
                 count = t.Result;
                 if (count == 0)
                 {
@@ -959,7 +966,14 @@ public class BooksManager : Singleton<BooksManager>
                 {
                     query.FirstAsync().ContinueWith(m =>
                     {
-                        booksOfBookstore = m.Result;
+                        if (m.IsFaulted || m.IsCanceled)
+                        {
+                            isQueryFailed = true;
+                        }
+                        else
+                        {
+                            booksOfBookstore = m.Result;
+                        }
                         isQueryComplete = true;
                     }
                     );
@@ -982,6 +996,13 @@ public class BooksManager : Singleton<BooksManager>
         }
 
         
+
+        if (isQueryFailed)
+        {
+            isQueryComplete = false;
+            isSyncComplete = true;
+            yield break;
+        }
 
         int userSpentCoins = Singleton<UserData>.instance.getSpentCoins();
         int usercoins = Singleton<UserData>.instance.getCoins() + Singleton<UserData>.instance.getSpentCoins();
