@@ -24,6 +24,7 @@ public class CinderellaAnimation
 	
 	private int totalFramesCount = 0;
 	private int idleFrameIndex = 0;
+	private int playback = 0;
 	
 	[HideInInspector]public float timeAfterAnimationPlayed = 0;
 	[HideInInspector]public bool isAnimating = false;
@@ -173,9 +174,10 @@ public class CinderellaAnimation
 			Reset();
 			
 			isAnimating = true;
+			int thisPlayback = ++playback;
 			
 			if (time > 0) {
-				while (time > 0) {
+				while (time > 0 && isAnimating && thisPlayback == playback) {
 					
 					time -= Time.deltaTime;
 					
@@ -212,6 +214,7 @@ public class CinderellaAnimation
 					}
 				}
 				
+				if (thisPlayback != playback) yield break;
 				Hide();
 				isAnimating = false;
 				
