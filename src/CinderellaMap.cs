@@ -72,8 +72,8 @@ public class CinderellaMap
 	
 	public MazeTypes.Index PositionToMatrix(float x, float y)
 	{
-		int i = (int)Mathf.Round (mapHeight / 2f + cellSize / 2 - y / cellSize - 1);
-		int j = (int)Mathf.Round (x / cellSize + mapWidth / 2f + cellSize / 2 - 1);
+		int i = (int)Mathf.Round (mapHeight / 2f + 0.5f - y / cellSize - 1);
+		int j = (int)Mathf.Round (x / cellSize + mapWidth / 2f + 0.5f - 1);
 		
 		// Positions off the board clamp to the nearest edge cell instead of failing.
 		if (j >= mapWidth) {
