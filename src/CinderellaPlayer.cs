@@ -247,8 +247,8 @@ public class CinderellaPlayer : MonoBehaviour {
 				// find path 
 				SearchBFS(startPos, finishPos);								
 						
-				// A path of one entry means start equals finish, so there is no move to make.
-				if(isFound && path.Count > 1) {
+				// When start equals finish there is no move to make.
+				if(isFound && path.Count > 1 && !(startPos.i == finishPos.i && startPos.j == finishPos.j)) {
 					StartCoroutine( GoThroughPath(path) );
 				}					
 			}
