@@ -55,6 +55,9 @@ public class CoinsView : MonoBehaviour
 	
 	protected Vector3 coinInitPosition;
 
+	protected IEnumerator setCoinsRoutine;
+	protected int setCoinsEnd;
+
 	void Awake()
 	{
 		coinInitPosition = coin.transform.localPosition;
@@ -68,6 +71,8 @@ public class CoinsView : MonoBehaviour
 	void OnDisable()
 	{
 		coin.transform.localPosition = coinInitPosition;
+		// Deactivation stops the count coroutine, so the next setCoins starts from the shown value.
+		setCoinsRoutine = null;
 		clearCoinsView();
 	}
 	
@@ -137,7 +142,15 @@ public class CoinsView : MonoBehaviour
 		{
 			// Counts up or down from the shown value by count, through the coroutine rather than
 			// at once.
-			StartCoroutine(runSetCoins(currentCoins, currentCoins+count));
+			int from = currentCoins;
+			if (setCoinsRoutine != null)
+			{
+				StopCoroutine(setCoinsRoutine);
+				from = setCoinsEnd;
+			}
+			setCoinsEnd = Mathf.Clamp(from+count, 0, UserData.MAX_COINS_COUNT);
+			setCoinsRoutine = runSetCoins(currentCoins, setCoinsEnd);
+			StartCoroutine(setCoinsRoutine);
 		}
 	}
 
@@ -287,6 +300,7 @@ public class CoinsView : MonoBehaviour
 			
 			yield return new WaitForSeconds(0.01f);
 		}
+		setCoinsRoutine = null;
 	}
 	
 	protected void clearCoinsView()
