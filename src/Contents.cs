@@ -68,9 +68,8 @@ public class Contents : MonoBehaviour {
 
 	public Texture2D getTexture()
 	{
-		// A repeated request cancels the delayed unload set by OnDisable, so the texture is kept.
-		if(texture != null)
-			CancelInvoke("unloadResources");
+		// Any request cancels the delayed unload set by OnDisable, so the texture is kept.
+		CancelInvoke("unloadResources");
 		if(texture == null)
 		{
             if (IsTexturesFromResources)
@@ -108,11 +107,15 @@ public class Contents : MonoBehaviour {
             if (IsTexturesFromResources)
             {                
                 string formatPNG = Path.GetExtension(textureName);
-                // Loaded PNG textures are not passed to the asset bundle manager to unload; the
-                // reference is just dropped.
+                // Loaded PNG textures are not passed to the asset bundle manager to unload; they
+                // are destroyed here.
                 if (!formatPNG.Trim().Contains("png"))
                 {
                     Singleton<AssetBundleManager2>.instance.UnloadResourceAsset(texture);
+                }
+                else
+                {
+                    Destroy(texture);
                 }
             }
             else
