@@ -244,6 +244,7 @@ public class CoreAudio
 	
 	public IEnumerator LoadStreaming(string filePath, GameObject go)
 	{
+		this.go = go;
 		string fpath = string.Empty;
 		
         if(Application.platform == RuntimePlatform.IPhonePlayer)
