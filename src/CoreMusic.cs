@@ -37,6 +37,8 @@ public class CoreMusic : MonoBehaviour
 
         audioSource.loop = loop;
         audioSource.playOnAwake = playOnAwake;
+        _mute = _globalMute;
+        audioSource.mute = _globalMute;
         music = audioSource;
 
         musics.Add(this);
