@@ -14,6 +14,7 @@ public class EuroMenuSoundSettings : MonoBehaviour
 	static public void GetSoundObjects()
 	{
 		// Duplicates are skipped because this is called again when new objects appear.
+		soundList.RemoveAll(g => g == null);
 		GameObject[] snd = GameObject.FindGameObjectsWithTag("sound");
 		foreach(GameObject g in snd){
 			if(!soundList.Contains(g))
