@@ -18,8 +18,8 @@ public class EventDragedToPlace : EventBase
 
     protected override void OnEnable()
     {
-        // bObject is read before target is checked for null.
-        bObject = target.GetComponent<BookObject>();
+        // bObject is read only when target is set.
+        bObject = target != null ? target.GetComponent<BookObject>() : null;
         isPlayed = false;
         if (startOn == StartOn.onDrag && target != null)
             target.onFingerUp += OnFingerUp;            
