@@ -17,7 +17,7 @@ public class EventDragedToPlaceBasni : EventBase
 
     protected override void OnEnable()
     {
-        bObject = target.GetComponent<BookObject>();
+        bObject = target != null ? target.GetComponent<BookObject>() : null;
         isPlayed = false;
         if (startOn == StartOn.onDrag && target != null)
         {
