@@ -114,7 +114,7 @@ public class EventPrincessBell : EventBase {
                     currentEvent++;
                 } else if (playWithoutQueue) {
                     for (int i = 0; i < queueEvents.Length; i++) {
-                        if (queueEvents[i].target == BookObject.lastTapedObject.gk) {
+                        if (queueEvents[order[i]].target == BookObject.lastTapedObject.gk) {
                             // With playWithoutQueue, steps before maxIndexToWQ can be skipped
                             // ahead to. matchCount is set to the new position, so skipped steps
                             // count as matched.
@@ -143,6 +143,7 @@ public class EventPrincessBell : EventBase {
                                 // With countIncorrect, tapping any puzzle target still uses up the
                                 // step, so a wrong sequence reaches the end and fails in
                                 // CheckEntry.
+                                CancelInvoke("PlayHint");
                                 currentEvent++;
                                 break;
                             }
