@@ -58,6 +58,7 @@ public class EventShake : EventBase {
         // Cleared before returning to rest, so any shake already scheduled by Invoke will not
         // schedule another.
         isPlaying = false;
+        CancelInvoke("shake");
         if (saveDafault) {
             if (rotate && rotateObject != null) {
                 Tween.Stop(rotateObject);
