@@ -14,8 +14,8 @@ public class EventShowParticle : EventBase {
                 // The new copy is not parented or tracked for removal; a later play creates
                 // another.
                 particleObject = (GameObject)Instantiate(particleEffect, target.transform.position + Offset, target.transform.rotation);
-                // This activates the prefab asset, not the copy just made.
-                CustomFunctions.SetActiveRecursively(particleEffect, true);
+                // This activates the copy just made.
+                CustomFunctions.SetActiveRecursively(particleObject, true);
                 SetRecursive(particleObject.transform, renderOrder);
             }
         }
