@@ -48,7 +48,7 @@ public class EventTalkAnimate : EventBase
 
 	protected override void OnPlay ()
 	{
-        if (Book.currentBook.withBubles && soundName!=string.Empty)
+        if (Book.currentBook.withBubles && soundName!=string.Empty && bo != null)
         {
             // The bubbles table is searched for a row whose column 0 matches soundName, and its
             // column 2 is used as the text.
