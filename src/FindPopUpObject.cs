@@ -104,9 +104,8 @@ public class FindPopUpObject : MonoBehaviour
             {
                 case FindPopUpObjectType.MOVABLE:
                     {
-                        // Builds the rotation directly from the Euler values with w of 1 rather
-                        // than converting angles.
-                        underPopUpGO.transform.rotation = new Quaternion(onPopUpRotate.x, onPopUpRotate.y, onPopUpRotate.z, 1f);
+                        // Builds the rotation by converting the Euler angles.
+                        underPopUpGO.transform.rotation = Quaternion.Euler(onPopUpRotate);
                         underPopUpGO.transform.localScale = onPopUpScale;
                         underPopUpGO.transform.localPosition = onPopUpPosition;
                         break;
@@ -114,7 +113,7 @@ public class FindPopUpObject : MonoBehaviour
                 default:
                     {
                         underPopUpGO.SetActive(value: false);
-                        underPopUpGO.transform.rotation = new Quaternion(onPopUpRotate.x, onPopUpRotate.y, onPopUpRotate.z, 1f);
+                        underPopUpGO.transform.rotation = Quaternion.Euler(onPopUpRotate);
                         underPopUpGO.transform.localScale = onPopUpScale;
                         break;
                     }
