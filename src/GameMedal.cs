@@ -673,6 +673,8 @@ public class GameMedal : PopUpBase
 								if(arrayOfPieces[i].pieces[j].stone != null)
 									Destroy (arrayOfPieces[i].pieces[j].stone.gameObject);
 							}
+							if(i >= readyPieces.Length)
+								continue;
 							readyPieces[i].transform.localPosition = readyPositions[i];
 							readyPieces[i].transform.localEulerAngles = Vector3.zero;
 							
