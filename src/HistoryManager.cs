@@ -137,6 +137,11 @@ public class HistoryManager : Singleton<HistoryManager>
 					userPO = user;
 					isUserSearchInProgress = false;
 				}
+				else
+				{
+					isUserSearchInProgress = false;
+					yield break;
+				}
 			}
 			else
 			{
@@ -162,6 +167,11 @@ public class HistoryManager : Singleton<HistoryManager>
 				{
 					userPO = primaryUser;
 					isUserSearchInProgress = false;
+				}
+				else
+				{
+					isUserSearchInProgress = false;
+					yield break;
 				}
 			}
 			
