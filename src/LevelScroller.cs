@@ -1054,7 +1054,7 @@ public class LevelScroller : MonoBehaviour
 						readBtn.MoveTo(0.5f);
 						difficultyEasyBtn.MoveTo(0.5f);
 						difficultyHardBtn.MoveTo(0.5f);
-						(bannersText[clickedIndex - promoBooks.Count] as GKText).ForceUpdateMesh();
+						(bannersText[clickedIndex - (pagesNumber - promoBooks.Count)] as GKText).ForceUpdateMesh();
 					}
 					
 					Tween.OpacityTo(
@@ -1288,7 +1288,7 @@ public class LevelScroller : MonoBehaviour
 						readBtn.MoveTo(0.5f);
 						difficultyEasyBtn.MoveTo(0.5f);
 						difficultyHardBtn.MoveTo(0.5f);
-						(bannersText[pagesNumber - 1 - currentPage - promoBooks.Count] as GKText).ForceUpdateMesh();
+						(bannersText[pagesNumber - 1 - currentPage - (pagesNumber - promoBooks.Count)] as GKText).ForceUpdateMesh();
 					}
 				}
 			}
@@ -1297,7 +1297,7 @@ public class LevelScroller : MonoBehaviour
 	
 	void Update()
 	{
-		if (Input.GetKey(KeyCode.Escape))
+		if (Input.GetKeyDown(KeyCode.Escape))
 		{
 			// Escape acts as Back while a level is open and its back button is live. Otherwise it
 			// leaves to the main menu.

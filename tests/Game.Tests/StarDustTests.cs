@@ -103,6 +103,10 @@ public class StarDustTests : AppTest
 		Drag("LevelScroller/Page0", -300f, 0f, 6);
 		Run(1.5f);
 		Assert.Equal("Cinderella's Pumpkin", Find("TaleName").GetComponent<GKText>().text);
+		// The last banner's dot: the tale name fades out over the promo page.
+		Tap("Dots/dot" + (pages - 1));
+		Run(1.5f);
+		Assert.Equal(0f, Find("TaleName").GetComponent<GKText>().opacity);
 	}
 
 	[Fact]
