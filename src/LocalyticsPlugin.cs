@@ -79,7 +79,11 @@ public class LocalyticsPlugin : Singleton<LocalyticsPlugin>
             // this block ends, after tagEvent has been passed it.
             using (AndroidJavaObject map = new AndroidJavaObject("java.util.HashMap")) {
                 IntPtr putMethod = AndroidJNIHelper.GetMethodID(map.GetRawClass(), "put", "(Ljava/lang/Object;Ljava/lang/Object;)Ljava/lang/Object;");
-                AndroidJNI.CallObjectMethod(map.GetRawObject(), putMethod, AndroidJNIHelper.CreateJNIArgArray(new object[]{key, value}));
+                object[] putArgs = new object[]{key, value};
+                jvalue[] jniArgs = AndroidJNIHelper.CreateJNIArgArray(putArgs);
+                IntPtr previous = AndroidJNI.CallObjectMethod(map.GetRawObject(), putMethod, jniArgs);
+                if (previous != IntPtr.Zero) AndroidJNI.DeleteLocalRef(previous);
+                AndroidJNIHelper.DeleteJNIArgArray(putArgs, jniArgs);
                 localyticsSession.Call("tagEvent", eventName, map);
                 localyticsSession.Call("upload");
             }

@@ -126,6 +126,11 @@ namespace UnityEngine
 		{
 			return JavaBridge.Handle(methodName);
 		}
+
+		// The stand-in's handles are not JNI local references, so there is nothing to free.
+		public static void DeleteJNIArgArray(object[] args, jvalue[] jniArgs)
+		{
+		}
 	}
 
 	public static class AndroidJNI
@@ -138,6 +143,10 @@ namespace UnityEngine
 				a[n] = args[n].value != null ? args[n].value : JavaBridge.Resolve(args[n].l);
 			object result = JavaBridge.Invoke(target.GetType(), target, (string)JavaBridge.Resolve(methodID), a);
 			return result == null ? IntPtr.Zero : JavaBridge.Handle(result);
+		}
+
+		public static void DeleteLocalRef(IntPtr obj)
+		{
 		}
 	}
 
