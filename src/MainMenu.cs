@@ -999,10 +999,10 @@ public class MainMenu : MonoBehaviour
 		if(book1 != null && book2 != null && book3 != null && book4 !=null)
 		{
 			GetBooks();
-			book1.Refresh(bookDescrs[currentOffset * booksPerPage + 0]);
-			book2.Refresh(bookDescrs[currentOffset * booksPerPage + 1]);
-			book3.Refresh(bookDescrs[currentOffset * booksPerPage + 2]);
-			book4.Refresh(bookDescrs[currentOffset * booksPerPage + 3]);
+			book1.Refresh(GetBookAt(currentOffset * booksPerPage + 0));
+			book2.Refresh(GetBookAt(currentOffset * booksPerPage + 1));
+			book3.Refresh(GetBookAt(currentOffset * booksPerPage + 2));
+			book4.Refresh(GetBookAt(currentOffset * booksPerPage + 3));
 		
 			UpdateBuyAllButton();
 		}
@@ -1133,12 +1133,17 @@ public class MainMenu : MonoBehaviour
 		return (bDescr.isPreOpen || bDescr.isWeeklyOpen) && !Singleton<BookStorePrefs>.instance.HasKey("IsVisited_" + bDescr.sceneName);
 	}
 	 
+	private BookDescr GetBookAt(int index)
+	{
+		return bookDescrs[index % bookDescrs.Count];
+	}
+	 
 	private void SetItemsByOffset(int offset)
 	{
-		book1.Initialize(bookDescrs[currentOffset * booksPerPage + 0]);
-		book2.Initialize(bookDescrs[currentOffset * booksPerPage + 1]);
-		book3.Initialize(bookDescrs[currentOffset * booksPerPage + 2]);
-		book4.Initialize(bookDescrs[currentOffset * booksPerPage + 3]);
+		book1.Initialize(GetBookAt(currentOffset * booksPerPage + 0));
+		book2.Initialize(GetBookAt(currentOffset * booksPerPage + 1));
+		book3.Initialize(GetBookAt(currentOffset * booksPerPage + 2));
+		book4.Initialize(GetBookAt(currentOffset * booksPerPage + 3));
 		
 		if (booksBlink != null)
 		{
