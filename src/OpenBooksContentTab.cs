@@ -234,17 +234,21 @@ public class OpenBooksContentTab : MonoBehaviour
 
                 if (closeAfterBuy == true)
                 {
+                    List<BookDescr> openedBooks = new List<BookDescr>();
                     foreach (BookDescr book in notBuyedbooks)
                     {
                         if (currentBook.productId != book.productId)
                         {
                             book.isFree = true;
                             book.isWeeklyOpen = false;
+                            openedBooks.Add(book);
                         }
                     }
                     // The open book's cost is taken out of the charge. With a total of 300 where
                     // the open book costs 100, 200 coins are taken.
                     Singleton<UserData>.instance.AddCoins(-(totalCoinsCost - currentBook.coinsCost));
+                    Singleton<BooksManager>.instance.UpdateBooks(openedBooks, true);
+                    Singleton<BooksManager>.instance.SaveBooks(Singleton<BooksManager>.instance.GetBooks(), true);
 
                     alertKiosk.Close(() =>
                     {
@@ -265,6 +269,7 @@ public class OpenBooksContentTab : MonoBehaviour
 
                     Singleton<UserData>.instance.AddCoins(-totalCoinsCost);
                     Singleton<BooksManager>.instance.UpdateBooks(notBuyedbooks, true);
+                    Singleton<BooksManager>.instance.SaveBooks(Singleton<BooksManager>.instance.GetBooks(), true);
                     Refresh();
                 }
             };

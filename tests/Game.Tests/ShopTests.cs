@@ -207,6 +207,24 @@ public class ShopTests : ShopTest
 	}
 
 	[Fact]
+	public void OpenAllUnlocksTheBooksForTheNextStartToo()
+	{
+		SetCoins(2000);
+		Menu();
+		OpenKiosk();
+		Tap("OpenBooksTab");
+		Tap("OpenAll(Clone)");
+		Run(0.6f);
+		Tap("yes");
+		Run(0.6f);
+		Assert.True(Book("Snowfox").isFree);
+		Restart();
+		StartToMainMenu();
+		Assert.True(Book("Snowfox").isFree);
+		Assert.Equal(650, Coins());
+	}
+
+	[Fact]
 	public void OpenAllShortOfCoinsOffersTheCoinTab()
 	{
 		SetCoins(500);
