@@ -137,7 +137,7 @@ public class PagesManager {
 	}
 
 	/// <summary>
-	/// Returns language element name -&gt; pages in document order. On a desktop platform with no
+	/// Returns language element name -&gt; pages in document order. In the editor with no
 	/// XML file under Assets/Resources/pages the document stays empty, so the "pages" lookup yields
 	/// null and ChildNodes throws.
 	/// </summary>
@@ -154,7 +154,7 @@ public class PagesManager {
 			TextAsset ta = Resources.Load("pages/" + fileName,typeof(TextAsset)) as TextAsset;
 			doc.LoadXml(ta.text);
 		}
-		else if( System.IO.File.Exists( CustomFunctions.CombinePath(Application.dataPath,"Resources","pages",fileName + ".xml") ) )
+		else if( !Application.isEditor || System.IO.File.Exists( CustomFunctions.CombinePath(Application.dataPath,"Resources","pages",fileName + ".xml") ) )
 		{
 			TextAsset ta = Resources.Load("pages/" + fileName,typeof(TextAsset)) as TextAsset;
 			doc.LoadXml(ta.text);
