@@ -15,6 +15,7 @@ namespace ParentControl
         public bool parentControlEnabled = true;
 
         Action onInit = null;
+        bool loading = false;
         Action onParentControlSuccess = null;
         Action onParentControlFail = null;
 
@@ -43,12 +44,16 @@ namespace ParentControl
             {
                 if (onFinish != null)
                 {
-                    onInit = onFinish;
+                    onInit += onFinish;
                 }
 
-                // Each call made before loading finishes starts another additive load and replaces
-                // the stored callback.
-                StartCoroutine( ParentControlInitialise() );
+                // Calls made before loading finishes share the one additive load and add to the
+                // stored callback.
+                if (!loading)
+                {
+                    loading = true;
+                    StartCoroutine( ParentControlInitialise() );
+                }
             }
         }
 
@@ -67,6 +72,7 @@ namespace ParentControl
             }
 
             initialized = true;
+            loading = false;
 
             if (onInit != null)
             {
@@ -104,7 +110,7 @@ namespace ParentControl
                     return;
                 }
 
-                if (initialized)
+                if (initialized && !processing)
                 {
                     if (onSuccess != null)
                     {
