@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 
 /// <summary>
 /// Key-to-string constants loaded from a file in the caches folder and then refreshed from the
@@ -27,7 +28,14 @@ public class ParseConstants : Singleton<ParseConstants>
 
         filePath = iOSBinding.instance.GetCachesDirectory() + "/Parse.constants";
 
-        Load();
+        try
+        {
+            Load();
+        }
+        catch (EndOfStreamException)
+        {
+            // A cut-off file keeps the constants as they are; the backend refresh still runs.
+        }
 
         StartCoroutine(ReceiveConstantsFromParse());
     }
@@ -40,11 +48,16 @@ public class ParseConstants : Singleton<ParseConstants>
     {
         if (constants.ContainsKey(key))
         {
+            float result;
+            if (float.TryParse(constants[key], NumberStyles.Float, CultureInfo.InvariantCulture, out result))
+            {
+                return result;
+            }
             return float.Parse(constants[key]);
         }
 
-        // defaultValue.ToString and float.Parse both use the current culture.
-        constants.Add(key, defaultValue.ToString());
+        // Text is read as dot-decimal first, then in the current culture; defaults are stored dot-decimal.
+        constants.Add(key, defaultValue.ToString(CultureInfo.InvariantCulture));
 
         Save();
             
