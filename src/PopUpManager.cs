@@ -85,6 +85,8 @@ public class PopUpManager : MonoBehaviour
 
         private popupIconType currentType;
 
+        private int stateVersion;
+
         public popupIconType GetState(){
             return currentType;
         }
@@ -109,10 +111,13 @@ public class PopUpManager : MonoBehaviour
                     break;
                 }
             currentButton.enabled=false;
+            int version = ++stateVersion;
             Tween.OpacityTo(currentButton.button,
                                      "to", 0,
                                      "time", 1,
                                      "oncomplete", new TweenCallback(() =>{
+                                         if (version != stateVersion)
+                                             return;
                                          CustomFunctions.SetActiveRecursively(currentButton.gameObject, false);
                                          SetState(popupIconType.UNACTIVE);
                                      }));
@@ -191,6 +196,7 @@ public class PopUpManager : MonoBehaviour
         /// the new state is switched on at full opacity (half for unactive).
         /// </summary>
         public void ChangeState(popupIconType type){
+            stateVersion++;
             if (activeButton != null)
                 activeButton.gameObject.SetActive(false);
             if (unactivButton != null)
