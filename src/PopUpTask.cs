@@ -117,6 +117,7 @@ public class PopUpTask : PopUpBase
                          // Played is called only after the last object reaches the shelf, then
                          // half a second later.
                          if(objectsToFind!=null && objectsToFind.Length==objectCount){
+                             CancelInvoke("Played");
                              Invoke("Played", 0.5f);
                          }
                      }));
