@@ -650,6 +650,7 @@ public class Rotate : MonoBehaviour
     }
 	
 	public static bool allHard = true;
+	private bool lastHardSet = false;
 
     void Update()
     {
@@ -953,9 +954,10 @@ public class Rotate : MonoBehaviour
                         allNormal = false;
                     }
                 }
-                if (allHard == true)
+                if ((allHard == true) && (lastHardSet == false))
                 {
-                    // LastHard flips each frame this runs, alternating 1 and 0.
+                    lastHardSet = true;
+                    // LastHard is written once per win: 1 the first time, 0 on later wins.
                     if (!Singleton<BookStorePrefs>.instance.HasKey("LastHard"))
                     {
                         Singleton<BookStorePrefs>.instance.SetInt("LastHard", 1);
@@ -1280,6 +1282,7 @@ public class Rotate : MonoBehaviour
         ClickMusic(shining);
         levelComplete = true;
         colCount = 0;
+        lastHardSet = false;
         CustomFunctions.SetActiveRecursively(help.gameObject, false);
         // In level_type, 2 means solved on difficulty 0 and 3 means solved on the other
         // difficulty. 1 is unlocked and 0 is locked, going by the unlock updates below.
