@@ -407,6 +407,7 @@ public class SBMaze : PopUpBase
         volkMO.SelfDestroy();
         isInitialized = false;
         isPlayersInited = false;
+        lastBeast = false;
 
         isHalfWayPlayed = false;
         swordCollected = 0;
@@ -787,6 +788,7 @@ public class SBMaze : PopUpBase
         kustiDestroyed = 0;
         kustiDestroyTapCount = 0;
         isHalfWayPlayed = false;
+        lastBeast = false;
 
         kabanMO.Show(0.3f);
         medvedMO.Show(0.3f);
