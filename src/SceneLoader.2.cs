@@ -223,10 +223,12 @@ public partial class SceneLoader : MonoBehaviour {
 			}
 	
 			// remove obb
+			if (Directory.Exists(destFileName)) {
 				string[] delList = Directory.GetFiles(destFileName, "*.zip");
 				foreach (string delFile in delList) {
 					File.Delete (delFile);
 				}
+			}
 		}
 
 		
