@@ -85,15 +85,15 @@ public class SettingsHandlerRu : MonoBehaviour
   {
     if (show)
     {
-      // The first frame draws from the start volumes with a minimum of 0.5; later frames use the
+      // The first frame draws from the start volumes with a minimum of 0; later frames use the
       // current values with a minimum of 0.
       if (firstTime)
       {
         GUI.skin = soundSkin;
-        sound = GUI.HorizontalSlider(new Rect(scrollPos, Screen.height / 3 - 30, scrollSize, 40), start_volume_sound, .5f, .99f);
+        sound = GUI.HorizontalSlider(new Rect(scrollPos, Screen.height / 3 - 30, scrollSize, 40), start_volume_sound, .0f, .99f);
 
         GUI.skin = musicSkin;
-        music = GUI.HorizontalSlider(new Rect(scrollPos, Screen.height / 2 - 30, scrollSize, 40), start_volume_music, .5f, .99f);
+        music = GUI.HorizontalSlider(new Rect(scrollPos, Screen.height / 2 - 30, scrollSize, 40), start_volume_music, .0f, .99f);
         firstTime = false;
       }
       else
