@@ -29,6 +29,7 @@ public class StateAnimate : MonoBehaviour
             return;
         isPlaying = true;
         prevState = bookObject.currentState;
+        currentState = startFrame;
         StartCoroutine("Run");
     }
 
@@ -49,9 +50,9 @@ public class StateAnimate : MonoBehaviour
             if (isPlaying == false)
                 yield break;
             
-            // Wraps within the range: with startFrame 2 and endFrame 4 (3 frames), currentState 0
-            // gives 3 and 3 gives 3 % 3 + 2 = 2.
-            currentState = (currentState + 1) % (endFrame - startFrame + 1) + startFrame;
+            // Wraps within the range: with startFrame 2 and endFrame 4 (3 frames), currentState 2
+            // gives 3 and 4 gives 2.
+            currentState = (currentState - startFrame + 1) % (endFrame - startFrame + 1) + startFrame;
             
             bookObject.currentState = currentState;
             
