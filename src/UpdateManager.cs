@@ -47,7 +47,9 @@ public class UpdateManager : Singleton<UpdateManager>
 			if (locale == "ru") {
 				if (prevVersion < 108) {
 					Debug.Log (" if(prevVersion < 108) prevVersion " + prevVersion);
-					System.IO.Directory.Delete (destFileName, true);
+					if (System.IO.Directory.Exists (destFileName)) {
+						System.IO.Directory.Delete (destFileName, true);
+					}
 					needToExtractObb = true;
 					
 					foreach (BookDescr book in books) {
