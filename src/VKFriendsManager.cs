@@ -471,7 +471,9 @@ public class VKFriendsManager : Singleton<VKFriendsManager>
 				}
 				else
 				{
-					friendsDic[key].image = new Texture2D(www.texture.width, www.texture.height, TextureFormat.ETC_RGB4, false);
+					Texture2D downloadedTexture = www.texture;
+					friendsDic[key].image = new Texture2D(downloadedTexture.width, downloadedTexture.height, TextureFormat.ETC_RGB4, false);
+					UnityEngine.Object.Destroy(downloadedTexture);
 					www.LoadImageIntoTexture(friendsDic[key].image as Texture2D);
 					www.Dispose();
 					www = null;
