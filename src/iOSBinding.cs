@@ -101,11 +101,13 @@ public class iOSBinding : Singleton<iOSBinding> {
 	public bool hasInternetConnection()
 	{
 		bool hasInternet = true;
-		// In the editor the answer is always true. Elsewhere a Java class is called, which needs
-		// an Android player.
-		if (!Application.isEditor) {
+		// In the editor the answer is always true. On an Android player a Java class is called;
+		// other players use Unity's reachability.
+		if (!Application.isEditor && Application.platform == RuntimePlatform.Android) {
 			AndroidJavaClass internet = new AndroidJavaClass ("com.dorvitia.utils.ConnectionDetector");
 			hasInternet = internet.CallStatic<bool> ("isConnectingToInternet");
+		} else if (!Application.isEditor) {
+			hasInternet = Application.internetReachability != NetworkReachability.NotReachable;
 		}
 		return hasInternet;
 	}

@@ -8,6 +8,12 @@ namespace UnityEngine
 		Android = 11
 	}
 
+	public enum NetworkReachability
+	{
+		NotReachable = 0,
+		ReachableViaLocalAreaNetwork = 2
+	}
+
 	public enum Space
 	{
 		World = 0,
