@@ -27,7 +27,7 @@ public class tree_movements : MonoBehaviour
 		leavesRand = new System.Collections.Generic.List<int>();
 		
 		leavesRand = new System.Collections.Generic.List<int>();
-		for(int i = 0; i < frontLeaves.Length; i++)
+		for(int i = 0; i < Mathf.Max(leaves.Length, frontLeaves.Length); i++)
 		{
 			// Random.Range(0,0) returns 0, so all leaves share one phase.
 			leavesRand.Add(Random.Range(0,0));
@@ -64,7 +64,7 @@ public class tree_movements : MonoBehaviour
 	
 	private void leavesUpdate()
 	{
-		// leavesRand holds one entry per front leaf, so leaves cannot be longer than frontLeaves.
+		// leavesRand holds one entry per leaf of the longer of leaves and frontLeaves.
 		for(int i = 0; i < leaves.Length; i++)
 		{
 			leaves[i].transform.eulerAngles = new Vector3(-90 + Mathf.Sin(Time.time * 2 + leavesRand[i] )*1.5f,
