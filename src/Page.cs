@@ -200,10 +200,11 @@ public class Page : MonoBehaviour
 			{
 				string ext = Path.GetExtension(leftTextureName);
 				
-				// PNG textures are not passed to UnloadResourceAsset here. Only the reference is
-				// dropped.
+				// PNG textures are not passed to UnloadResourceAsset here; they are destroyed.
 				if (!ext.Trim().Contains("png"))
 					Singleton<AssetBundleManager2>.instance.UnloadResourceAsset(leftTexture);
+				else
+					Destroy(leftTexture);
 			}
 			else
 			{
@@ -224,6 +225,8 @@ public class Page : MonoBehaviour
 				
 				if (!ext.Trim().Contains("png"))
 					Singleton<AssetBundleManager2>.instance.UnloadResourceAsset(rightTexture);
+				else
+					Destroy(rightTexture);
 			}
 			else
 			{
@@ -391,7 +394,9 @@ public class Page : MonoBehaviour
 		
 		if (leftTexture != null)
 		{
-			if (isLTextureFromResources)
+			if (isLTextureFromResources && Path.GetExtension(leftTextureName).Trim().Contains("png"))
+				Destroy(leftTexture);
+			else if (isLTextureFromResources)
 					Singleton<AssetBundleManager2>.instance.UnloadResourceAsset(leftTexture);
 			else
 				Singleton<AssetBundleManager2>.instance.unloadAsset(leftTexture);
@@ -399,7 +404,9 @@ public class Page : MonoBehaviour
 		
 		if (rightTexture != null)
 		{
-			if (isRTextureFromResources)
+			if (isRTextureFromResources && Path.GetExtension(rightTextureName).Trim().Contains("png"))
+				Destroy(rightTexture);
+			else if (isRTextureFromResources)
 					Singleton<AssetBundleManager2>.instance.UnloadResourceAsset(rightTexture);
 			else
 				Singleton<AssetBundleManager2>.instance.unloadAsset(rightTexture);
