@@ -129,9 +129,7 @@ public class M2BooksShelf : MonoBehaviour {
     }
     
     void Update() {
-        // GetKey stays true while the key is held, so loadLevel can run on several frames in a
-        // row.
-        if ( Input.GetKey(KeyCode.Escape) ) {
+        if ( Input.GetKeyDown(KeyCode.Escape) ) {
           loadLevel();
         }
     } 
