@@ -19,7 +19,7 @@ public static partial class Scenes
 		}
 	}
 
-	// Where the pop-up games go (issue 13): called for every book scene once its scene pages
+	// Where the pop-up games go: called for every book scene once its scene pages
 	// (book.scenes: "scene1", "scene2") are built. Put games on those pages (their BookObjects are in
 	// page.objects, their events under the page) or add pages with ScenePage and list them in the page
 	// list named by book.xmlFileName.

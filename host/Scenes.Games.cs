@@ -1,4 +1,4 @@
-// The scene table's part for the pop-up games of the book scenes (issue 13): what the scene files would hold
+// The scene table's part for the pop-up games of the book scenes: what the scene files would hold
 // for each game (its PopUpBase objects with their inspector values, the close button and the dimming pixel),
 // in the GUI corner where the GUI camera sees them over the book, and on the scene page the PopUpManager
 // with one icon per game, the EventShowPopUp that lights the icon when the page starts and the picture
