@@ -41,9 +41,9 @@ public class AlertOpenBooks : AlertBase
 	
 		CoreText ct = CoreText.sharedObject();
 		title.text = ct.getCurrentLocale("main_alert_open_books_title1");
-		((GKBase)title).ForceUpdateMesh();
+		title.ForceUpdateMesh();
 		title2.text = ct.getCurrentLocale("main_alert_open_books_title2");
-		((GKBase)title2).ForceUpdateMesh();
+		title2.ForceUpdateMesh();
 		// Counts other than 1 to 3 set no body text or positions; counts above 3 still index books
 		// past the three layouts.
 		if (count == 1)
@@ -71,7 +71,7 @@ public class AlertOpenBooks : AlertBase
 			books[2].pos = threeBooksPositions[2];
 			books[2].isLeftShadow = false;
 		}
-		((GKBase)text).ForceUpdateMesh();
+		text.ForceUpdateMesh();
 		
 		// books must hold at least count items; their pos must already be assigned because
 		// Initialize reads it.

@@ -23,9 +23,9 @@ public class AlertOpenStandAloneBook : AlertBase
 		yesText.text = ct.getCurrentLocale("main_alerttapjoy_yestext");
 		noText.text = ct.getCurrentLocale("main_alerttapjoy_notext");
 	
-		((GKBase)mainText).ForceUpdateMesh();
-		((GKBase)yesText).ForceUpdateMesh();
-		((GKBase)noText).ForceUpdateMesh();
+		mainText.ForceUpdateMesh();
+		yesText.ForceUpdateMesh();
+		noText.ForceUpdateMesh();
 	
 		// Handlers are attached each enable; OnDisable clears the delegates entirely, so none pile
 		// up.

@@ -31,40 +31,40 @@ public class GameKitChild : GameKit
         gameObject.transform.localPosition = Vector3.zero;
         gameObject.transform.localScale = Vector3.one;
         GKObject gkObject = gameObject.AddComponent<GKObject>();
-        ((GKBase)gkObject).mesh = (Mesh) null;
-        int width = ((Texture)image).width;
-        int height = ((Texture)image).height;
+        gkObject.mesh = null;
+        int width = image.width;
+        int height = image.height;
         Material material;
-        if ((UnityEngine.Object) alphaMask == (UnityEngine.Object) null)
+        if (alphaMask == null)
         {
             material = new Material(GameKitChild.defaultMaterial1);
-            material.mainTexture = (Texture) image;
+            material.mainTexture = image;
         }
         else
         {
             material = new Material(GameKitChild.customMaterial1);
-            material.mainTexture = (Texture) image;
-            material.SetTexture("_AlphaTex", (Texture) alphaMask);
+            material.mainTexture = image;
+            material.SetTexture("_AlphaTex", alphaMask);
         }
         material.mainTextureOffset = imageOffset;
         material.mainTextureScale = imageScale;
-        ((GKBase)gkObject).materials = new Material[1]
+        gkObject.materials = new Material[1]
         {
             material
         };
         // One vertex per grid corner: a 2 by 1 grid has 3 by 2 = 6 vertices.
         gkObject.vertices = new Vector3[(dicex + 1) * (dicey + 1)];
         gkObject.uvs = new Vector2[gkObject.vertices.Length];
-        ((GKBase)gkObject).colors = new Color[gkObject.vertices.Length];
+        gkObject.colors = new Color[gkObject.vertices.Length];
         // Six indices per cell form two triangles; the two extra slots at the front are filled
         // below, outside the cell loop.
         gkObject.triangles = new int[dicex * dicey * 3 * 2 + 2];
         float num1 = 0.0f;
         for (int index = 0; index < dicex; ++index)
-            num1 += diceXScale[index] * width / (float) dicex / 100f;
+            num1 += diceXScale[index] * width / dicex / 100f;
         float num2 = 0.0f;
         for (int index = 0; index < dicey; ++index)
-            num2 += diceYScale[index] * height / (float) dicey / 100f;
+            num2 += diceYScale[index] * height / dicey / 100f;
         // Shifts the grid so the chosen anchor lands at the local origin; any anchor not listed
         // stays centered.
         Vector3 vector3 = new Vector3(-num1 / 2f, -num2 / 2f);
@@ -117,7 +117,7 @@ public class GameKitChild : GameKit
             for (int index4 = 0; index4 <= dicex; ++index4)
             {
                 gkObject.vertices[index1] = new Vector3(num5, num3) + vector3;
-                ((GKBase)gkObject).colors[index1] = Color.white;
+                gkObject.colors[index1] = Color.white;
                 gkObject.uvs[index1] = new Vector2(num6, num4);
                 // The last column and row only add corner vertices, since no cell starts there.
                 if (index4 != dicex && index3 != dicey)
@@ -132,19 +132,19 @@ public class GameKitChild : GameKit
                 ++index1;
                 if (index4 != dicex)
                 {
-                    num5 += diceXScale[index4] * width / (float) dicex / 100f;
-                    num6 += 1f / (float) dicex;
+                    num5 += diceXScale[index4] * width / dicex / 100f;
+                    num6 += 1f / dicex;
                 }
             }
             if (index3 != dicey)
             {
-                num3 += diceYScale[index3] * height / (float) dicey / 100f;
-                num4 += 1f / (float) dicey;
+                num3 += diceYScale[index3] * height / dicey / 100f;
+                num4 += 1f / dicey;
             }
         }
-        ((Component)gkObject).gameObject.AddComponent<MeshFilter>();
-        ((Component)gkObject).gameObject.AddComponent<MeshRenderer>();
-        ((GKBase)gkObject).ForceUpdateMesh();
+        gkObject.gameObject.AddComponent<MeshFilter>();
+        gkObject.gameObject.AddComponent<MeshRenderer>();
+        gkObject.ForceUpdateMesh();
         return gkObject;
     }
 
@@ -162,16 +162,16 @@ public class GameKitChild : GameKit
     {
         Vector2 imageOffset = new Vector2(0.0f, 0.0f);
         Vector2 imageScale = new Vector2(1f, 1f);
-        float[] diceXScale = new float[1] { width / (float) ((Texture)image).width };
-        float[] diceYScale = new float[1] { height / (float) ((Texture)image).height };
+        float[] diceXScale = new float[1] { width / image.width };
+        float[] diceYScale = new float[1] { height / image.height };
         return GameKitChild.CreateMobileDicedObjectWithTiling(parent, name, image, anchor, 1, 1, diceXScale, diceYScale, imageOffset, imageScale);
     }
     public static GKObject CreateMobileDicedObject(Transform parent, string name, Texture2D image, GameKit.Anchor anchor, float width, float height, Texture2D alphaMask)
     {
         Vector2 imageOffset = new Vector2(0.0f, 0.0f);
         Vector2 imageScale = new Vector2(1f, 1f);
-        float[] diceXScale = new float[1] { width / (float) ((Texture)image).width };
-        float[] diceYScale = new float[1] { height / (float) ((Texture)image).height };
+        float[] diceXScale = new float[1] { width / image.width };
+        float[] diceYScale = new float[1] { height / image.height };
         return GameKitChild.CreateMobileDicedObjectWithTiling(parent, name, image, anchor, 1, 1, diceXScale, diceYScale, imageOffset, imageScale, alphaMask);
     }
 
