@@ -3,8 +3,8 @@ using UnityEngine;
 
 public class GameKitChild : GameKit
 {
-    public static Material defaultMaterial1;
-    public static Material customMaterial1;
+    public static Material alphaBlendedMaterial;
+    public static Material alphaMaskMaterial;
     /// <summary>
     /// Overload without an alpha mask; the plain alpha-blended material is used.
     /// </summary>
@@ -22,10 +22,10 @@ public class GameKitChild : GameKit
     {
         // Base materials are shared and created once; each object then gets its own copy so its
         // texture and tiling stay separate.
-        if (GameKitChild.defaultMaterial1 == null)
-            GameKitChild.defaultMaterial1 = new Material(Shader.Find("GameKit/Alpha Blended"));
-        if (GameKitChild.customMaterial1 == null)
-            GameKitChild.customMaterial1 = new Material(Shader.Find("Custom/AlphaMask"));
+        if (GameKitChild.alphaBlendedMaterial == null)
+            GameKitChild.alphaBlendedMaterial = new Material(Shader.Find("GameKit/Alpha Blended"));
+        if (GameKitChild.alphaMaskMaterial == null)
+            GameKitChild.alphaMaskMaterial = new Material(Shader.Find("Custom/AlphaMask"));
         GameObject gameObject = new GameObject(name);
         gameObject.transform.parent = parent;
         gameObject.transform.localPosition = Vector3.zero;
@@ -37,12 +37,12 @@ public class GameKitChild : GameKit
         Material material;
         if (alphaMask == null)
         {
-            material = new Material(GameKitChild.defaultMaterial1);
+            material = new Material(GameKitChild.alphaBlendedMaterial);
             material.mainTexture = image;
         }
         else
         {
-            material = new Material(GameKitChild.customMaterial1);
+            material = new Material(GameKitChild.alphaMaskMaterial);
             material.mainTexture = image;
             material.SetTexture("_AlphaTex", alphaMask);
         }
@@ -59,87 +59,87 @@ public class GameKitChild : GameKit
         // Six indices per cell form two triangles; the two extra slots at the front are filled
         // below, outside the cell loop.
         gkObject.triangles = new int[dicex * dicey * 3 * 2 + 2];
-        float num1 = 0.0f;
+        float gridWidth = 0.0f;
         for (int index = 0; index < dicex; ++index)
-            num1 += diceXScale[index] * width / dicex / 100f;
-        float num2 = 0.0f;
+            gridWidth += diceXScale[index] * width / dicex / 100f;
+        float gridHeight = 0.0f;
         for (int index = 0; index < dicey; ++index)
-            num2 += diceYScale[index] * height / dicey / 100f;
+            gridHeight += diceYScale[index] * height / dicey / 100f;
         // Shifts the grid so the chosen anchor lands at the local origin; any anchor not listed
         // stays centered.
-        Vector3 vector3 = new Vector3(-num1 / 2f, -num2 / 2f);
+        Vector3 offset = new Vector3(-gridWidth / 2f, -gridHeight / 2f);
         switch (anchor)
         {
             case GameKit.Anchor.BottomLeft:
-                vector3 = new Vector3(0.0f, -num2);
+                offset = new Vector3(0.0f, -gridHeight);
                 break;
             case GameKit.Anchor.BottomCenter:
-                vector3 = new Vector3(-num1 / 2f, -num2);
+                offset = new Vector3(-gridWidth / 2f, -gridHeight);
                 break;
             case GameKit.Anchor.BottomRight:
-                vector3 = new Vector3(-num1, -num2);
+                offset = new Vector3(-gridWidth, -gridHeight);
                 break;
             case GameKit.Anchor.CenterLeft:
-                vector3 = new Vector3(0.0f, -num2 / 2f);
+                offset = new Vector3(0.0f, -gridHeight / 2f);
                 break;
             case GameKit.Anchor.CenterCenter:
-                vector3 = new Vector3(-num1 / 2f, -num2 / 2f);
+                offset = new Vector3(-gridWidth / 2f, -gridHeight / 2f);
                 break;
             case GameKit.Anchor.CenterRight:
-                vector3 = new Vector3(-num1, -num2 / 2f);
+                offset = new Vector3(-gridWidth, -gridHeight / 2f);
                 break;
             case GameKit.Anchor.TopLeft:
-                vector3 = new Vector3(0.0f, 0.0f);
+                offset = new Vector3(0.0f, 0.0f);
                 break;
             case GameKit.Anchor.TopCenter:
-                vector3 = new Vector3(-num1 / 2f, 0.0f);
+                offset = new Vector3(-gridWidth / 2f, 0.0f);
                 break;
             case GameKit.Anchor.TopRight:
-                vector3 = new Vector3(-num1, 0.0f);
+                offset = new Vector3(-gridWidth, 0.0f);
                 break;
         }
         // The offset is rounded to hundredths; -0.755 becomes -0.76.
-        vector3.x = Mathf.Round(vector3.x * 100f) / 100f;
-        vector3.y = Mathf.Round(vector3.y * 100f) / 100f;
-        int index1 = 0;
-        int index2 = 2;
+        offset.x = Mathf.Round(offset.x * 100f) / 100f;
+        offset.y = Mathf.Round(offset.y * 100f) / 100f;
+        int vertex = 0;
+        int triangleIndex = 2;
         gkObject.triangles[0] = 1;
         gkObject.triangles[1] = gkObject.triangles.Length - 2;
-        float num3 = 0.0f;
-        float num4 = 0.0f;
+        float y = 0.0f;
+        float v = 0.0f;
         // Rows grow upward in y and UV v from the offset; the positions advance by each cell's own
         // scale while UVs advance in equal steps, so a stretched cell still shows an even share of
         // the texture.
-        for (int index3 = 0; index3 <= dicey; ++index3)
+        for (int row = 0; row <= dicey; ++row)
         {
-            float num5 = 0.0f;
-            float num6 = 0.0f;
-            for (int index4 = 0; index4 <= dicex; ++index4)
+            float x = 0.0f;
+            float u = 0.0f;
+            for (int column = 0; column <= dicex; ++column)
             {
-                gkObject.vertices[index1] = new Vector3(num5, num3) + vector3;
-                gkObject.colors[index1] = Color.white;
-                gkObject.uvs[index1] = new Vector2(num6, num4);
+                gkObject.vertices[vertex] = new Vector3(x, y) + offset;
+                gkObject.colors[vertex] = Color.white;
+                gkObject.uvs[vertex] = new Vector2(u, v);
                 // The last column and row only add corner vertices, since no cell starts there.
-                if (index4 != dicex && index3 != dicey)
+                if (column != dicex && row != dicey)
                 {
-                    gkObject.triangles[index2++] = index1 + 1;
-                    gkObject.triangles[index2++] = index1;
-                    gkObject.triangles[index2++] = index1 + dicex + 1;
-                    gkObject.triangles[index2++] = index1 + dicex + 2;
-                    gkObject.triangles[index2++] = index1 + 1;
-                    gkObject.triangles[index2++] = index1 + dicex + 1;
+                    gkObject.triangles[triangleIndex++] = vertex + 1;
+                    gkObject.triangles[triangleIndex++] = vertex;
+                    gkObject.triangles[triangleIndex++] = vertex + dicex + 1;
+                    gkObject.triangles[triangleIndex++] = vertex + dicex + 2;
+                    gkObject.triangles[triangleIndex++] = vertex + 1;
+                    gkObject.triangles[triangleIndex++] = vertex + dicex + 1;
                 }
-                ++index1;
-                if (index4 != dicex)
+                ++vertex;
+                if (column != dicex)
                 {
-                    num5 += diceXScale[index4] * width / dicex / 100f;
-                    num6 += 1f / dicex;
+                    x += diceXScale[column] * width / dicex / 100f;
+                    u += 1f / dicex;
                 }
             }
-            if (index3 != dicey)
+            if (row != dicey)
             {
-                num3 += diceYScale[index3] * height / dicey / 100f;
-                num4 += 1f / dicey;
+                y += diceYScale[row] * height / dicey / 100f;
+                v += 1f / dicey;
             }
         }
         gkObject.gameObject.AddComponent<MeshFilter>();
