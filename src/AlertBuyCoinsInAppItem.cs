@@ -42,14 +42,14 @@ public class AlertBuyCoinsInAppItem : MonoBehaviour
 			}
 			else
 			{
-				GKText component = CustomFunctions.CloneGkText(coins_value, inApp.coinsCost.ToString("N0"));
+				GKText coinsText = CustomFunctions.CloneGkText(coins_value, inApp.coinsCost.ToString("N0"));
 				// DestroyImmediate removes the template text at once, so the clone takes its place
 				// without a duplicate in the same frame.
 				UnityEngine.Object.DestroyImmediate(coins_value.gameObject);
-				coins_value = component;
-				GKText component2 = CustomFunctions.CloneGkText(money_price, Singleton<Billing>.instance.GetPrice(inApp.Id));
+				coins_value = coinsText;
+				GKText priceText = CustomFunctions.CloneGkText(money_price, Singleton<Billing>.instance.GetPrice(inApp.Id));
 				UnityEngine.Object.DestroyImmediate(money_price.gameObject);
-				money_price = component2;
+				money_price = priceText;
 				// Items with a zero local price keep their price label hidden; UpdatePrice also
 				// leaves them hidden.
 				if(inApp.priceInLocalCurrency == 0m)
