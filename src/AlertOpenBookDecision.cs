@@ -123,8 +123,8 @@ public class AlertOpenBookDecision : UnityEngine.MonoBehaviour
 		{
 			// Declared before assignment so the lambda can refer to itself and unhook after one
 			// run.
-			EventDelegate dummyDelegate = null;
-			dummyDelegate = new EventDelegate(() =>
+			EventDelegate hidePixel = null;
+			hidePixel = new EventDelegate(() =>
 			{
 				pixel.alpha = 0;
 				pixel.gameObject.SetActive(false);
@@ -134,11 +134,11 @@ public class AlertOpenBookDecision : UnityEngine.MonoBehaviour
 					tempGkEvent = null;
 				}
 
-				if(dummyDelegate != null)
-				tp.RemoveOnFinished(dummyDelegate);
+				if(hidePixel != null)
+				tp.RemoveOnFinished(hidePixel);
 			});
 			
-			tp.SetOnFinished(dummyDelegate);
+			tp.SetOnFinished(hidePixel);
 		}
 	}
 }

@@ -135,19 +135,19 @@ public class AlertSmallInform : UnityEngine.MonoBehaviour
 		{
 			// Declared before assignment so the lambda can refer to itself and unhook after one
 			// run.
-			EventDelegate dummyDelegate = null;
-			dummyDelegate = new EventDelegate(() =>
+			EventDelegate hidePixel = null;
+			hidePixel = new EventDelegate(() =>
 			{
 				pixel.alpha = 0;
 				pixel.gameObject.SetActive(false);
 				gkpixel.onTap = tempGkEvent;
 				tempGkEvent = null;
 
-				if(dummyDelegate != null)
-				tp.RemoveOnFinished(dummyDelegate);
+				if(hidePixel != null)
+				tp.RemoveOnFinished(hidePixel);
 			});
 			
-			tp.SetOnFinished(dummyDelegate);
+			tp.SetOnFinished(hidePixel);
 		}
 	}
 }
