@@ -539,7 +539,7 @@ public class Cover : MonoBehaviour {
 			// Each of the 20 steps is 3/20 = 0.15 units long, so a strip is PAGE_WIDTH long. After
 			// each step the heading turns 40% of the way toward the anchor point, which bends the
 			// strip toward it.
-			pos_top1 += new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * 3.0f / 20.0f;		
+			pos_top1 += new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * PAGE_WIDTH / COLUMNS;		
 			float old_angle3 = Mathf.Atan2(left0.z - pos_top1.z, left0.x - pos_top1.x);
 			// Atan2 results above 0.1 are brought down by 2PI so the heading stays on the negative
 			// side and does not swing the long way round.
@@ -571,7 +571,7 @@ public class Cover : MonoBehaviour {
 			vertices[index ++] = new Vector3 (pos_top1.x, PAGE_HEIGHT / 2, pos_top1.z);
 			uvs[index] = new Vector2(1 - i / (float)COLUMNS, 1 - lerp);
 			vertices[index ++] = new Vector3 (pos_top1.x, -PAGE_HEIGHT / 2, pos_top1.z);
-			pos_top1 += new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * 3.0f / 20.0f;		
+			pos_top1 += new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * PAGE_WIDTH / COLUMNS;		
 			float old_angle3 = Mathf.Atan2(min_pos.z - pos_top1.z, min_pos.x - pos_top1.x);
 			if(old_angle3 > 0.1f) {
 				old_angle3 = old_angle3 - Mathf.PI * 2f;
@@ -598,7 +598,7 @@ public class Cover : MonoBehaviour {
 			vertices[index ++] = new Vector3 (pos_top1.x, PAGE_HEIGHT / 2, pos_top1.z);
 			uvs[index] = new Vector2(1 - i / (float)COLUMNS, 0);
 			vertices[index ++] = new Vector3 (pos_top1.x, -PAGE_HEIGHT / 2, pos_top1.z);
-			pos_top1 += new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * 3.0f / 20.0f;		
+			pos_top1 += new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * PAGE_WIDTH / COLUMNS;		
 			float old_angle3 = Mathf.Atan2(right0.z - pos_top1.z, right0.x - pos_top1.x);
 			if(old_angle3 > 0.1f) {
 				old_angle3 = old_angle3 - Mathf.PI * 2f;
@@ -625,7 +625,7 @@ public class Cover : MonoBehaviour {
 			vertices[index ++] = new Vector3 (pos_top1.x, PAGE_HEIGHT / 2, pos_top1.z);
 			uvs[index] = new Vector2(1 - i / (float)COLUMNS, 1 - lerp);
 			vertices[index ++] = new Vector3 (pos_top1.x, -PAGE_HEIGHT / 2, pos_top1.z);
-			pos_top1 += new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * 3.0f / 20.0f;		
+			pos_top1 += new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * PAGE_WIDTH / COLUMNS;		
 			float old_angle3 = Mathf.Atan2(max_pos.z - pos_top1.z, max_pos.x - pos_top1.x);
 			if(old_angle3 > 0.1f) {
 				old_angle3 = old_angle3 - Mathf.PI * 2f;
