@@ -431,7 +431,7 @@ public class Rotate : MonoBehaviour
                         }
 
                         GameObject stars = new GameObject();
-                        StarDustScene component = stars.AddComponent<StarDustScene>();
+                        StarDustScene starDustScene = stars.AddComponent<StarDustScene>();
                         Color colLines = matForLines.color;
                         // Difficulty 0 starts with the lines invisible. setAlfa then fades them in
                         // as the player gets close to the solution. Other difficulties show them
@@ -446,10 +446,10 @@ public class Rotate : MonoBehaviour
                         }
                         matForLines.color = colLines;
 
-                        component.matForLines = matForLines;
-                        component.GetPointsForLevel(Singleton<BookStorePrefs>.instance.GetInt("CurrentPicture"));
-                        component.DrawStars();
-                        component.ConnectStarsOnTheScene();
+                        starDustScene.matForLines = matForLines;
+                        starDustScene.GetPointsForLevel(Singleton<BookStorePrefs>.instance.GetInt("CurrentPicture"));
+                        starDustScene.DrawStars();
+                        starDustScene.ConnectStarsOnTheScene();
                         
                         // The second tutorial level, tale 0 and level 1, shows the hint point and
                         // line again after a 1.5 s delay.

@@ -66,36 +66,36 @@ public class StarDustScene: MonoBehaviour
 	protected void addStars(string text, bool isBigPoints)
 	{
 
-		string[] text1;
-		string[] text2;
+		string[] pointsAndFov;
+		string[] points;
 		if (!isBigPoints)
 		{
-			text1 = text.Split(':');
-			strFOV = float.Parse(text1[1]);
-			text2 = text1[0].Split(',');
+			pointsAndFov = text.Split(':');
+			strFOV = float.Parse(pointsAndFov[1]);
+			points = pointsAndFov[0].Split(',');
 		}
 		else
 		{
-			text2 = text.Split(',');
+			points = text.Split(',');
 		}	
 		if(!isBigPoints)
 		{
-			pointsCoordinates = new float [text2.Length, 3];
-			contourFinishedAtThisPoint = new bool[text2.Length];
+			pointsCoordinates = new float [points.Length, 3];
+			contourFinishedAtThisPoint = new bool[points.Length];
 		}
 		else
 		{
-			bigPointCoordinates = new float [text2.Length, 3];
+			bigPointCoordinates = new float [points.Length, 3];
 		}
 		
 		if(!isBigPoints)
-			numberOfStars = text2.Length;
+			numberOfStars = points.Length;
 		else
-			numberOfBigStars = text2.Length;
+			numberOfBigStars = points.Length;
 		
 		int j = 0;
 		string[] testString;
-		foreach (string str  in text2)
+		foreach (string str  in points)
 		{
 			testString =  str.Split('/');
 			if(str.Length == 1)
