@@ -721,8 +721,11 @@ public class BasniMaze : PopUpBase
 		Mouse.audio.clip = speechSound;
 		Mouse.audio.Play();
 		
-		if (mouseMouthAnim != null) mouseMouthAnim.ResetAnimation();
-		if (mouseMouthAnim != null) StartCoroutine(mouseMouthAnim.AnimateForATime(speechSound.length));
+		if (mouseMouthAnim != null)
+		{
+			mouseMouthAnim.ResetAnimation();
+			StartCoroutine(mouseMouthAnim.AnimateForATime(speechSound.length));
+		}
 	}
 	
 	private void PlayIntroSound()
@@ -741,8 +744,11 @@ public class BasniMaze : PopUpBase
 		Mouse.audio.clip = speechSound;
 		Mouse.audio.Play();
 		
-		if (mouseMouthAnim != null) mouseMouthAnim.ResetAnimation();
-		if (mouseMouthAnim != null) StartCoroutine(mouseMouthAnim.AnimateForATime(speechSound.length));
+		if (mouseMouthAnim != null)
+		{
+			mouseMouthAnim.ResetAnimation();
+			StartCoroutine(mouseMouthAnim.AnimateForATime(speechSound.length));
+		}
 	}
 	
 	private void PlayOutroSound()
