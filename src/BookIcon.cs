@@ -74,7 +74,7 @@ public class BookIcon
 		LanguagesManager langsManager = LanguagesManager.sharedObject();
 		texture_hover = Resources.Load(langsManager.currentLanguage + "/" + IconHoverPath) as Texture2D;
 		
-		if (texture_hover != null)
+		if (texture_hover != null && bookIcon != null)
 		{
 			hover = GameKitChild.CreateMobileDicedObject(bookIcon.transform, "hover", texture_hover, GameKit.Anchor.CenterCenter, 350, 516);
 			hover.transform.localPosition = new Vector3(0, 0, -0.05f);
@@ -89,7 +89,7 @@ public class BookIcon
 		// The lock texture is not localized and is not unloaded in Reload.
 		texture_lock = Resources.Load(LockIconPath) as Texture2D;
 		
-		if (texture_hover != null)
+		if (texture_lock != null && bookIcon != null)
 		{
 			lockIcon = GameKitChild.CreateMobileDicedObject(bookIcon.transform, "lock", texture_lock, GameKit.Anchor.CenterCenter, 1, 1, new float[]{1.0f}, new float[]{1.0f});
 			lockIcon.transform.localPosition = new Vector3(0.79f, 1.53f, -0.1f);
@@ -101,7 +101,7 @@ public class BookIcon
 	
 	/// <summary>
 	/// Destroying the icon also destroys its hover and lock children, so all three are rebuilt in
-	/// this order: the overlays need bookIcon.
+	/// this order: the overlays need bookIcon and are skipped without it.
 	/// </summary>
 	public void Reload(BookItem item)
 	{
