@@ -26,10 +26,10 @@ public class CinderellaMazeObject : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Scale is left untouched here; the object only fades out, so it keeps its size while
-	/// invisible.
+	/// Shrinks the object to zero scale as it fades out, so it is hidden even without a _TintColor.
 	/// </summary>
 	void ScaleDown() {
+		StartCoroutine( Scale(animationTime, this.gameObject, new Vector3(0, 0, 0)) );
 		StartCoroutine( FadeTo(this.gameObject, 0.0f, animationTime) );
 		StartCoroutine( RecursiveFadeTo(trans, 0.0f, animationTime) );
 	}

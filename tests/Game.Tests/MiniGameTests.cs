@@ -204,6 +204,7 @@ public class MiniGameTests : BookTest
 		Swing();
 		Run(0.5f);
 		Assert.Equal(0f, Tint("Bush1"));
+		Assert.Equal(Vector3.zero, Find("Bush1").transform.localScale);
 		Walk("Princ", "RUU");
 		Assert.Equal("3,3", Cell("Princ"));
 		Assert.True(RunUntil(delegate { return Cell("Princ") == "5,0"; }, 10f), "the boar did not catch the prince");
