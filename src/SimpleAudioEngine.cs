@@ -15,9 +15,9 @@ public class SimpleAudioEngine : MonoBehaviour
 	AudioSource audioSource;
 	private ResourceLoader loader;
 	
-	public SimpleAudioEngine()
+	void Awake()
 	{
-		// Every instance gets its own AudioSource while it is being constructed.
+		// Every instance gets its own AudioSource when it wakes; the scene cannot be used from a constructor.
 		audioSource = NewAudioSource();
 	}	
 	
