@@ -70,6 +70,8 @@ public class EventBase : MonoBehaviour {
 		if(OnBeforePlay())
 		{
 			isPlaying = true;
+			if(blockOtherEvents)
+				block++;
 			if(disableTargetTap && target!=null)
 				target.onTap -= OnTap;
 			playingEvents.Add(this);
@@ -134,6 +136,8 @@ public class EventBase : MonoBehaviour {
 		
 		playingEvents.Remove(this);
 		isPlaying = false;
+		if(blockOtherEvents)
+			block--;
 		
 		OnStop();
 
@@ -194,14 +198,10 @@ public class EventBase : MonoBehaviour {
 		}
 	}
 	/// <summary>
-	/// Decrements block without having incremented it in the shown code; a refused play also passes
-	/// through here.
+	/// A refused play also passes through here.
 	/// </summary>
 	protected void OnComplete()
 	{
-		if(blockOtherEvents)
-			block--;
-		
 		foreach(EventBase eb in onComplete)
 		{
 			eb.sender = this;
