@@ -71,13 +71,13 @@ public class GameKitChild : GameKit
         switch (anchor)
         {
             case GameKit.Anchor.BottomLeft:
-                offset = new Vector3(0.0f, -gridHeight);
+                offset = new Vector3(0.0f, 0.0f);
                 break;
             case GameKit.Anchor.BottomCenter:
-                offset = new Vector3(-gridWidth / 2f, -gridHeight);
+                offset = new Vector3(-gridWidth / 2f, 0.0f);
                 break;
             case GameKit.Anchor.BottomRight:
-                offset = new Vector3(-gridWidth, -gridHeight);
+                offset = new Vector3(-gridWidth, 0.0f);
                 break;
             case GameKit.Anchor.CenterLeft:
                 offset = new Vector3(0.0f, -gridHeight / 2f);
@@ -89,13 +89,13 @@ public class GameKitChild : GameKit
                 offset = new Vector3(-gridWidth, -gridHeight / 2f);
                 break;
             case GameKit.Anchor.TopLeft:
-                offset = new Vector3(0.0f, 0.0f);
+                offset = new Vector3(0.0f, -gridHeight);
                 break;
             case GameKit.Anchor.TopCenter:
-                offset = new Vector3(-gridWidth / 2f, 0.0f);
+                offset = new Vector3(-gridWidth / 2f, -gridHeight);
                 break;
             case GameKit.Anchor.TopRight:
-                offset = new Vector3(-gridWidth, 0.0f);
+                offset = new Vector3(-gridWidth, -gridHeight);
                 break;
         }
         // The offset is rounded to hundredths; -0.755 becomes -0.76.

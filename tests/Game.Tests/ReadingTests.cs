@@ -229,6 +229,8 @@ public class ReadingTests : BookTest
 		TapPage("LeftPage", 575);
 		Assert.Contains("Tap the things in the picture.", Program.Show());
 		Assert.True(RunUntil(delegate { return Find("InfoTooltip(Clone)/text").GetComponent<GKText>().opacity == 1f; }, 1f), Program.Show());
+		// The bubble is anchored at its top and hangs down over the text below that point.
+		Assert.True(Find("InfoTooltip(Clone)/info-tooltip-bg").GetComponent<GKObject>().mesh.bounds.center.y < 0f);
 		Run(1f);
 		Assert.Equal("scene1", book.pages[book.currentPage].name);
 		Assert.Equal(UIManager.CameraView.Front, book.uimanager.cameraView);
@@ -247,6 +249,16 @@ public class ReadingTests : BookTest
 		BookObject bird = Find("bird").GetComponent<BookObject>();
 		Tap("bird");
 		Assert.True(RunUntil(delegate { return bird.currentState == 1; }, 1f));
+		// While an event that blocks the others plays, a tap starts nothing; once it ends, taps work again.
+		Run(2f);
+		Find("heroTalks").GetComponent<EventBase>().blockOtherEvents = true;
+		rest = tree.localPosition;
+		Tap("hero");
+		Tap("tree");
+		Assert.Equal(rest, tree.localPosition);
+		Run(2.5f);
+		Tap("tree");
+		Assert.NotEqual(rest, tree.localPosition);
 	}
 
 	// Drag and drop on a scene page: dropped elsewhere the object goes back, dropped on its place it
